@@ -1,0 +1,45 @@
+using System;
+using UnityEngine;
+using eldalio.Tests;
+
+public class ARPTestBehaviour : MonoBehaviour 
+{
+    void Start () 
+    {
+        Type[] testClasses = new Type[]
+        {
+            typeof(Zenvoro.Content.Cache.FileCacheDBTests),
+            typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
+			typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
+            typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+			
+            typeof(ContentConfigTests),
+            typeof(SceneContentTests),
+            typeof(SceneContentLoadableTests),
+            typeof(SceneContentAudioTests),
+            typeof(ScenePlayerTests),
+			typeof(Zenvoro.Logging.LoggerTests),
+			
+			typeof(belmevel.Internal.GalleryDBTests),
+            typeof(Zenvoro.Analytics.LogTests),
+            typeof(Zenvoro.Analytics.AnalyticUploadTests),
+            
+            typeof(Zenvoro.Content.MajMinBuildInfoTests),
+            typeof(AppInfoTests),
+            
+            typeof(ARPManifestParserTests),
+			
+			typeof(Zenvoro.Misc.StringConverterTests),
+			
+			typeof(Zenvoro.Analytics.Tests.MixpanelTests),
+            
+            typeof(belmevel.Internal.ChannelDBTests),
+            typeof(belmevel.Internal.SceneDBTests),
+            typeof(belmevel.Internal.ManifestDBTests),
+            typeof(belmevel.Internal.ARPFileDBTests),
+            typeof(belmevel.Internal.UnlockCodeDBTests),
+        };
+        
+        QnDTestRunner.RunTests(testClasses);
+    }
+}

@@ -1,0 +1,142 @@
+using UnityEngine;
+using System.Diagnostics;
+
+namespace belmevel.Internal
+{
+	public class BelmevelCameraAccessDisplay : MonoBehaviour
+	{
+		public float StatusUpdateRate;
+		public Texture BGTex;
+		public Material BGMat;
+		public float UpdateRate;
+		public float AnimationRateX;
+		public float AnimationRateY;
+		public float StripOffsetJump;
+		public float Strips;
+		public float DefaultDPI;
+
+		private Zenvoro.Rendering.CameraEventBroadcaster camEvents;
+		private Vector2 animVals;
+
+		private float lastCamAccessCheck = 0;
+		private bool camAccessDenied = false;
+
+
+
+		public void SetBroadcaster(Zenvoro.Rendering.CameraEventBroadcaster broadcaster)
+		{
+			if (camEvents == broadcaster)
+				return;
+
+			if (camEvents != null)
+			{
+				camEvents.OnPostRenderEvent -= HandleOnPostRenderEvent;
+			}
+
+			camEvents = broadcaster;
+
+			if (camEvents != null)
+			{
+				camEvents.OnPostRenderEvent += HandleOnPostRenderEvent;
+			}
+		}
+
+
+		#region MONOBEHAVIOUR
+		void Start()
+		{
+			CheckCameraAccessStatus();
+		}
+
+		void Update()
+		{
+			if (Time.realtimeSinceStartup - lastCamAccessCheck > StatusUpdateRate)
+				CheckCameraAccessStatus();
+
+			if (camAccessDenied)
+			{
+				float move = Time.deltaTime * UpdateRate;
+				animVals.x = (animVals.x + move * AnimationRateX) % 1;
+				animVals.y = (animVals.y + move * AnimationRateY) % 1;
+			}
+		}
+		#endregion
+
+		
+		private void CheckCameraAccessStatus()
+		{
+			bool camAccessGranted;
+
+			camAccessGranted = Brilarex.Utils.CameraAccessBridgeManager.SharedInstance.IsCameraAccessAuthorised();
+			camAccessDenied = !camAccessGranted;
+			lastCamAccessCheck = Time.realtimeSinceStartup;
+		}
+
+		private void HandleOnPostRenderEvent(Camera cam)
+		{
+			if (BGTex == null)
+				return;
+
+			if (!camAccessDenied)
+				return;
+
+			GL.PushMatrix();
+			GL.LoadPixelMatrix(0, Screen.width, Screen.height, 0);
+
+			float sizeScaleBash = 1;
+			if (Screen.dpi != 0 && DefaultDPI > 0)
+				sizeScaleBash = DefaultDPI / Screen.dpi;
+
+			var strips = Strips * sizeScaleBash;
+
+			if (strips <= 0)
+			{
+				var ratio = (float)BGTex.width / BGTex.height;
+
+				float minDim = Screen.width <= Screen.height ? Screen.height : Screen.width;
+
+				Rect r = new Rect(0, 0, minDim, minDim);
+				r.center = new Vector2(Screen.width * 0.5f, (Screen.height + (Screen.height - minDim)) * 0.5f);
+
+				Rect uv = new Rect(0, 0, 1, ratio);
+
+				Graphics.DrawTexture(r, BGTex, uv, 0, 0, 0, 0, BGMat);
+			}
+			else
+			{
+				var ratio = (float)BGTex.width / BGTex.height;
+
+				float h = Screen.width <= Screen.height ? Screen.height : Screen.width;
+				float h2 = Screen.height / strips;
+
+				Rect r = new Rect(0, 0, h, h2);
+				Rect uv = new Rect(0, 0, h / h2 / ratio, 1);
+
+				for (float i = -1; i < strips; i++)
+				{
+					r.y = h2 * (i + animVals.y);
+					uv.x = i + animVals.x;
+					Graphics.DrawTexture(r, BGTex, uv, 0, 0, 0, 0, BGMat);
+				}
+			}
+
+			GL.PopMatrix();
+		}
+
+		[Conditional("UNITY_EDITOR")]
+		private void PerformUnityEditorCheck()
+		{
+			if (!EditorInputToggleBehaviour.EditorInputAllowed)
+				return;
+
+			if (Input.GetKeyDown(KeyCode.C))
+			{
+				var mockObj = Brilarex.Utils.CameraAccessBridgeManager.SharedInstance as Brilarex.Utils.MockCameraAccessBridge;
+				if (mockObj != null)
+				{
+					mockObj.Mock_IsCameraAccessAuthorised = !mockObj.Mock_IsCameraAccessAuthorised;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+using UnityEngine;
+using UnityEngine.Networking;
+
+using eldalio.Misc;
+using eldalio.Misc.Net;
+
+namespace belmevel.Internal
+{
+    public interface ITextRequestOp : System.Collections.IEnumerator, System.IDisposable, eldalio.Operations.ICompletionChecker, eldalio.Operations.ISimpleOp
+    {
+        string URL
+            { get; }
+        string ResponseText
+            { get; }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace belmevel.Internal
+{
+    public delegate Transform UpdateLookAtTransformLogic(Transform currentT);
+}

@@ -1,0 +1,16 @@
+using System;
+
+using eldalio.Misc;
+using eldalio.Misc.Net;
+using eldalio.Operations;
+
+using belmevel.Internal;
+
+namespace belmevel.Internal
+{
+    public interface ILandingPageRefreshOp : System.Collections.IEnumerator, System.IDisposable, ICompletionChecker, ISimpleOp
+    {
+        ILandingPageRefreshResponse Response
+            { get; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace belmevel.Internal
+{
+    using Zenvoro.Content;
+    using System;
+
+    public class SceneCacheInfo : ISceneCacheInfo
+    {
+        public SceneCacheInfo()
+        {
+        }
+
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public IMajMinBuildInfo Version { get; set; }
+        public DateTime? LastModifiedTime { get; set; }
+        public IManifestCacheInfo Manifest { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Vuforia;
+
+namespace Zenvoro.AR.QCAR
+{
+	public interface IQCARDataSelLoadOp
+	{
+		DataSet LoadedDataSet {get;}
+	}
+}

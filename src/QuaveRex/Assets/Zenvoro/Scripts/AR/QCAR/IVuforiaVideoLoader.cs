@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Zenvoro.AR.QCAR.Video
+{
+	public interface IVuforiaVideoLoader
+	{
+		VideoPlayerHelper VuforiaPlayer {get;}
+		Texture VideoTex {get;}
+		string VideoPath {get;}
+	}
+}

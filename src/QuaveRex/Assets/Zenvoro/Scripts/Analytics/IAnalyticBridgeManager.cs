@@ -1,0 +1,19 @@
+namespace Zenvoro.Analytics
+{
+	public interface IAnalyticBridgeManager
+	{
+		IAnalyticBridge FindBridge(string name);
+		IAnalyticBridge GetOrNewBridge(string name);
+		
+		
+		
+		
+		
+		
+		
+		
+		
+			
+	
+	}
+}

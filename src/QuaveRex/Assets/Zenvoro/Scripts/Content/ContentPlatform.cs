@@ -1,0 +1,12 @@
+namespace Zenvoro.Content
+{
+	public enum ContentPlatform
+	{
+		Unknown,
+		iOS,
+		Android,
+		OSX,
+		Windows,
+		WindowsPhone
+	}
+}

@@ -1,0 +1,6 @@
+namespace Brilarex.Utils {
+
+	public interface IDeviceInfo {
+	  UnityEngine.Resolution GetScreenResolution();
+	}
+}

@@ -1,0 +1,5 @@
+namespace Brilarex.Utils {
+	public interface IWebViewHelper {
+	  string GetUserAgentString();
+	}
+}

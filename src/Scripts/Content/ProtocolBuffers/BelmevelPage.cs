@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace belmevel.Internal
+{
+	public class BelmevelPage : IBelmevelPage
+	{
+		public BelmevelPage() 
+		{
+		}
+
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Gvr.Internal
+{
+  internal interface IControllerProvider {
+    void OnPause();
+
+    void OnResume();
+
+    void ReadState(ControllerState outState);
+  }
+}

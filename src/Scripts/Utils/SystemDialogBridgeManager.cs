@@ -1,0 +1,43 @@
+using UnityEngine;
+
+namespace Brilarex.Utils
+{
+	public class SystemDialogBridgeManager 
+	{
+		public SystemDialogBridgeManager ()
+		{
+		}
+
+
+
+		static ISystemDialogBridge cachedInstance;
+
+		public static ISystemDialogBridge SharedInstance 
+		{
+			get
+			{
+				if( cachedInstance == null )
+				{
+					cachedInstance = GenerateBridgeForCurrentDevice();
+				}
+
+
+				return cachedInstance;
+			}
+		}
+
+		public static void DestroySharedInstance()
+		{
+			if( cachedInstance != null )
+			{
+				cachedInstance.Dispose();
+				cachedInstance = null;
+			}
+		}
+
+		static ISystemDialogBridge GenerateBridgeForCurrentDevice()
+		{
+			return new SystemDialogBridgeAndroid();
+		} 
+	}
+}
