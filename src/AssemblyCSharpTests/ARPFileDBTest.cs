@@ -1,10 +1,8 @@
 using System;
-using NUnit.Framework;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
 using Zenvoro.Content;
-using Zenvoro.Utility;
 
 
 using Assert = NUnit.Framework.Assert;
@@ -15,7 +13,6 @@ using Test = eldalio.Tests.QnDTestAttribute ;
 using TestFixture = eldalio.Tests.QnDTestFixtureAttribute ;
 using Is = NUnit.Framework.Is;
 
-using Google.ProtocolBuffers;
 
 namespace belmevel.Internal {
 

@@ -1,4 +1,3 @@
-using NUnit.Framework;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using eldalio.Operations;
 using belmevel;
 using belmevel.Internal;
 
-using Google.ProtocolBuffers;
 
 namespace Zenvoro.Content
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Zenvoro.Motion;
-using abutt1DBG;
-using errors;
 
 namespace Zenvoro.Motion
 {

@@ -5,7 +5,6 @@ using eldalio.UIFramework;
 using eldalio.MVC;
 using eldalio.UIFramework.Controllers;
 using eldalio.UIFramework.Root;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace eldalio.DIGUI {

@@ -3,12 +3,6 @@ using System.Collections;
 using System;
 
 namespace eldalio.Modules {
-	public delegate void LoaderModuleProgressCB(float progress);
-
-	public delegate IEnumerator LoaderModuleCleanupDelegate();
-
-	public delegate IEnumerator LoaderModuleLoadOpDelegate(LoaderModuleProgressCB progressCB);
-	
 	public delegate void ILoaderModuleDelegate(ILoaderModule module);
 
 	public delegate void ILoaderModuleErrorDelegate(ILoaderModule module, Exception ex);

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using eldalio.Pooling;
 using UnityEngine;
-using UnityEngine.UI;
 using belmevel.Internal;
 using eldalio.Operations;
 using DateASCIIBasic = belmevel.Internal.DateASCIIBasic;
@@ -15,34 +13,6 @@ using IMarkerToElementMap = belmevel.Internal.IMarkerToElementMap;
 using ISceneElement = belmevel.Internal.ISceneElement;
 
 namespace Zenvoro.Content.ARP {
-	public interface IChannelDownloadManagerStatus {
-		event ChannelSyncStartedDelegate ChannelSyncStartedEvent;
-		event ChannelSyncProgressDelegate ChannelSyncProgressEvent;
-		event ChannelSyncCompletedDelegate ChannelSyncCompletedEvent;
-		event ChannelSyncFailedDelegate ChannelSyncFailedEvent;
-		event ChannelSyncCancelledDelegate ChannelSyncCancelledEvent;
-
-		event ChannelObjectDownloadStartedDelegate ChannelObjectDownloadStartedEvent;
-		event ChannelObjectDownloadCompletedDelegate ChannelObjectDownloadCompletedEvent;
-		event ChannelObjectDownloadFailedDelegate ChannelObjectDownloadFailedEvent;
-
-		event ChannelElementDownloadStartedDelegate ChannelElementDownloadStartedEvent;
-		event ChannelElementDownloadCompletedDelegate ChannelElementDownloadCompletedEvent;
-		event ChannelElementDownloadFailedDelegate ChannelElementDownloadFailedEvent;
-
-		int NumDownloadingChannels { get; }
-	}
-	
-	public interface IChannelDownloadManager : IChannelDownloadManagerStatus {
-		bool StartDownloadingChannelRequest(belmevel.Internal.IChannelCacheInfo channelInfo, belmevel.Internal.ISyncUtil syncUtil);
-		bool CancelChannelDownload(string channelID);
-		bool CancelAllChannelDownloads();
-
-		bool IsDownloadingChannel(string channelID);
-		float GetChannelDownloadProgress(string channelID);
-		float GetOverallChannelDownloadProgress();
-	}
-
 	public class ChannelDownloadManager : MonoBehaviour, IChannelDownloadManager {
 #region ChannelDownloadManagerStatus
 		public event ChannelSyncStartedDelegate ChannelSyncStartedEvent;

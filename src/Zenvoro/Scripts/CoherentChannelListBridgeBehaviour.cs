@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using belmevel.Internal;
-using eldalio.Coherent.Unity;
 using eldalio.Operations;
 using IChannelListResponse = belmevel.Internal.IChannelListResponse;
 using IContentChannel = belmevel.Internal.IContentChannel;
@@ -10,18 +9,6 @@ using ISceneElement = belmevel.Internal.ISceneElement;
 
 namespace Zenvoro.Content.ARP {
 	
-	public interface IChannelListBridgeStatus {
-		event ChannelListRequestStartedDelegate ChannelListRequestStartedEvent;
-		event ChannelListRequestProgressDelegate ChannelListRequestProgressEvent;
-		event ChannelListRequestResponseDelegate ChannelListResponseEvent;
-
-		bool IsRequesting { get; }
-	}
-
-	public interface IChannelListBridge : IChannelListBridgeStatus {
-		void RequestChannelList();
-	}
-
 	public class CoherentChannelDownloadBridgeBehaviour : MonoBehaviour, IChannelListBridge {
 #region IChannelListBridgeStatus
 		public event ChannelListRequestStartedDelegate ChannelListRequestStartedEvent;	// triggered before starting to process the channel list request

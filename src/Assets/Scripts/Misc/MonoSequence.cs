@@ -5,53 +5,6 @@ using UnityEngine;
 namespace eldalio.Misc
 {
 	/// <summary>
-	/// Interface for controlling sequences of actions using progress values
-	/// </summary>
-	public interface ISequence
-	{
-		/// <summary>
-		/// Returns true if an sequence instance is currently playing, otherwise false
-		/// </summary>
-		bool IsPlaying
-		{
-			get;
-		}
-
-		/// <summary>
-		/// Returns true if an sequence instance is not playing and has a progress value equal or more than 1.0f, 
-		/// otherwise false
-		/// </summary>
-		bool IsFinished
-		{
-			get;
-		}
-
-		/// <summary>
-		/// Returns the normalised progress value of the currently playing sequence
-		/// </summary>
-		float CurrentProgress
-		{
-			get;
-		}
-
-		/// <summary>
-		/// Stop the current sequence
-		/// </summary>
-		void StopSequence();
-
-		/// <summary>
-		/// Play the sequence
-		/// </summary>
-		void StartSequence();
-
-		/// <summary>
-		/// Reset the sequence to a given normalised progress value
-		/// </summary>
-		/// <param name="lerpVal">The normalised value to set the sequence to</param>
-		void ResetSequence(float lerpVal);
-	}
-
-	/// <summary>
 	/// Abstract implementation of <see cref="ISequence"/> as a MonoBehaviour
 	/// </summary>
 	public abstract class MonoSequence : MonoBehaviour, ISequence

@@ -4,7 +4,6 @@ using System.Xml;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Tweening;
 using Zenvoro.Misc;
 
 namespace Zenvoro.Content.ARP

@@ -2,11 +2,9 @@ using System;
 
 using UnityEngine;
 
-using SimpleJSON;
 
 using eldalio.Misc;
 using Zenvoro.Content;
-using eldalio.Misc.Net;
 using Zenvoro.Content.ARP;
 
 namespace belmevel.Internal

@@ -3,7 +3,6 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.Zip;
 
 using eldalio.Misc;
-using eldalio.Misc.Net;
 
 using Zenvoro.Content.ARP;
 

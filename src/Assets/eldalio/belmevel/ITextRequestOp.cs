@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine.Networking;
 
 using eldalio.Misc;
-using eldalio.Misc.Net;
 
 namespace belmevel.Internal
 {

@@ -16,6 +16,9 @@ namespace eldalio.Operations
 
 	public delegate void ICompletionCheckerDelegate<T>(T completedOp);
 
+  public interface ISimpleOp : IEnumerator, IDisposable, ICompletionChecker {
+  }
+
   public interface ISimpleOp<T> : IEnumerator, IDisposable, ICompletionChecker, ISimpleOp {
   	event ICompletionCheckerDelegate<T> OperationFinishedEvent;
   }

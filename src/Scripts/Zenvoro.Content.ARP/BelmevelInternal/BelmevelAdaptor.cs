@@ -2,15 +2,10 @@ using System;
 using UnityEngine;
 using Brilarex.Data;
 using eldalio.Operations;
-using Brilarex.Bridges;
 using Brilarex.Utils;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 using Zenvoro.Content.Cache;
-using Zenvoro.Content.Compatibility;
-using Zenvoro.Content.Common;
-using Zenvoro.Content.Zenvoro.Content;
-using Zenvoro.Content.ARP.Common;
 
 namespace belmevel.Internal
 {

@@ -2,9 +2,7 @@ using eldalio.Operations;
 using UnityEngine;
 using belmevel.Internal;
 using Zenvoro.Content;
-using Zenvoro.Content.ARP.Common;
 using Zenvoro.Content.Cache;
-using Zenvoro.Content.Compatibility;
 using System;
 
 namespace belmevel.Internal {

@@ -2,8 +2,6 @@ using UnityEngine;
 using eldalio.Operations;
 using Brilarex.Data;
 using eldalio.Misc;
-using eldalio.Bridges;
-using Brilarex.Bridges;
 using Zenvoro.Content.Cache;
 
 namespace belmevel.Internal {

@@ -6,9 +6,6 @@ using UnityEngine;
 
 namespace Zenvoro.Content
 {
-	public delegate void SceneViewerTrackingSceneStateChanged(ISceneViewer viewer, bool isTrackingScene);
-	public delegate void SceneViewerControllerEvent(ISceneViewer viewer, string category, string eventName, params object[] parameters);
-
 	/// <summary>
 	/// A base SceneViewer implementation - contains some basic functionality that is expected of a scene viewer - like dispatching tracking scene events.
 	/// </summary>

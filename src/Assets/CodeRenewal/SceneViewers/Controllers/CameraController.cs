@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zenvoro.Input;
 using Zenvoro.Motion;
 
 namespace Zenvoro.Content

@@ -1,7 +1,6 @@
 using System;
 
 using eldalio.Misc;
-using eldalio.Misc.Net;
 using eldalio.Operations;
 
 using belmevel.Internal;

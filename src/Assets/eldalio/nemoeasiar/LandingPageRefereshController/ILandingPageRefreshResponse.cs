@@ -1,7 +1,5 @@
 using UnityEngine;
-using UnityEngine.UI;
 
-using SimpleJSON;
 
 using Zenvoro.Content.ARP;
 

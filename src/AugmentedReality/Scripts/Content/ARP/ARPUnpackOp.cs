@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using Ionic.Zlib;
 using eldalio.Operations;
 
 namespace Zenvoro.Content.ARP {

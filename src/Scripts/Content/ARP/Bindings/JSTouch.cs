@@ -20,22 +20,22 @@ namespace Zenvoro.Content.ARP
 		[CoherentProperty("phase")]
 		public int StateRaw;
 
-		public ProcessedInput.TouchState State
+		public eldalio.ProcessedInput.TouchState State
 		{
 			get
 			{
 				switch( StateRaw )
 				{
 					case 0:
-						return ProcessedInput.TouchState.Inactive;
+						return eldalio.ProcessedInput.TouchState.Inactive;
 					case 1:
-						return ProcessedInput.TouchState.Down;
+						return eldalio.ProcessedInput.TouchState.Down;
 					case 2:
-						return ProcessedInput.TouchState.Active;
+						return eldalio.ProcessedInput.TouchState.Active;
 					case 3:
-						return ProcessedInput.TouchState.Up;
+						return eldalio.ProcessedInput.TouchState.Up;
 					default:
-						return (ProcessedInput.TouchState)StateRaw;
+						return (eldalio.ProcessedInput.TouchState)StateRaw;
 				}
 			}
 		}

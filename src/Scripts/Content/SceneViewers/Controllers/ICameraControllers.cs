@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zenvoro.Input;
 using Zenvoro.Motion;
 using Zenvoro.Misc;
 
@@ -84,5 +83,7 @@ namespace Zenvoro.Content
 		/// <returns><c>true</c>, if pan was finished, <c>false</c> otherwise.</returns>
 		/// <param name="instant">If set to <c>true</c> instant.</param>
 		bool FinishPan(bool instant = false);
+
+		void SetGyro(GyroRotationResolver resolver);
 	}
 }

@@ -5,7 +5,6 @@ using belmevel.Internal;
 using Zenvoro.Content;
 using Zenvoro.Content.Cache;
 using UnityEngine;
-using eldalio.Operations.Utility;
 
 namespace Zenvoro.Content.ARP {
     public static class ARPDownloadHelper

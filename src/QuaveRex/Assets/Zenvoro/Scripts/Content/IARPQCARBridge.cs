@@ -4,17 +4,6 @@ using Zenvoro.AR;
 
 namespace Zenvoro.Content
 {
-	//gets called for start, found, and lost for tracking trackables
-	public delegate void TrackingDelegate(IARTrackable trackable);
-	
-	//gets called for current trackable target changing
-	public delegate void TargetChangedDelegate(IARTrackable from, IARTrackable to, string sceneID);
-	
-	//gets called for target state changes
-	public delegate void TargetStateDelegate(ITarget target);
-	//gets called for tracking mode change
-	public delegate void TrackingModeChangedDelegate(TrackingMode from, TrackingMode to);
-	
 
 	public interface IARPQCARBridge
 	{

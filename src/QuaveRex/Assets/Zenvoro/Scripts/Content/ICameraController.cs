@@ -24,31 +24,4 @@ namespace Zenvoro.Content
 		ManualRotation, // Horizontal, Vertical pan based on pan rate
 		MatchTransform //match a given target transform
 	}
-	
-	public interface ICameraControlsController : ICameraController
-	{
-		CameraControlMode ControlMode{get;}
-		
-		bool SetControlMode(CameraControlMode mode);
-		
-		bool UpdatePanDelta(Vector2 delta, bool finished);
-		
-		bool FinishPan(bool instant);
-
-		void SetGyro(GyroRotationResolver resolver);
-		
-	}
-	
-	
-	public interface ICamPositionController : ICameraController
-	{
-		Vector3 Position {get;set;}
-	}
-		
-	public interface ICamRotationController : ICameraController
-	{
-		Quaternion Rotation {get;set;}
-		Vector3 Forward {get;set;}
-		float Bearing {get;set;}
-	}
 }

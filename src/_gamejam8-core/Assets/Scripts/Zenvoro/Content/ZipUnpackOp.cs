@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Zenvoro.Debug;
 using eldalio.Operations;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;

@@ -67,6 +67,10 @@ namespace Zenvoro.Content
     }
 
 
+    public interface IContentConfig_WebPage : IContentConfig
+    {
+    }
+
     public interface IViewConfig_Vuforia : IViewConfig
     {
         IContentConfig_QCARDataset[] DataSetConfigs { get; }
@@ -74,12 +78,6 @@ namespace Zenvoro.Content
         string[]                     XMLFilepaths { get; }
         string[]                     DatFilepaths { get; }
         string                       OverlayURL { get; }
-    }
-
-    public interface ICameraController
-    {
-        Camera        SourceCamera { get; }
-        GameObject    ContentParent { get; }
     }
 
     public interface IUnloadableCameraController
@@ -338,6 +336,10 @@ namespace Zenvoro.Content
     }
 
     // 2D planes, or cylinders pivoted at scene center
+    public interface IPrimitiveMeshConfig
+    {
+    }
+
     public interface IPlaneMeshConfig : IComponentConfig, IPrimitiveMeshConfig
     {
         string    Name { get; }

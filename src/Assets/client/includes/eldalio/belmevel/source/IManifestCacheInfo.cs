@@ -2,7 +2,6 @@ using System;
 
 using ICSharpCode.SharpZipLib.Zip;
 
-using SimpleJSON;
 
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using SimpleJSON;
 
 namespace belmevel.Internal
 {

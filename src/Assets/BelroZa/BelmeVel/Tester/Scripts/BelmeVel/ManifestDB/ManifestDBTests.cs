@@ -3,7 +3,6 @@ using eldalio.Tests;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.UI;
 using NUnit.Framework;
 
 using System.Linq;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using eldalio.Operations;
-using Zenvoro.Content.ARP.Parser;
 
 
 namespace Zenvoro.Content.ARP
@@ -33,11 +32,6 @@ namespace Zenvoro.Content.ARP
 
     public delegate void ChannelListSkipDelegate();
     public delegate void HideInitialSplashDelegate();
-    public delegate void LandingPageLoadedDelegate();
-    public delegate void PreloadPageLoadedDelegate(string url);
-    public delegate void PreloadPageLockRequestDelegate();
-    public delegate void PreloadPageUnlockRequestDelegate();
-    public delegate void PageDataDownloadCancelRequestDelegate();
 
 
     public delegate void ActivateChannelDelegate(int id);
@@ -192,11 +186,6 @@ namespace Zenvoro.Content.ARP
 
     // --- To Interface Methods
     
-    public interface IARPSceneController
-    {
-        bool IsInitialized { get; }
-        IARPCoherentController  CoherentController { get; }
-    }
 
 
 

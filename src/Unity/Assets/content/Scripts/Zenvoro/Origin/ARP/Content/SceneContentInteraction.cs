@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using eldalio.Operations;
-using Zenvoro.SingletonScene;
 
 namespace Zenvoro.Content
 {

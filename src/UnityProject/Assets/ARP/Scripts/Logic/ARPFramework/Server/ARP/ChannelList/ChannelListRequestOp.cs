@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Zenvoro.Content;
-using Zenvoro.Utils;
 
 using eldalio.Operations;
 

@@ -1,0 +1,9 @@
+using System.Collections;
+using eldalio.Operations;
+
+namespace Zenvoro.Content
+{
+	public interface IContentUnloadOp : IEnumerator, ICompletionChecker
+	{
+	}
+}
