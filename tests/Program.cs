@@ -24,7 +24,8 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
-                typeof(belmevel.Internal.BelmevelPageBridgeTests)
+                typeof(belmevel.Internal.BelmevelPageBridgeTests),
+                typeof(belmevel.Internal.BelmevelPrefsTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
