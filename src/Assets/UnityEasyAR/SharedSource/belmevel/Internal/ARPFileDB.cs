@@ -74,7 +74,7 @@ namespace belmevel.Internal
 	}
 
 	public IARPFileDBEntry[] All() {
-		return DB.GetCachedData();
+		return Array.ConvertAll( DB.GetCachedData(), e => FindEntry( e.ID ) );
 	}
 
 	public IARPFileDBEntry[] All( Predicate<IARPFileDBEntry> match ) {
@@ -93,7 +93,7 @@ namespace belmevel.Internal
 	}
 
 	public bool Save( IARPFileDBEntry entry ) {
-		return Save(entry, true, true);
+		return Save(entry, false, false);
 	}
 
 	public bool Save( IARPFileDBEntry entry, bool updateFiles, bool copy ) {
