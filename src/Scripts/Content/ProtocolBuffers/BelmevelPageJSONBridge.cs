@@ -90,7 +90,8 @@ namespace belmevel.Internal
 			BelmevelPageCacheInfo info = new BelmevelPageCacheInfo();
 			JSONObject val;
 			string id = null, version = null, zipUrl = null;
-			DateTime? zipLastModified = null, time;
+			DateTime? zipLastModified = null;
+			DateTime time;
 
 			if ((val = jsonObj.GetField("id")) != null)
 			{
