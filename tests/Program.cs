@@ -24,6 +24,9 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
+                typeof(Zenvoro.Content.Cache.FileCacheDBTests),
+                typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
+                typeof(Zenvoro.Content.Cache.FileCacheManagerTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

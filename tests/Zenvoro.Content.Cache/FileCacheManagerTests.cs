@@ -1,0 +1,79 @@
+using System.Collections;
+using System.IO;
+using eldalio.Tests;
+using NUnit.Framework;
+using UnityEngine;
+
+namespace Zenvoro.Content.Cache {
+[QnDTestFixture]
+public class FileCacheManagerTests {
+
+    private string RootDir { get { return Application.temporaryCachePath + "/Tests/FileCacheManager"; } }
+
+    [QnDSetup]
+    public void InitTester() {
+        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        Directory.CreateDirectory(RootDir);
+    }
+
+    [QnDTearDown]
+    public void WindUpTester() {
+        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+    }
+
+    [QnDTest]
+    public IEnumerator FileCacheManagerTests_CacheBytesAndFiles() {
+        FileCacheManager manager = new FileCacheManager(RootDir + "/cache");
+        int completed = 0;
+        manager.CacheCompleteEvent += (entry, mgr) => { completed++; };
+        System.DateTime time = new System.DateTime(2001, 2, 3, 4, 5, 6, System.DateTimeKind.Utc);
+
+        IFileCacheEntry fromBytes = manager.Cache("http://host/a/picture.png?x=1", time, new byte[] { 1, 2, 3 });
+        Assert.True(fromBytes.IsDone, "Cache writes at once");
+        Assert.Null(fromBytes.Error, "Bytes should be cached");
+        Assert.That(Path.GetFileName(fromBytes.FullFilePath), Is.EqualTo("picture.png"), "The file keeps the URL's file name");
+        Assert.That(File.ReadAllBytes(manager.GetElementFilePath("http://host/a/picture.png?x=1")), Is.EqualTo(new byte[] { 1, 2, 3 }));
+        Assert.That(manager.GetEntryCacheTime("http://host/a/picture.png?x=1"), Is.EqualTo(time));
+
+        string source = RootDir + "/source.txt";
+        File.WriteAllText(source, "moved");
+        IFileCacheEntry moved = manager.Cache("moved", time, source, false);
+        Assert.False(File.Exists(source), "Caching without copy moves the file");
+        Assert.That(File.ReadAllText(moved.FullFilePath), Is.EqualTo("moved"));
+
+        File.WriteAllText(source, "copied");
+        IFileCacheEntry copied = manager.Cache("copied", time, source, true);
+        Assert.True(File.Exists(source), "Caching with copy keeps the file");
+        Assert.That(File.ReadAllText(copied.FullFilePath), Is.EqualTo("copied"));
+
+        IFileCacheEntry missing = manager.Cache("missing", time, RootDir + "/none.txt", true);
+        Assert.NotNull(missing.Error, "A missing file can't be cached");
+        Assert.False(manager.HasEntry("missing"), "A failed cache leaves no entry");
+
+        Assert.That(manager.GetAllKeys(), Is.EquivalentTo(new string[] { "http://host/a/picture.png?x=1", "moved", "copied" }));
+        Assert.That(completed, Is.EqualTo(3), "One complete event for each cached file");
+        yield break;
+    }
+
+    [QnDTest]
+    public IEnumerator FileCacheManagerTests_RemoveEntries() {
+        FileCacheManager manager = new FileCacheManager(RootDir + "/cache");
+        System.DateTime time = System.DateTime.UtcNow;
+        IFileCacheEntry first = manager.Cache("first", time, new byte[] { 1 });
+        manager.Cache("second", time, new byte[] { 2 });
+        manager.Cache("third", time, new byte[] { 3 });
+
+        Assert.True(manager.RemoveEntry("first"), "A cached entry is removed");
+        Assert.False(File.Exists(first.FullFilePath), "Its file is gone");
+        Assert.False(manager.HasEntry("first"));
+        Assert.Null(manager.GetEntry("first"));
+        Assert.False(manager.RemoveEntry("first"), "Nothing left to remove");
+        Assert.True(manager.HasCachedEntry("second"), "The others stay");
+
+        Assert.True(manager.RemoveAllEntries());
+        Assert.That(manager.GetAllKeys(), Is.Empty);
+        Assert.False(manager.RemoveAllEntries(), "Nothing left to remove");
+        yield break;
+    }
+}
+}
