@@ -4,13 +4,8 @@ using System.Linq;
 using UnityEngine;
 using belmevel.Internal;
 using eldalio.Operations;
-using DateASCIIBasic = belmevel.Internal.DateASCIIBasic;
-using FileSize3MBMax = belmevel.Internal.FileSize3MBMax;
 
 using IChannelListResponse = belmevel.Internal.IChannelListResponse;
-using IContentChannel = belmevel.Internal.IContentChannel;
-using IMarkerToElementMap = belmevel.Internal.IMarkerToElementMap;
-using ISceneElement = belmevel.Internal.ISceneElement;
 
 namespace Zenvoro.Content.ARP {
 	public class ChannelDownloadManager : MonoBehaviour, IChannelDownloadManager {

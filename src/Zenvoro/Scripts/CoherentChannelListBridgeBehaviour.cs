@@ -3,9 +3,6 @@ using UnityEngine;
 using belmevel.Internal;
 using eldalio.Operations;
 using IChannelListResponse = belmevel.Internal.IChannelListResponse;
-using IContentChannel = belmevel.Internal.IContentChannel;
-using IMarkerToElementMap = belmevel.Internal.IMarkerToElementMap;
-using ISceneElement = belmevel.Internal.ISceneElement;
 
 namespace Zenvoro.Content.ARP {
 	
