@@ -188,7 +188,7 @@ namespace Zenvoro.Content.ARP
 			}
 
 			// Cache channel info.
-			loadedChannel = new LoadedChannel(toDownload, channelManifest, (contentManifests != null ? contentManifests.ToArray() : new IContentManifest[0]));
+			loadedChannel = new LoadedChannel(channel, channelManifest, (contentManifests != null ? contentManifests.ToArray() : new IContentManifest[0]));
 
 			curProgress = 1f;
 		}

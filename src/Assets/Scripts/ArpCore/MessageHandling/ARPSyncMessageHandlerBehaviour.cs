@@ -368,7 +368,7 @@ namespace Zenvoro.Content.ARP
 			RefreshSyncState();
 
 			if(!string.IsNullOrEmpty(response.ErrorMsg) || 
-			   response.ErrorCode != ChannelListRequestErrorType.NoError) {
+			   response.ErrorCode != ChannelListRequestErrorType.None) {
 				ARPCoherentControllerManager.SharedInstance.NotifyChannelListRequestFailure(response.ErrorCode);
 				if(legacySyncRequest) {
 					legacySyncRequest = false;					

@@ -6,7 +6,7 @@ namespace belmevel.Internal
     using System;
     using System.Collections;
 
-    public class ARPFileDLOp : SimpleOperation<IARPFileDLOp>, IBelmevelPageDLOp
+    public class ARPFileDLOp : SimpleOperation<IARPFileDLOp>, IARPFileDLOp
     {
         private Func<string, Zenvoro.Content.Cache.IDownloadCacheEntry, bool> dlValidityCB;
 
@@ -180,7 +180,7 @@ namespace belmevel.Internal
             ARPFileDBEntry fEntry = new ARPFileDBEntry();
             fEntry.ID = this.FileID;
             fEntry.Path = atFilepath;
-            fEntry.ItemType = ARPFileDBEntryType.Zip;
+            fEntry.ItemType = this.CacheInfo.ItemType;
 
             if (forEntry.CacheTime != null)
                 fEntry.LastModified = forEntry.CacheTime.Value;

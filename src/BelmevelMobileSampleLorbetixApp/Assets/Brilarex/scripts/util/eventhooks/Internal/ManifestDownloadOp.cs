@@ -90,7 +90,7 @@ namespace belmevel.Internal
             mEntry.IsOverride = this.manInfo.IsOverride.HasValue && this.manInfo.IsOverride.Value;
             mEntry.LastModified = this.manInfo.LastModifiedTime;
             mEntry.Version = this.manInfo.Version;
-            mEntry.FileIDs = (from f in fileInfos
+            mEntry.FileIDs = fileInfos == null ? null : (from f in fileInfos
                               select f.ID).ToArray();
 
             if (!mDB.Save(mEntry))
