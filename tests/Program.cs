@@ -26,7 +26,8 @@ namespace Zenvoro.Tests
             QnDTestRunner.RunTests(
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
-                typeof(Zenvoro.Content.Cache.FileCacheManagerTests)
+                typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
+                typeof(Zenvoro.Content.Cache.DownloadCacherTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
