@@ -25,7 +25,11 @@ namespace Zenvoro.Tests
 
             QnDTestRunner.RunTests(
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
-                typeof(belmevel.Internal.BelmevelPrefsTests)
+                typeof(belmevel.Internal.BelmevelPrefsTests),
+                typeof(Zenvoro.Content.Cache.FileCacheDBTests),
+                typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
+                typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
+                typeof(Zenvoro.Content.Cache.DownloadCacherTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
