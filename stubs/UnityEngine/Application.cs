@@ -161,9 +161,10 @@ namespace UnityEngine
             get { return RuntimeInformation.OSDescription; }
         }
 
+        // Only once the host has fed a gyroscope.
         public static bool supportsGyroscope
         {
-            get { return false; }
+            get { return Input.gyro.present; }
         }
     }
 }

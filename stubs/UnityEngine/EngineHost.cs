@@ -50,6 +50,41 @@ namespace UnityEngine
             PlayerLoop.RunFrame(deltaTime);
         }
 
+        // ---- Input: the devices stay quiet until fed; a feed is seen from the next frame on ----
+
+        // The fingers on the screen (fingerId, position, phase); deltas are measured by the engine.
+        public static void SetTouches(params Touch[] touches)
+        {
+            Input.FeedTouches(touches);
+        }
+
+        public static void SetKey(KeyCode key, bool held)
+        {
+            Input.FeedKey(key, held);
+        }
+
+        public static void SetMouseButton(int button, bool held)
+        {
+            Input.FeedMouseButton(button, held);
+        }
+
+        public static void SetMousePosition(Vector3 position)
+        {
+            Input.FeedMousePosition(position);
+        }
+
+        // Gives the device a gyroscope, with its attitude and gravity vector.
+        public static void SetGyro(Quaternion attitude, Vector3 gravity)
+        {
+            Input.gyro.Feed(attitude, gravity);
+        }
+
+        // The compass's headings in degrees and its raw magnetic field vector.
+        public static void SetCompass(float magneticHeading, float trueHeading, Vector3 rawVector)
+        {
+            Input.compass.Feed(magneticHeading, trueHeading, rawVector);
+        }
+
         private static string FromEnvironment(string variable, string fallback)
         {
             string value = Environment.GetEnvironmentVariable(variable);
