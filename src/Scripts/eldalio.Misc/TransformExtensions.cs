@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace eldalio.Misc
+{
+	public static class TransformExtensions
+	{
+		/// <summary>
+		/// The names of the transform's hierarchy, from its root down to it, joined by '/'.
+		/// </summary>
+		public static string GetFullHierachyName(this Transform transform)
+		{
+			if (transform == null)
+			{
+				return string.Empty;
+			}
+			string name = transform.name;
+			for (Transform parent = transform.parent; parent != null; parent = parent.parent)
+			{
+				name = parent.name + "/" + name;
+			}
+			return name;
+		}
+	}
+}
