@@ -674,6 +674,37 @@ namespace UnityEngine
             return value < 0f ? 0f : value > 1f ? 1f : value;
         }
 
+        public static float Atan2(float y, float x)
+        {
+            return (float)Math.Atan2(y, x);
+        }
+
+        // The shortest signed difference from one angle to another, in degrees (-180 to 180).
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = (target - current) % 360f;
+            if (delta > 180f)
+            {
+                delta -= 360f;
+            }
+            else if (delta <= -180f)
+            {
+                delta += 360f;
+            }
+            return delta;
+        }
+
+        // Turns an angle towards a target by at most maxDelta degrees, the shortest way round.
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float delta = DeltaAngle(current, target);
+            if (-maxDelta < delta && delta < maxDelta)
+            {
+                return target;
+            }
+            return current + (delta > 0f ? maxDelta : -maxDelta);
+        }
+
         public static bool Approximately(float a, float b)
         {
             return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
