@@ -3,6 +3,7 @@ using UnityEngine;
 namespace Zenvoro.AR
 {
 	public delegate void ARModuleManagerDelegate(IARModuleManager mm);
+	public delegate void ARTrackableDelegate(IARTrackable trackable);
 	public interface IARModuleManagerStatus
 	{
 		//events
