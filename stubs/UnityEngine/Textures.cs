@@ -300,4 +300,21 @@ namespace UnityEngine
     public class Cubemap : Texture
     {
     }
+
+    // The device camera's picture. There is no camera device: the texture never plays.
+    public class WebCamTexture : Texture
+    {
+        public bool isPlaying
+        {
+            get { return false; }
+        }
+
+        public void Play()
+        {
+        }
+
+        public void Stop()
+        {
+        }
+    }
 }
