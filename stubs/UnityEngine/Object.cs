@@ -85,6 +85,12 @@ namespace UnityEngine
             return !(a == b);
         }
 
+        // `if (obj)`: whether the object is alive.
+        public static implicit operator bool(Object exists)
+        {
+            return IsAlive(exists);
+        }
+
         public override bool Equals(object other)
         {
             if (other == null)
