@@ -30,7 +30,7 @@ namespace Zenvoro.Content
       this.vrGO = vrGO;
 
       this.cHead = vrGO != null ? vrGO.GetComponentInChildren< GvrHead > ( true ) : null;
-      this.initialFrameRate = 30;
+      this.initialFrameRate = Application.targetFrameRate;
     }
 
     GvrViewer sdk;

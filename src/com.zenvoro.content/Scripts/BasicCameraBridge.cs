@@ -330,6 +330,12 @@ namespace Zenvoro.Content
             camController.RelevantCamera = firstCam;
 
             ret.Anchor = parentGO.transform;
+            // Copy the Transform to the anchor GO
+            if (parentTransform != null)
+            {
+                CopyTransformVals(parentTransform, ret.Anchor);
+            }
+
             // Apply transform configs
             if (transformConfig != null)
             {
@@ -613,12 +619,6 @@ namespace Zenvoro.Content
 
             ret.SetController<ICamRotationController>(camController);
             ret.SetController<ICameraControlsController>(camController);
-
-            // Copy the Transform to the anchor GO
-            if (parentTransform != null)
-            {
-                CopyTransformVals(parentTransform, ret.Anchor);
-            }
 
             return ret;
         }

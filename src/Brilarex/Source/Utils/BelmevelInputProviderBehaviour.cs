@@ -111,7 +111,7 @@ namespace belmevel.Internal
 					{
 						//touches without a phase that we don't track shouldn't be added 
 						bool duplicateExists = false;
-						for(int j = 0; j < i; j++)
+						for(int j = 0; j < exportCount; j++)
 						{
 							if (rawTouches[j].touchId == touch.touchId)
 							{
@@ -133,7 +133,7 @@ namespace belmevel.Internal
 
 					}
 
-					rawTouches[i] = touch;
+					rawTouches[exportCount] = touch;
 					exportCount++;
 				}
 

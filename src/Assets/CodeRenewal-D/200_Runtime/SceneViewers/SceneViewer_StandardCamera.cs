@@ -67,8 +67,8 @@ namespace Zenvoro.Content
 				cam = CameraBridgeFactory
 								.CameraForComponentConfigs(
 							      name: "SceneViewer_StandardCamera-Cam",
-							    parent: transform,
-				 	explicitComponents: viewConfig.ComponentConfigs);
+							    parentTransform: transform,
+				 	configs: viewConfig.ComponentConfigs);
 			}
 			
 			RegisterListeners();

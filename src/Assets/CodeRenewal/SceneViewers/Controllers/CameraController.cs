@@ -137,6 +137,7 @@ namespace Zenvoro.Content
 			if(mode == CameraControlMode.Gyro) {
 				if(gyroResolver == null) {
 					GyroBridge gyro = new GyroBridge();
+					gyro.Enabled = true;
 					gyroResolver = () => gyro.Rotation;
 				}
 
@@ -184,6 +185,7 @@ namespace Zenvoro.Content
 				return false;
 			}
 			panDelta = delta;
+			isPanning = true;
 			if(finished) {
 				FinishPan(false);
 			}
