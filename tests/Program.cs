@@ -29,7 +29,8 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
-                typeof(Zenvoro.Content.Cache.DownloadCacherTests)
+                typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.ThreeDInputTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

@@ -40,6 +40,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.UnlockCodeDBTests),
             typeof(belmevel.Internal.BelmevelPageBridgeTests),
             typeof(belmevel.Internal.BelmevelPrefsTests),
+            typeof(belmevel.Internal.ThreeDInputTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
