@@ -24,7 +24,7 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
-            );
+                typeof(Zenvoro.Misc.StringConverterTests));
 
             DateTime end = DateTime.UtcNow + TimeLimit;
             while (!QnDTestRunner.LastRun.IsDone)
