@@ -24,6 +24,10 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
+                typeof(ContentConfigTests),
+                typeof(Zenvoro.Content.MajMinBuildInfoTests),
+                typeof(AppInfoTests),
+                typeof(ARPManifestParserTests),
                 typeof(Zenvoro.Misc.StringConverterTests));
 
             DateTime end = DateTime.UtcNow + TimeLimit;

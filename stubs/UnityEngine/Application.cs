@@ -21,6 +21,16 @@ namespace UnityEngine
             get { return RuntimePlatform.WindowsEditor; }
         }
 
+        public static string unityVersion
+        {
+            get { return "5.3.4f1"; }
+        }
+
+        public static string version
+        {
+            get { return "1.0"; }
+        }
+
         public static string dataPath
         {
             get { return EngineHost.DataPath.Replace('\\', '/').TrimEnd('/'); }

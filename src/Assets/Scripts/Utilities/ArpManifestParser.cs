@@ -1653,7 +1653,7 @@ namespace Zenvoro.Content.ARP
 #region Platform
                     case "platform":
                         {
-                            ContentPlatform platform = ContentPlatformFromString_V0(currNode.Value);
+                            ContentPlatform platform = ContentPlatformFromString_V0(val);
                             if(!appInfo.CanHandlePlatform(platform))
                             { return false; }
 

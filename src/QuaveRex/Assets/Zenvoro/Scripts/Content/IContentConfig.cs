@@ -105,6 +105,10 @@ namespace Zenvoro.Content
 		IPlaneMeshConfig[] PlaneConfigs { get; }
 	}
 	
+	public interface IContentConfig_ChannelUI : IContentConfig
+	{
+	}
+	
 	public interface IContentConfig_Analytics : IContentConfig
 	{	
 		string TrackingID { get; }
