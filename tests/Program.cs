@@ -30,7 +30,12 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
-                typeof(belmevel.Internal.ThreeDInputTests)
+                typeof(belmevel.Internal.ThreeDInputTests),
+                typeof(ContentConfigTests),
+                typeof(Zenvoro.Content.MajMinBuildInfoTests),
+                typeof(AppInfoTests),
+                typeof(ARPManifestParserTests),
+                typeof(Zenvoro.Misc.StringConverterTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
