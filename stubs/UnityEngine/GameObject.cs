@@ -12,6 +12,7 @@ namespace UnityEngine
         private readonly Transform transformComponent;
         private bool activeFlag = true;
         internal bool isBeingDestroyed;
+        internal bool isAsset;
 
         public int layer;
 
@@ -38,6 +39,27 @@ namespace UnityEngine
             }
         }
 
+        // A prefab asset: kept out of the scene (never awoken, updated or found), a template for Instantiate.
+        internal static GameObject CreateAsset(string name, Type[] components, Transform parent)
+        {
+            GameObject asset = new GameObject(name);
+            PlayerLoop.RemoveGameObject(asset);
+            asset.isAsset = true;
+            asset.transform.SetParent(parent, false);
+            foreach (Type type in components)
+            {
+                asset.AddComponent(type);
+            }
+            foreach (Component component in asset.components)
+            {
+                if (component is MonoBehaviour script)
+                {
+                    PlayerLoop.RemoveBehaviour(script);
+                }
+            }
+            return asset;
+        }
+
         public Transform transform
         {
             get { return transformComponent; }
@@ -52,7 +74,7 @@ namespace UnityEngine
         {
             get
             {
-                if (isBeingDestroyed || isDestroyed || !activeFlag)
+                if (isBeingDestroyed || isDestroyed || !activeFlag || isAsset)
                 {
                     return false;
                 }

@@ -1,5 +1,5 @@
 // Part of the stand-in for the Unity engine: PlayerPrefs, kept in a text file (one escaped
-// key=value per line) so values last across runs, and Resources, which holds no assets here.
+// key=value per line) so values last across runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,28 +126,6 @@ namespace UnityEngine
                 }
             }
             return result.ToString();
-        }
-    }
-
-    public static class Resources
-    {
-        // No prefabs or other assets exist outside the editor's asset database.
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            return null;
-        }
-
-        public static T Load<T>(string path) where T : Object
-        {
-            return null;
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            Object.CompactRegistry();
-            AsyncOperation operation = new AsyncOperation();
-            operation.Complete();
-            return operation;
         }
     }
 }
