@@ -129,7 +129,7 @@ namespace UnityEngine
     public class Mesh : Object
     {
         private Vector3[] meshVertices = new Vector3[0];
-        private int[] meshTriangles = new int[0];
+        private List<int[]> subMeshTriangles = new List<int[]> { new int[0] };
         private Vector2[] meshUv = new Vector2[0];
         private Vector3[] meshNormals = new Vector3[0];
         private Bounds meshBounds;
@@ -145,10 +145,43 @@ namespace UnityEngine
             }
         }
 
+        // All the triangles; setting them makes a single sub-mesh.
         public int[] triangles
         {
-            get { return (int[])meshTriangles.Clone(); }
-            set { meshTriangles = value == null ? new int[0] : (int[])value.Clone(); }
+            get
+            {
+                List<int> all = new List<int>();
+                foreach (int[] part in subMeshTriangles)
+                {
+                    all.AddRange(part);
+                }
+                return all.ToArray();
+            }
+            set { subMeshTriangles = new List<int[]> { value == null ? new int[0] : (int[])value.Clone() }; }
+        }
+
+        // One sub-mesh a material of the renderer.
+        public int subMeshCount
+        {
+            get { return subMeshTriangles.Count; }
+            set
+            {
+                while (subMeshTriangles.Count < value)
+                {
+                    subMeshTriangles.Add(new int[0]);
+                }
+                subMeshTriangles.RemoveRange(value, subMeshTriangles.Count - value);
+            }
+        }
+
+        public void SetTriangles(int[] triangles, int submesh)
+        {
+            subMeshTriangles[submesh] = triangles == null ? new int[0] : (int[])triangles.Clone();
+        }
+
+        public int[] GetTriangles(int submesh)
+        {
+            return (int[])subMeshTriangles[submesh].Clone();
         }
 
         public Vector2[] uv
