@@ -194,7 +194,14 @@ namespace UnityEngine
     {
     }
 
+    // An event at a time of an animation: the function it calls and its parameter.
     public sealed class AnimationEvent
     {
+        public string functionName;
+        public float floatParameter;
+        public int intParameter;
+        public string stringParameter;
+        public Object objectReferenceParameter;
+        public float time;
     }
 }

@@ -15,5 +15,17 @@ namespace Zenvoro.Content
 		ISceneContent LoadedContent {get;}
 	}
 	
+	public interface IContentLoadOp_Video : IContentLoadOp
+	{
+	}
+	
+	public interface IContentLoadOp_Obj : IContentLoadOp
+	{
+	}
+	
+	public interface IContentLoadOp_AssetBundle : IContentLoadOp
+	{
+	}
+	
 	
 }

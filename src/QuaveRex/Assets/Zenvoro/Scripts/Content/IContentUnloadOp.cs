@@ -6,4 +6,12 @@ namespace Zenvoro.Content
 	public interface IContentUnloadOp : IEnumerator, ICompletionChecker
 	{
 	}
+
+	public interface IContentUnloadOp_SceneUI : IContentUnloadOp
+	{
+	}
+
+	public interface IContentUnloadOp_ChannelUI : IContentUnloadOp
+	{
+	}
 }

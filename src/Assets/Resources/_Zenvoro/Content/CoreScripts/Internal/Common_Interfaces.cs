@@ -136,6 +136,10 @@ namespace Zenvoro.Content
         void StopSound();
     }
 
+    public interface ISceneContentInteraction_AssetBundle
+    {
+    }
+
     public interface ISceneContentInteraction_Video : ISceneContentInteraction
     {
         bool IsFullScreenVideo { get; }

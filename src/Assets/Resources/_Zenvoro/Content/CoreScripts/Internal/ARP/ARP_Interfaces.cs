@@ -210,6 +210,10 @@ namespace Zenvoro.Content.ARP
         void CancelLoad();
     }
 
+    public interface IARPUnloadOp : ICompletionChecker
+    {
+    }
+
     public interface IARPManifest : IContentManifest
     {
         IARPManifestInfo VersionInfo { get; }
@@ -275,6 +279,30 @@ namespace Zenvoro.Content.ARP
         SceneAudioBehaviour AudioBhvr { get; }
     }
 
+    public interface ILoadOp_Texture : System.Collections.IEnumerator, IContentLoadOp, ICompletionChecker
+    {
+    }
+
+    public interface ILoadOp_Web : System.Collections.IEnumerator, IContentLoadOp, ICompletionChecker
+    {
+    }
+
+    public interface ILoadOp_SceneUI : System.Collections.IEnumerator, IContentLoadOp, ICompletionChecker
+    {
+    }
+
+    public interface ILoadOp_ChannelUI : System.Collections.IEnumerator, IContentLoadOp, ICompletionChecker
+    {
+    }
+
+    public interface ILoadOp_Pano : System.Collections.IEnumerator, IContentLoadOp, ICompletionChecker
+    {
+    }
+
+    public interface ILoadOp_PanoHotspot : System.Collections.IEnumerator, IContentLoadOp, ICompletionChecker
+    {
+    }
+
     public interface ISceneContentInteraction_Pano
     {   
         void ShowPano();
@@ -287,6 +315,10 @@ namespace Zenvoro.Content.ARP
     public interface ISceneContentInteraction_Texture : ISceneContentInteraction
     {
         Texture Tex { get; }
+    }
+
+    public interface ISceneContentInteraction_SceneUI
+    {
     }
 
     public interface ISceneContentInteraction_Web

@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 using eldalio.Operations;
+using Zenvoro.Content.Video;
 
 namespace Zenvoro.Content
 {
@@ -157,6 +160,160 @@ namespace Zenvoro.Content
 		private void RaiseInteractionEvent(ISceneContentInteraction fromInteraction, string category, string eventName, params object[] parameters)
 		{
 			InteractionEvent(fromInteraction, category, eventName, parameters);
+		}
+	}
+	
+	public class SceneContentInteraction_Video : ISceneContentInteraction, ISceneContentInteraction_EventBroadcaster, ISceneContentInteraction_Video
+	{
+		private VideoTexturePlayerBehaviour player;
+		private Action fullScreenShownCB;
+		private Action fullScreenHiddenCB;
+		private List<Material> materials = new List<Material>();
+		
+		//a video on a texture in the scene
+		public SceneContentInteraction_Video(VideoTexturePlayerBehaviour player)
+		{
+			Player = player;
+		}
+		
+		//a full screen video, with what to do as it is shown and hidden
+		public SceneContentInteraction_Video(VideoTexturePlayerBehaviour player, Action fullScreenShownCB, Action fullScreenHiddenCB)
+			: this(player)
+		{
+			IsFullScreenVideo = true;
+			this.fullScreenShownCB = fullScreenShownCB;
+			this.fullScreenHiddenCB = fullScreenHiddenCB;
+		}
+		
+		public event InteractionEventHandler InteractionEvent = delegate{};
+		
+		public event Action VidStartedEvent = delegate{};
+		public event Action VidStoppedEvent = delegate{};
+		public event Action VidFinishedEvent = delegate{};
+		
+		public bool IsFullScreenVideo {get; private set;}
+		
+		public VideoTexturePlayerBehaviour Player
+		{
+			get{return player;}
+			set
+			{
+				if (player != null)
+				{
+					player.VideoStartedEvent -= OnVideoStarted;
+					player.VideoStoppedEvent -= OnVideoStopped;
+					player.VideoFinishedEvent -= OnVideoFinished;
+				}
+				
+				player = value;
+				
+				if (player != null)
+				{
+					player.VideoStartedEvent += OnVideoStarted;
+					player.VideoStoppedEvent += OnVideoStopped;
+					player.VideoFinishedEvent += OnVideoFinished;
+				}
+			}
+		}
+		
+		//a material that shows the video texture in its texture properties
+		public void AddMaterial(IMaterialConfig config)
+		{
+			if (config == null)
+				return;
+			
+			Material mat = new Material(Shader.Find(string.IsNullOrEmpty(config.ShaderName) ? "Unlit/Texture" : config.ShaderName));
+			mat.name = config.Name;
+			config.ApplyProperties(mat);
+			
+			IMaterialProperty[] props = config.Properties;
+			for (int i = 0; props != null && i < props.Length; i++)
+			{
+				if (props[i].Type == MaterialPropertyType.Texture2D && player != null)
+					mat.SetTexture(props[i].Name, player.VideoTexture);
+			}
+			
+			materials.Add(mat);
+		}
+		
+		public void PlayVideo(bool canResume=true)
+		{
+			if (player != null)
+				player.PlayRequest(canResume);
+		}
+		
+		public void PauseVideo()
+		{
+			if (player != null)
+				player.PauseRequest();
+		}
+		
+		public void StopVideo()
+		{
+			if (player != null)
+				player.StopRequest();
+		}
+		
+		private void OnVideoStarted()
+		{
+			if (IsFullScreenVideo && fullScreenShownCB != null)
+				fullScreenShownCB();
+			
+			VidStartedEvent();
+			RaiseInteractionEvent(this, "Video", "Started");
+		}
+		
+		private void OnVideoStopped()
+		{
+			if (IsFullScreenVideo && fullScreenHiddenCB != null)
+				fullScreenHiddenCB();
+			
+			VidStoppedEvent();
+			RaiseInteractionEvent(this, "Video", "Stopped");
+		}
+		
+		private void OnVideoFinished()
+		{
+			if (IsFullScreenVideo && fullScreenHiddenCB != null)
+				fullScreenHiddenCB();
+			
+			VidFinishedEvent();
+			RaiseInteractionEvent(this, "Video", "Finished");
+		}
+		
+		private void RaiseInteractionEvent(ISceneContentInteraction fromInteraction, string category, string eventName, params object[] parameters)
+		{
+			InteractionEvent(fromInteraction, category, eventName, parameters);
+		}
+		
+		public ISimpleOp GetUnloadOp()
+		{
+			if (player != null)
+				player.UnloadVideo();
+			
+			Player = null;
+			materials.Clear();
+			return null;
+		}
+	}
+	
+	public class SceneContentInteraction_Web : ISceneContentInteraction, Zenvoro.Content.ARP.ISceneContentInteraction_Web
+	{
+		public SceneContentInteraction_Web(string defaultUrl)
+		{
+			DefaultUrl = defaultUrl;
+		}
+		
+		public string DefaultUrl {get; private set;}
+		
+		public void OpenURLExternally(string url)
+		{
+			Application.OpenURL(url);
+		}
+		
+		public ISimpleOp GetUnloadOp()
+		{
+			return null;
 		}
 	}
 }
