@@ -140,7 +140,7 @@ namespace Zenvoro.Content
             vidController.KeyFrameTex = keyFrameTex;
             
             // LOAD
-            vidController.LoadVideo();
+            vidController.LoadVideo(vidPath);
 
             while (vidController.IsLoading)
             {

@@ -291,6 +291,21 @@ namespace UnityEngine
     // No bundle can be loaded by the stand-in; the type is there for the code that names it.
     public class AssetBundle : Object
     {
+        public string[] GetAllAssetNames()
+        {
+            return new string[0];
+        }
+
+        public Object LoadAsset(string name, Type type)
+        {
+            return null;
+        }
+
+        public Object[] LoadAllAssets(Type type)
+        {
+            return new Object[0];
+        }
+
         public void Unload(bool unloadAllLoadedObjects)
         {
         }

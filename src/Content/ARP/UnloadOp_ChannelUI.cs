@@ -34,7 +34,7 @@ namespace Zenvoro.Content.ARP
 
             ARPCoherentControllerManager.SharedInstance.UnloadChannelUI();
 
-			return null;
+			yield break;
         }
     }
 }

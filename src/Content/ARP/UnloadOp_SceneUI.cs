@@ -34,7 +34,7 @@ namespace Zenvoro.Content.ARP
 
             ARPCoherentControllerManager.SharedInstance.UnloadARPUI();
 
-			return null;
+			yield break;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Zenvoro.Content
 
         public static Mesh GeneratePanoMesh(PanoType forPanoType, float horizontalDegrees = 360, float? wRadius = null)
         {
-            if (forPanoType == PanoType.NOTSET)
+            if (forPanoType == PanoType.Default)
             {
                 forPanoType = PanoType.Sphere;
             }            

@@ -31,7 +31,7 @@ namespace Zenvoro.Content.ARP
         }
 
         #region IContentLoadOp Interface
-        public ContentType LoaderType { get { return ContentType.WebPage; } }
+        public ContentType LoaderType { get { return ContentType.ChannelUI; } }
         public IContentConfig Config { get { return config; } }
         public ISceneContent LoadedContent { get { return loadedContent; } }
         #endregion

@@ -602,6 +602,7 @@ namespace Zenvoro.Content
 								transInteraction.SetActive((bool)onOff);
 							else
 								transInteraction.SetActive(findName, (bool)onOff);
+							return true;
 						}
 						return false;
 					}
@@ -707,6 +708,7 @@ namespace Zenvoro.Content
 					{
 						string url = parameters == null || parameters.Length == 0 ? webInteraction.DefaultUrl : parameters[0] as string;
 						webInteraction.OpenURLExternally(url);
+						return true;
 					}
 				}
 			}
@@ -719,21 +721,25 @@ namespace Zenvoro.Content
 					if (methodName == "Show")
 					{
 						panoInteraction.ShowPano();
+						return true;
 					}
 					
 					else if (methodName == "Hide")
 					{
 						panoInteraction.HidePano();
+						return true;
 					}
 					
 					else if (methodName == "SetGyroMode")
 					{
 						panoInteraction.SetGyroMode();
+						return true;
 					}
 					
 					else if (methodName == "SetDragMode")
 					{
 						panoInteraction.SetDragMode();
+						return true;
 					}
 					
 					else if (methodName == "SetVRModeState")
@@ -745,6 +751,7 @@ namespace Zenvoro.Content
 							
 						if (vrModeState != null)
 							panoInteraction.SetVRModeState((bool)vrModeState);
+						return vrModeState != null;
 					}
 				}
 			}
