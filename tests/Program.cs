@@ -24,6 +24,12 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
+                typeof(belmevel.Internal.ChannelDBTests),
+                typeof(belmevel.Internal.SceneDBTests),
+                typeof(belmevel.Internal.ManifestDBTests),
+                typeof(belmevel.Internal.ARPFileDBTests),
+                typeof(belmevel.Internal.UnlockCodeDBTests),
+                typeof(belmevel.Internal.ARPFileDBFileTests),
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
                 typeof(belmevel.Internal.BelmevelPrefsTests),
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),
