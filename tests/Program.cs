@@ -30,6 +30,7 @@ namespace Zenvoro.Tests
                 typeof(belmevel.Internal.ARPFileDBTests),
                 typeof(belmevel.Internal.UnlockCodeDBTests),
                 typeof(belmevel.Internal.ARPFileDBFileTests),
+                typeof(belmevel.Internal.GalleryDBTests),
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
                 typeof(belmevel.Internal.BelmevelPrefsTests),
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),
