@@ -31,6 +31,7 @@ namespace Zenvoro.Tests
                 typeof(belmevel.Internal.UnlockCodeDBTests),
                 typeof(belmevel.Internal.ARPFileDBFileTests),
                 typeof(belmevel.Internal.GalleryDBTests),
+                typeof(belmevel.Internal.SyncUtilTests),
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
                 typeof(belmevel.Internal.BelmevelPrefsTests),
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),

@@ -39,6 +39,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.ARPFileDBTests),
             typeof(belmevel.Internal.UnlockCodeDBTests),
             typeof(belmevel.Internal.ARPFileDBFileTests),
+            typeof(belmevel.Internal.SyncUtilTests),
             typeof(belmevel.Internal.BelmevelPageBridgeTests),
             typeof(belmevel.Internal.BelmevelPrefsTests),
             typeof(belmevel.Internal.ThreeDInputTests),
