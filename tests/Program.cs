@@ -32,6 +32,7 @@ namespace Zenvoro.Tests
                 typeof(belmevel.Internal.ARPFileDBFileTests),
                 typeof(belmevel.Internal.GalleryDBTests),
                 typeof(belmevel.Internal.SyncUtilTests),
+                typeof(Zenvoro.Content.ArchiveOpTests),
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
                 typeof(belmevel.Internal.BelmevelPrefsTests),
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),

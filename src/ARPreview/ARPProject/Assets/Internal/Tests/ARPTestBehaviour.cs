@@ -40,6 +40,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.UnlockCodeDBTests),
             typeof(belmevel.Internal.ARPFileDBFileTests),
             typeof(belmevel.Internal.SyncUtilTests),
+            typeof(Zenvoro.Content.ArchiveOpTests),
             typeof(belmevel.Internal.BelmevelPageBridgeTests),
             typeof(belmevel.Internal.BelmevelPrefsTests),
             typeof(belmevel.Internal.ThreeDInputTests),
