@@ -23,6 +23,13 @@ namespace Zenvoro.Tests
             EngineHost.TemporaryCachePath = Path.Combine(root, "cache");
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
+            // The content server stand-in that .ci/run starts.
+            string serverURL = Environment.GetEnvironmentVariable("ZENVORO_SERVER_URL");
+            if (!string.IsNullOrEmpty(serverURL))
+            {
+                belmevel.Internal.ServerAuthManager.GetAuthPrefsController().ServerURL = serverURL;
+            }
+
             QnDTestRunner.RunTests(
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
                 typeof(belmevel.Internal.BelmevelPrefsTests),

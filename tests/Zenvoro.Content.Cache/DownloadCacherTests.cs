@@ -1,5 +1,6 @@
 using System.Collections;
 using System.IO;
+using belmevel.Internal;
 using eldalio.Operations;
 using eldalio.Tests;
 using NUnit.Framework;
@@ -23,7 +24,7 @@ public class DownloadCacherTests {
     private string RootDir { get { return Application.temporaryCachePath + "/Tests/DownloadCacher"; } }
 
     private string ServerFile(string path) {
-        return System.Environment.GetEnvironmentVariable("ZENVORO_SERVER_URL").TrimEnd('/') + "/" + path;
+        return ServerAuthManager.AuthPrefs.ServerURL.TrimEnd('/') + "/" + path;
     }
 
     private DownloadCacheManager NewManager() {

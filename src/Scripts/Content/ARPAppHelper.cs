@@ -28,6 +28,17 @@ namespace Zenvoro.Content
 			}
 		}
 
+		/// <summary>
+		/// The User-Agent of the app's requests: the app and its ARP version, then the platform, device, OS, Unity version and build.
+		/// </summary>
+		public static string GenerateCustomUserAgentString()
+		{
+			IARPAppInfo appInfo = CurrentAppInfo;
+			return string.Format("Zenvoro/{0} ({1}; {2}; {3}) Unity/{4} Build/{5}",
+				appInfo.GetPrimaryARPVersion(), appInfo.GetPrimaryPlatform(), SystemInfo.deviceModel, SystemInfo.operatingSystem,
+				appInfo.GetUnityVersion(), appInfo.GetARPBuildNumber());
+		}
+
 		static ContentPlatform PlatformForRuntime (RuntimePlatform platform)
 		{
 			switch (platform)
