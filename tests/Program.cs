@@ -15,7 +15,7 @@ namespace Zenvoro.Tests
 
         public static int Main(string[] args)
         {
-            string root = Path.Combine(Path.GetTempPath(), "zenvoro-tests");
+            string root = Path.Combine(AppContext.BaseDirectory, "zenvoro-tests");
             if (Directory.Exists(root))
             {
                 Directory.Delete(root, true);
