@@ -37,6 +37,7 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.LandingPageDownloadTests),
                 typeof(belmevel.Internal.ThreeDInputTests),
                 typeof(ContentConfigTests),
                 typeof(Zenvoro.Content.MajMinBuildInfoTests),
