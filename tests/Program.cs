@@ -15,13 +15,20 @@ namespace Zenvoro.Tests
 
         public static int Main(string[] args)
         {
-            string root = Path.Combine(Path.GetTempPath(), "zenvoro-tests");
+            string root = Path.Combine(AppContext.BaseDirectory, "zenvoro-tests");
             if (Directory.Exists(root))
             {
                 Directory.Delete(root, true);
             }
             EngineHost.TemporaryCachePath = Path.Combine(root, "cache");
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
+
+            // The content server stand-in that .ci/run starts.
+            string serverURL = Environment.GetEnvironmentVariable("ZENVORO_SERVER_URL");
+            if (!string.IsNullOrEmpty(serverURL))
+            {
+                belmevel.Internal.ServerAuthManager.GetAuthPrefsController().ServerURL = serverURL;
+            }
 
             QnDTestRunner.RunTests(
                 typeof(belmevel.Internal.ChannelDBTests),
@@ -39,6 +46,7 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.LandingPageDownloadTests),
                 typeof(belmevel.Internal.ThreeDInputTests),
                 typeof(ContentConfigTests),
                 typeof(Zenvoro.Content.MajMinBuildInfoTests),
