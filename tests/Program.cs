@@ -35,7 +35,11 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.MajMinBuildInfoTests),
                 typeof(AppInfoTests),
                 typeof(ARPManifestParserTests),
-                typeof(Zenvoro.Misc.StringConverterTests)
+                typeof(Zenvoro.Misc.StringConverterTests),
+                typeof(SceneContentTests),
+                typeof(SceneContentLoadableTests),
+                typeof(SceneContentAudioTests),
+                typeof(ScenePlayerTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

@@ -1,0 +1,126 @@
+using System.Collections;
+using System.Linq;
+using NUnit.Framework;
+using UnityEngine;
+using Zenvoro.Content;
+using Zenvoro.Content.ARP;
+using eldalio.Tests;
+
+/// <summary>
+/// An ARP folder loads, config by config, into the scene objects its loaders make; a broken or missing file fails the load.
+/// </summary>
+[QnDTestFixture]
+public class SceneContentLoadableTests
+{
+    [QnDTest]
+    public IEnumerator ArpFolderLoadsIntoSceneObjects()
+    {
+        ArpTestFolder arp = new ArpTestFolder("loadable")
+            .Png("poster.png", 4, 2, Color.red)
+            .File("model.obj", ArpTestFolder.Obj)
+            .File("model.mtl", ArpTestFolder.Mtl)
+            .File("music.ogg", "OggS")
+            .Png("pano.png", 8, 4, Color.blue)
+            .Png("spot.png", 2, 2, Color.green);
+        IARPManifest manifest = arp.Manifest(
+            "<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\" ThreeD=\"1\"/>" +
+            "<ContentConfig Name=\"model\" Path=\"model.obj\" ContentType=\"obj\"><LoadInstructionsConfig ActivateAfterLoad=\"1\"/></ContentConfig>" +
+            "<AudioContentConfig Name=\"music\" Path=\"music.ogg\" ContentType=\"audio\"/>" +
+            "<ContentConfig Name=\"pano\" ContentType=\"pano\" PrimaryTex=\"pano.png\" Radius=\"5\">" +
+            "<PanoHotspotConfig Name=\"spot\" Path=\"spot.png\" UVCoord=\"0.25,0.5\"/></ContentConfig>" +
+            "<ContentConfig Name=\"site\" Path=\"http://example.com/\" ContentType=\"webpage\"/>");
+
+        IEnumerator load = arp.Load(manifest);
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.LoadError);
+        Assert.That(arp.Controller.GetAllContent().Select(c => c.Name).ToArray(), Is.EqualTo(new[] { "poster", "model", "music", "pano", "site" }));
+
+        // texture: the behaviour holds the decoded texture, a plane of its size shows it
+        GameObject poster = ArpTestFolder.GameObjectOf(arp.Content("poster"));
+        Texture tex = poster.GetComponent<SceneTextureBehaviour>().Tex;
+        Assert.That(new[] { tex.width, tex.height }, Is.EqualTo(new[] { 4, 2 }));
+        Assert.That(((Texture2D)tex).GetPixel(0, 0), Is.EqualTo(Color.red));
+        MeshRenderer plane = poster.GetComponentInChildren<MeshRenderer>(true);
+        Assert.AreSame(tex, plane.sharedMaterial.mainTexture);
+        Assert.That(plane.GetComponent<BoxCollider>().size.x, Is.EqualTo(4f).Within(0.001f));
+
+        // OBJ: an object per 'o', converted to left-handed, with the MTL's material through MaterialHelper
+        GameObject model = ArpTestFolder.GameObjectOf(arp.Content("model"));
+        Assert.True(model.activeSelf);
+        Mesh quad = model.transform.Find("Quad").GetComponent<MeshFilter>().sharedMesh;
+        Assert.That(quad.vertices.Length, Is.EqualTo(4));
+        Assert.That(quad.triangles.Length, Is.EqualTo(6));
+        Assert.That(quad.vertices.Max(v => v.x), Is.EqualTo(0f));
+        Assert.That(quad.vertices.Min(v => v.x), Is.EqualTo(-2f));
+        Material red = model.transform.Find("Quad").GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.That(red.shader.name, Is.EqualTo("mtl_1_diffuse"));
+        Assert.NotNull(model.transform.Find("Tri"));
+
+        // audio: made from the SceneAudio prefab
+        GameObject music = ArpTestFolder.GameObjectOf(arp.Content("music"));
+        Assert.NotNull(music.GetComponent<AudioSource>());
+        Assert.That(music.GetComponent<SceneAudioBehaviour>().url, Does.EndWith("/music.ogg"));
+
+        // pano: hidden until shown, a sphere showing its texture, the hotspot inside it
+        ISceneContent pano = arp.Content("pano");
+        GameObject panoGO = ArpTestFolder.GameObjectOf(pano);
+        Assert.False(panoGO.activeSelf);
+        MeshFilter sphere = panoGO.GetComponentInChildren<MeshFilter>(true);
+        Assert.That(sphere.sharedMesh.vertices.Length, Is.EqualTo(5100));
+        Assert.That(sphere.sharedMesh.vertices[0].magnitude, Is.EqualTo(5f).Within(0.001f));
+        Assert.That(sphere.GetComponent<MeshRenderer>().sharedMaterial.mainTexture.width, Is.EqualTo(8));
+        Assert.That(pano.Children.Select(c => c.Name).ToArray(), Is.EqualTo(new[] { "spot" }));
+        Assert.NotNull(panoGO.GetComponent<ScenePanoBehaviour>().PanoViewCfg);
+
+        // web page: an object with the page to open
+        Assert.True(arp.Content("site").CanHandleInteraction("Web"));
+
+        IEnumerator unload = arp.Unload();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator BrokenObjFailsTheLoadWithItsError()
+    {
+        ArpTestFolder arp = new ArpTestFolder("brokenobj")
+            .Png("poster.png", 2, 2, Color.white)
+            .File("bad.obj", "v 0 0 0\nv 1 0 0\nf 1 2 5\n");
+        IARPManifest manifest = arp.Manifest(
+            "<ContentConfig Name=\"beside\" Path=\"poster.png\" ContentType=\"texture\"/>" +
+            "<ContentConfig Name=\"bad\" Path=\"bad.obj\" ContentType=\"obj\"/>");
+
+        IEnumerator load = arp.Load(manifest);
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.Controller);
+        Assert.That(arp.LoadError, Does.Contain("bad.obj line 3: vertex 5 does not exist"));
+
+        // what had loaded is unloaded again
+        yield return false;
+        Assert.Null(GameObject.Find("beside"));
+        Assert.IsEmpty(Object.FindObjectsOfType<SceneTextureBehaviour>());
+    }
+
+    [QnDTest]
+    public IEnumerator MissingFileFailsTheLoadWithItsError()
+    {
+        ArpTestFolder arp = new ArpTestFolder("missingfile");
+        IARPManifest manifest = arp.Manifest("<ContentConfig Name=\"poster\" Path=\"gone.png\" ContentType=\"texture\"/>");
+
+        IEnumerator load = arp.Load(manifest);
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.Controller);
+        Assert.That(arp.LoadError, Does.Contain("Failed to download texture at: file://" + arp.Dir + "/gone.png"));
+    }
+}

@@ -1,0 +1,166 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using NUnit.Framework;
+using UnityEngine;
+using Zenvoro.Content;
+using Zenvoro.Content.ARP;
+using eldalio.Tests;
+
+/// <summary>
+/// Loaded content is driven by interaction requests that reach it by path, animation sequences play through
+/// their interaction, and unloading a scene leaves nothing of it behind.
+/// </summary>
+[QnDTestFixture]
+public class SceneContentTests
+{
+    private const string PanoScene =
+        "<ContentConfig Name=\"pano\" ContentType=\"pano\" PrimaryTex=\"pano.png\">" +
+        "<AudioContentConfig Name=\"ambience\" Path=\"ambience.ogg\" ContentType=\"audio\"/>" +
+        "<PanoHotspotConfig Name=\"spot\" Path=\"spot.png\"/></ContentConfig>" +
+        "<AudioContentConfig Name=\"music\" Path=\"music.ogg\" ContentType=\"audio\"/>" +
+        "<ContentConfig Name=\"site\" Path=\"http://example.com/page\" ContentType=\"webpage\"/>";
+
+    private ArpTestFolder PanoFolder(string name)
+    {
+        return new ArpTestFolder(name)
+            .Png("pano.png", 8, 4, Color.blue)
+            .Png("spot.png", 2, 2, Color.green)
+            .File("ambience.ogg", "OggS")
+            .File("music.ogg", "OggS");
+    }
+
+    [QnDTest]
+    public IEnumerator InteractionsReachLoadedContentByPath()
+    {
+        ArpTestFolder arp = PanoFolder("interactions");
+        IEnumerator load = arp.Load(arp.Manifest(PanoScene));
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.LoadError);
+        ARPScenePlayer player = (ARPScenePlayer)arp.Controller;
+        ISceneContent pano = arp.Content("pano");
+        SceneAudioBehaviour music = ArpTestFolder.GameObjectOf(arp.Content("music")).GetComponent<SceneAudioBehaviour>();
+        SceneAudioBehaviour ambience = ArpTestFolder.GameObjectOf(pano.FindChild("ambience")).GetComponent<SceneAudioBehaviour>();
+
+        Assert.True(player.InteractionRequest("pano", "Pano", "Show"));
+        Assert.True(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
+        Assert.True(pano.FindChild("ambience").IsActive);
+        Assert.True(pano.FindChild("spot").IsActive);
+        yield return false;
+
+        // both sounds play once started; then each is reached by its own path
+        Assert.True(music.IsPlaying && ambience.IsPlaying);
+        Assert.True(player.InteractionRequest("**", "Audio", "Stop"));
+        Assert.False(music.IsPlaying || ambience.IsPlaying);
+        Assert.True(player.InteractionRequest("pano/ambience", "Audio", "Play"));
+        Assert.True(ambience.IsPlaying);
+        Assert.False(music.IsPlaying);
+        Assert.True(player.InteractionRequest("music", "Audio", "Play"));
+        Assert.True(music.IsPlaying);
+        Assert.True(player.InteractionRequest("**", "Audio", "Pause"));
+        Assert.False(music.IsPlaying || ambience.IsPlaying);
+
+        StringWriter printed = new StringWriter();
+        TextWriter stdout = System.Console.Out;
+        System.Console.SetOut(printed);
+        bool opened = player.InteractionRequest("site", "Web", "OpenWebPage");
+        System.Console.SetOut(stdout);
+        Assert.True(opened);
+        Assert.That(printed.ToString(), Does.Contain("Application.OpenURL: http://example.com/page"));
+
+        Assert.True(player.InteractionRequest("pano", "Pano", "Hide"));
+        Assert.False(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
+        Assert.False(player.InteractionRequest("nothing", "Audio", "Play"));
+
+        IEnumerator unload = arp.Unload();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator UnloadingLeavesNothingBehind()
+    {
+        ArpTestFolder arp = PanoFolder("unload").Png("poster.png", 2, 2, Color.white);
+        IEnumerator load = arp.Load(arp.Manifest(PanoScene + "<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\" ThreeD=\"1\"/>"));
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.LoadError);
+        List<Object> loaded = ArpTestFolder.Everything(((ARPScenePlayer)arp.Controller).gameObject);
+        ISceneContent hotspot = arp.Content("pano").FindChild("spot");
+        loaded.AddRange(ArpTestFolder.Everything(ArpTestFolder.GameObjectOf(hotspot)));
+        Texture poster = ArpTestFolder.GameObjectOf(arp.Content("poster")).GetComponent<SceneTextureBehaviour>().Tex;
+        loaded.Add(poster);
+        Assert.That(loaded.Count, Is.GreaterThan(8));
+
+        IEnumerator unload = arp.Unload();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.UnloadError);
+        Assert.True(arp.Controller.IsUnloaded);
+        Assert.IsEmpty(arp.Controller.GetAllContent());
+        Assert.IsEmpty(loaded.FindAll(o => o != null));
+    }
+
+    private class AnimEventReceiver : MonoBehaviour
+    {
+        public List<string> Received = new List<string>();
+
+        public void OnHalfOpen(AnimationEvent animEvent)
+        {
+            Received.Add(animEvent.stringParameter);
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator AnimSequencesPlayThroughTheAnimInteraction()
+    {
+        GameObject door = new GameObject("door");
+        AnimSequenceBehaviour sequence = new GameObject("hinge").AddComponent<AnimSequenceBehaviour>();
+        sequence.transform.parent = door.transform;
+        sequence.FrameRate = 300f;
+        sequence.AnimManifestText = "# door\na 0 30 open once\na 31 60 swing loop\na 61 90 close\ne 15 OnHalfOpen sp=door\n";
+        AnimEventReceiver receiver = sequence.gameObject.AddComponent<AnimEventReceiver>();
+
+        SceneContent_GameObject content = new SceneContent_GameObject(door, true);
+        content.SetName("door");
+        content.AddSceneContentInteraction(new SceneContentInteraction_AnimPlayer(door));
+        List<string> events = new List<string>();
+        content.ContentInteractionEvent += (c, category, eventName, parameters) => events.Add(category + "/" + eventName + "/" + parameters[0]);
+
+        Assert.True(content.InteractionRequest("Anim", "Play", "open"));
+        Assert.True(content.InteractionRequest("Anim", "Play", "close", false));
+        Assert.That(events, Is.EqualTo(new[] { "Anim/Started/open" }));
+        while (!events.Contains("Anim/Started/close"))
+        {
+            yield return false;
+        }
+        Assert.That(events, Is.EqualTo(new[] { "Anim/Started/open", "Anim/Finished/open", "Anim/Started/close" }));
+        Assert.That(receiver.Received, Is.EqualTo(new[] { "door" }));
+
+        // playing now replaces the queued and the playing anim; a looping anim never finishes
+        Assert.True(content.InteractionRequest("Anim", "Play", "swing", true));
+        float until = Time.time + 0.5f;
+        while (Time.time < until)
+        {
+            yield return false;
+        }
+        Assert.That(events[events.Count - 1], Is.EqualTo("Anim/Started/swing"));
+
+        IContentUnloadOp unload = content.GetUnloadOp();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
+        yield return false;
+        Assert.True(door == null);
+    }
+}
