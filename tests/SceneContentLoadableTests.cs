@@ -1,5 +1,7 @@
 using System.Collections;
+using System.IO;
 using System.Linq;
+using belmevel.Internal;
 using NUnit.Framework;
 using UnityEngine;
 using Zenvoro.Content;
@@ -122,5 +124,22 @@ public class SceneContentLoadableTests
         }
         Assert.Null(arp.Controller);
         Assert.That(arp.LoadError, Does.Contain("Failed to download texture at: file://" + arp.Dir + "/gone.png"));
+    }
+
+    [QnDTest]
+    public void CachedArpGivesItsManifest()
+    {
+        ArpTestFolder arp = new ArpTestFolder("cached").Png("poster.png", 2, 2, Color.white);
+        arp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        ARPFileDB fileDB = new ARPFileDB(Path.Combine(arp.Dir, "..", "cachedfiles"));
+        fileDB.Save(new ARPFileDBEntry() { ID = "thumb", ItemType = ARPFileDBEntryType.Texture, Path = Path.Combine(arp.Dir, "poster.png") });
+        fileDB.Save(new ARPFileDBEntry() { ID = "scene", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+
+        IARPManifest manifest = ARPAppHelper.GenerateManifest(
+            new ManifestDBEntry() { ID = "m", FileIDs = new[] { "thumb", "scene" } }, fileDB, ARPAppHelper.CurrentAppInfo);
+        IContentConfig poster = manifest.GetAllContentConfigs().Single();
+        Assert.That(poster.FullFilePath, Is.EqualTo(fileDB.FindEntry("scene").Path + "/poster.png"));
+        Assert.True(File.Exists(poster.FullFilePath));
+        Assert.Null(ARPAppHelper.GenerateManifest(new ManifestDBEntry() { ID = "n", FileIDs = new[] { "thumb" } }, fileDB, ARPAppHelper.CurrentAppInfo));
     }
 }

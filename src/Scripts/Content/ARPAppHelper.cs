@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Zenvoro.Content.ARP;
+using belmevel.Internal;
 
 namespace Zenvoro.Content
 {
@@ -26,6 +27,28 @@ namespace Zenvoro.Content
 				}
 				return currentAppInfo;
 			}
+		}
+
+		/// <summary>
+		/// The manifest of a manifest entry of the cache: the first of its zip files, unpacked in the file database, that opens.
+		/// </summary>
+		public static IARPManifest GenerateManifest (IManifestDBEntry forEntry, IARPFileDB fileDB, IARPAppInfo appInfo)
+		{
+			if (forEntry == null || fileDB == null || forEntry.FileIDs == null)
+				return null;
+
+			foreach (string fileID in forEntry.FileIDs)
+			{
+				IARPFileDBEntry file = fileDB.FindEntry( fileID );
+				if (file == null || file.ItemType != ARPFileDBEntryType.Zip || String.IsNullOrEmpty( file.Path ))
+					continue;
+
+				IARPManifest manifest = ARPUnpackOp.OpenUnpackedARP( appInfo, file.Path );
+				if (manifest != null)
+					return manifest;
+			}
+
+			return null;
 		}
 
 		static ContentPlatform PlatformForRuntime (RuntimePlatform platform)
