@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Zenvoro.Content.ARP;
+using belmevel.Internal;
 
 namespace Zenvoro.Content
 {
@@ -37,6 +38,28 @@ namespace Zenvoro.Content
 			return string.Format("Zenvoro/{0} ({1}; {2}; {3}) Unity/{4} Build/{5}",
 				appInfo.GetPrimaryARPVersion(), appInfo.GetPrimaryPlatform(), SystemInfo.deviceModel, SystemInfo.operatingSystem,
 				appInfo.GetUnityVersion(), appInfo.GetARPBuildNumber());
+		}
+
+		/// <summary>
+		/// The manifest of a manifest entry of the cache: the first of its zip files, unpacked in the file database, that opens.
+		/// </summary>
+		public static IARPManifest GenerateManifest (IManifestDBEntry forEntry, IARPFileDB fileDB, IARPAppInfo appInfo)
+		{
+			if (forEntry == null || fileDB == null || forEntry.FileIDs == null)
+				return null;
+
+			foreach (string fileID in forEntry.FileIDs)
+			{
+				IARPFileDBEntry file = fileDB.FindEntry( fileID );
+				if (file == null || file.ItemType != ARPFileDBEntryType.Zip || String.IsNullOrEmpty( file.Path ))
+					continue;
+
+				IARPManifest manifest = ARPUnpackOp.OpenUnpackedARP( appInfo, file.Path );
+				if (manifest != null)
+					return manifest;
+			}
+
+			return null;
 		}
 
 		static ContentPlatform PlatformForRuntime (RuntimePlatform platform)
