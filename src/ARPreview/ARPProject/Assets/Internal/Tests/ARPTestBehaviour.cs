@@ -41,6 +41,10 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.BelmevelPageBridgeTests),
             typeof(belmevel.Internal.BelmevelPrefsTests),
             typeof(belmevel.Internal.ThreeDInputTests),
+            typeof(Zenvoro.Content.StandardCameraViewerTests),
+            typeof(Zenvoro.Content.CameraPanTests),
+            typeof(Zenvoro.Content.VRCamTests),
+            typeof(Zenvoro.Content.VuforiaViewerTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
