@@ -4,12 +4,15 @@ using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Zenvoro.Content;
+using Zenvoro.Content.ARP;
 
 namespace belmevel.Internal
 {
 	/// <summary>
-	/// A tap on the screen reaches the object under it, by its BoxCollider, through the event system's
-	/// 3D input module, the ThreeDInputWatcher and the InputWatcher messages.
+	/// A tap on the screen reaches the object under it, by its BoxCollider: the InputManager lets the current
+	/// viewer's camera raycast, and the tap goes through the event system's 3D input module, the
+	/// ThreeDInputWatcher and the InputWatcher messages.
 	/// </summary>
 	[QnDTestFixture]
 	public class ThreeDInputTests
@@ -53,7 +56,8 @@ namespace belmevel.Internal
 		[QnDTest]
 		public IEnumerator TapReachesBoxColliderObject()
 		{
-			Make("Cam", typeof(Camera), typeof(PhysicsRaycaster));
+			SceneViewerManager manager = Make("Viewers", typeof(SceneViewerManager)).GetComponent<SceneViewerManager>();
+			Make("InputManager", typeof(InputManager));
 			GameObject box = Make("Box", typeof(BoxCollider));
 			box.transform.position = new Vector3(0.5f, 0f, 5f);
 			box.transform.rotation = Quaternion.Euler(0f, 30f, 0f);
@@ -68,7 +72,18 @@ namespace belmevel.Internal
 			GameObject downObj = null, upInitialObj = null;
 			Vector3 downPos = Vector3.zero, downNrm = Vector3.zero;
 			bool cancelled = true;
-			yield return false; // the watcher starts and finds the module
+			yield return false; // the watcher starts and finds the module; the input manager finds the viewer manager
+
+			ViewConfig_StandardCamera config = new ViewConfig_StandardCamera();
+			config.Name = "Stage";
+			config.ShouldGenerateCamera = true;
+			config.SupportsInput = true;
+			Assert.IsTrue(manager.SwitchAndLoadViewer(config));
+			for (int frame = 0; frame < 20 && manager.IsSwitchingViewer; frame++)
+			{
+				yield return false;
+			}
+			Assert.IsNotNull(manager.CurrentViewer, "the viewer didn't load");
 
 			watcher.TouchDownEvent += (sender, args) => { down = true; downTouchID = args.Touch.TouchID; downObj = args.Obj; downPos = args.WorldPos; downNrm = args.WorldNrm; };
 			watcher.TouchUpEvent += (sender, args) => { up = true; upInitialObj = args.InitialObj; cancelled = args.Cancelled; };
