@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using Eldalio.Store;
 
 namespace Brilarex.Utils
 {

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Linq;
 
-using Eldalio.Store;
 
 namespace Brilarex.Utils
 {
