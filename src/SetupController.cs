@@ -338,10 +338,10 @@ namespace Zenvoro.Content.ARP
 					}
 					if (downloadRequired) {
 						bool allUpToDate = true;
-						if(landingInfo != null && !eRes.LandingPageIsUpToDate(landingInfo)) {
+						if(landingInfo != null && !eRes.LandingPageIsUpToDate(landingInfo.LastModifiedTime ?? System.DateTime.MaxValue)) {
 							allUpToDate = false;
 						}
-						if (allUpToDate && prelandingInfo != null && !eRes.PreLandingPageIsUpToDate(prelandingInfo)) {
+						if (allUpToDate && prelandingInfo != null && !eRes.PreLandingPageIsUpToDate(prelandingInfo.LastModifiedTime ?? System.DateTime.MaxValue)) {
 							allUpToDate = false;
 						}
 						if(allUpToDate) {

@@ -73,8 +73,8 @@ namespace Zenvoro.Content.ARP
 				if (cachedSyncManager == null)
 				{
 					cachedSyncManager = new SyncManager();
-					cachedSyncManager.ChannelDownloadManager = ChannelDownloadMgr;
-					cachedSyncManager.ChannelListBridge = ChannelDownloadConfig;
+					cachedSyncManager.ChannelDownloader = ChannelDownloadMgr;
+					cachedSyncManager.ChannelListReceiver = ChannelDownloadConfig;
 				}
 				
 				return cachedSyncManager;
@@ -206,7 +206,7 @@ namespace Zenvoro.Content.ARP
 
 		private void OnChannelListRequestStartedEvent(string unlockCode)
 		{
-			if (ContentController.CurrentState != ChannelSequenceBehaviour.SequenceState.NoChannel)
+			if (ContentController.CurrentState != ChannelSequenceState.Unknown)
 			{
 				ContentController.StartUnloadingChannelRequest();
 			}
