@@ -24,6 +24,18 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
+                typeof(belmevel.Internal.BelmevelPageBridgeTests),
+                typeof(belmevel.Internal.BelmevelPrefsTests),
+                typeof(Zenvoro.Content.Cache.FileCacheDBTests),
+                typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
+                typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
+                typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.ThreeDInputTests),
+                typeof(ContentConfigTests),
+                typeof(Zenvoro.Content.MajMinBuildInfoTests),
+                typeof(AppInfoTests),
+                typeof(ARPManifestParserTests),
+                typeof(Zenvoro.Misc.StringConverterTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

@@ -21,6 +21,16 @@ namespace UnityEngine
             get { return RuntimePlatform.WindowsEditor; }
         }
 
+        public static string unityVersion
+        {
+            get { return "5.3.4f1"; }
+        }
+
+        public static string version
+        {
+            get { return "1.0"; }
+        }
+
         public static string dataPath
         {
             get { return EngineHost.DataPath.Replace('\\', '/').TrimEnd('/'); }
@@ -161,9 +171,10 @@ namespace UnityEngine
             get { return RuntimeInformation.OSDescription; }
         }
 
+        // Only once the host has fed a gyroscope.
         public static bool supportsGyroscope
         {
-            get { return false; }
+            get { return Input.gyro.present; }
         }
     }
 }
