@@ -35,7 +35,8 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.MajMinBuildInfoTests),
                 typeof(AppInfoTests),
                 typeof(ARPManifestParserTests),
-                typeof(Zenvoro.Misc.StringConverterTests)
+                typeof(Zenvoro.Misc.StringConverterTests),
+                typeof(Zenvoro.Content.ARP.PageBridgeTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

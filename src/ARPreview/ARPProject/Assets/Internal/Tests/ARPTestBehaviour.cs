@@ -41,6 +41,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.BelmevelPageBridgeTests),
             typeof(belmevel.Internal.BelmevelPrefsTests),
             typeof(belmevel.Internal.ThreeDInputTests),
+            typeof(Zenvoro.Content.ARP.PageBridgeTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
