@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
-using Zenvoro.Content.ARP.Writables;
-using Zenvoro.Content.SceneInteractions;
 
 namespace belmevel.Internal
 {
