@@ -60,7 +60,8 @@ namespace Zenvoro.Tests
                 typeof(SceneContentTests),
                 typeof(SceneContentLoadableTests),
                 typeof(SceneContentAudioTests),
-                typeof(ScenePlayerTests)
+                typeof(ScenePlayerTests),
+                typeof(Zenvoro.Content.ARP.PageBridgeTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
