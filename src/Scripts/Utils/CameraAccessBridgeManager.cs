@@ -35,6 +35,10 @@ namespace Brilarex.Utils
 
 		static ICameraAccessBridge GenerateBridgeForCurrentDevice()
 		{
+			if( Application.platform != RuntimePlatform.Android )
+			{
+				return new MockCameraAccessBridge();
+			}
 			return new CameraAccessBridgeAndroid();
 		} 
 	}

@@ -21,7 +21,14 @@ namespace Brilarex.Utils
 			{
 				if( cachedInstance == null )
 				{
-					cachedInstance = new AndroidSharer();
+					if( Application.platform != RuntimePlatform.Android )
+					{
+						cachedInstance = new MockSharer();
+					}
+					else
+					{
+						cachedInstance = new AndroidSharer();
+					}
 				}
 
 

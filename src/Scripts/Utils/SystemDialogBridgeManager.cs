@@ -37,6 +37,10 @@ namespace Brilarex.Utils
 
 		static ISystemDialogBridge GenerateBridgeForCurrentDevice()
 		{
+			if( Application.platform != RuntimePlatform.Android )
+			{
+				return new MockSystemDialogBridge();
+			}
 			return new SystemDialogBridgeAndroid();
 		} 
 	}

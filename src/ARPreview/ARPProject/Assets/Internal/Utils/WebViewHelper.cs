@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Eldalio.Store;
-
 namespace Brilarex.Utils
 {
 	public class WebViewHelperManager
@@ -13,7 +11,14 @@ namespace Brilarex.Utils
 			{
 				if (cachedInstance == null)
 				{
-					cachedInstance = new AndroidWebViewHelper();
+					if (Application.platform != RuntimePlatform.Android)
+					{
+						cachedInstance = new MockWebViewHelper();
+					}
+					else
+					{
+						cachedInstance = new AndroidWebViewHelper();
+					}
 				}
 				return cachedInstance;
 			}

@@ -50,6 +50,8 @@ namespace belmevel.Internal
 
 		void Update()
 		{
+			PerformUnityEditorCheck();
+
 			if (Time.realtimeSinceStartup - lastCamAccessCheck > StatusUpdateRate)
 				CheckCameraAccessStatus();
 
