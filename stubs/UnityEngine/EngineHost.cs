@@ -50,6 +50,12 @@ namespace UnityEngine
             PlayerLoop.RunFrame(deltaTime);
         }
 
+        // A click on the IMGUI button that shows this text: the next GUI.Button drawn with it returns true.
+        public static void ClickButton(string text)
+        {
+            GUI.FeedClick(text);
+        }
+
         private static string FromEnvironment(string variable, string fallback)
         {
             string value = Environment.GetEnvironmentVariable(variable);

@@ -1,5 +1,7 @@
 // Part of the stand-in for the Unity engine: rendering data and calls (Material, Shader, Mesh, GL,
-// Graphics, GUI). Materials and meshes only hold what is set on them; the drawing calls do nothing.
+// Graphics, GUI). Materials and meshes only hold what is set on them. GL and Graphics.DrawTexture
+// draw on the CPU into the active RenderTexture (the screen keeps nothing); IMGUI draws nothing and
+// its buttons take the clicks that the host feeds (EngineHost.ClickButton).
 
 using System;
 using System.Collections.Generic;
@@ -185,11 +187,21 @@ namespace UnityEngine
         }
     }
 
-    // Immediate-mode state calls; with nothing rendered they have no effect.
+    // Immediate-mode state: the pixel matrix that Graphics.DrawTexture maps its rects through, and
+    // clearing the active render texture.
     public static class GL
     {
+        // left, right, bottom, top of the current pixel matrix; null maps pixels of the target, origin bottom-left.
+        private static float[] pixelMatrix;
+        private static readonly Stack<float[]> matrixStack = new Stack<float[]>();
+
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
         {
+            RenderTexture target = RenderTexture.active;
+            if (clearColor && !ReferenceEquals(target, null) && target.pixels != null)
+            {
+                Array.Fill(target.pixels, Graphics.ToColor32(backgroundColor));
+            }
         }
 
         public static void InvalidateState()
@@ -198,29 +210,110 @@ namespace UnityEngine
 
         public static void LoadPixelMatrix(float left, float right, float bottom, float top)
         {
+            pixelMatrix = new[] { left, right, bottom, top };
         }
 
         public static void PushMatrix()
         {
+            matrixStack.Push(pixelMatrix);
         }
 
         public static void PopMatrix()
         {
+            pixelMatrix = matrixStack.Count > 0 ? matrixStack.Pop() : null;
+        }
+
+        // Where a point lands in the target, in pixels from its bottom-left corner.
+        internal static Vector2 ToTarget(float x, float y, int targetWidth, int targetHeight)
+        {
+            if (pixelMatrix == null)
+            {
+                return new Vector2(x, y);
+            }
+            float left = pixelMatrix[0];
+            float right = pixelMatrix[1];
+            float bottom = pixelMatrix[2];
+            float top = pixelMatrix[3];
+            return new Vector2((x - left) / (right - left) * targetWidth, (y - bottom) / (top - bottom) * targetHeight);
         }
     }
 
     public static class Graphics
     {
-        // Nothing is drawn yet.
+        // Draws the source rect (uv, 0..1) of the texture over the screen rect, whose y grows from the
+        // image's top to its bottom, into the active render texture: point sampling, the texture's wrap
+        // mode, alpha blending. Borders and the material are not applied; the screen keeps nothing.
         public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder,
             int topBorder, int bottomBorder, Material mat)
         {
+            RenderTexture target = RenderTexture.active;
+            if (ReferenceEquals(target, null) || target.pixels == null || texture == null || texture.pixels == null
+                || texture.width == 0 || texture.height == 0)
+            {
+                return;
+            }
+            // The image's top-left corner and its bottom-right corner, in target pixels.
+            Vector2 topLeft = GL.ToTarget(screenRect.xMin, screenRect.yMin, target.width, target.height);
+            Vector2 bottomRight = GL.ToTarget(screenRect.xMax, screenRect.yMax, target.width, target.height);
+            int x0 = Math.Max(0, (int)Math.Ceiling(Math.Min(topLeft.x, bottomRight.x) - 0.5f));
+            int x1 = Math.Min(target.width, (int)Math.Ceiling(Math.Max(topLeft.x, bottomRight.x) - 0.5f));
+            int y0 = Math.Max(0, (int)Math.Ceiling(Math.Min(topLeft.y, bottomRight.y) - 0.5f));
+            int y1 = Math.Min(target.height, (int)Math.Ceiling(Math.Max(topLeft.y, bottomRight.y) - 0.5f));
+            for (int py = y0; py < y1; py++)
+            {
+                // 0 at the image's bottom edge, 1 at its top edge.
+                float fromBottom = (py + 0.5f - bottomRight.y) / (topLeft.y - bottomRight.y);
+                int ty = Texel(sourceRect.y + fromBottom * sourceRect.height, texture.height, texture.wrapMode);
+                for (int px = x0; px < x1; px++)
+                {
+                    float fromLeft = (px + 0.5f - topLeft.x) / (bottomRight.x - topLeft.x);
+                    int tx = Texel(sourceRect.x + fromLeft * sourceRect.width, texture.width, texture.wrapMode);
+                    int d = py * target.width + px;
+                    target.pixels[d] = Blend(texture.pixels[ty * texture.width + tx], target.pixels[d]);
+                }
+            }
+        }
+
+        private static int Texel(float coordinate, int size, TextureWrapMode wrapMode)
+        {
+            int texel = (int)Math.Floor(coordinate * size);
+            if (wrapMode == TextureWrapMode.Clamp)
+            {
+                return Math.Clamp(texel, 0, size - 1);
+            }
+            int wrapped = texel % size;
+            return wrapped < 0 ? wrapped + size : wrapped;
+        }
+
+        // Source over destination, by the source's alpha.
+        private static Color32 Blend(Color32 src, Color32 dst)
+        {
+            int a = src.a;
+            int keep = 255 - a;
+            return new Color32(
+                (byte)((src.r * a + dst.r * keep + 127) / 255),
+                (byte)((src.g * a + dst.g * keep + 127) / 255),
+                (byte)((src.b * a + dst.b * keep + 127) / 255),
+                (byte)((a * 255 + dst.a * keep + 127) / 255));
+        }
+
+        internal static Color32 ToColor32(Color color)
+        {
+            return new Color32(ToByte(color.r), ToByte(color.g), ToByte(color.b), ToByte(color.a));
+        }
+
+        private static byte ToByte(float value)
+        {
+            return (byte)Math.Round(Math.Clamp(value, 0f, 1f) * 255f);
         }
     }
 
-    // Immediate-mode GUI; nothing is drawn and no button is ever pressed.
+    // Immediate-mode GUI; nothing is drawn. A button returns true once for each click that the host
+    // fed for its text (EngineHost.ClickButton).
     public static class GUI
     {
+        private static readonly List<string> pendingClicks = new List<string>();
+
         public static int depth { get; set; }
 
         public static void Box(Rect position, string text)
@@ -229,11 +322,22 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text)
         {
-            return false;
+            lock (pendingClicks)
+            {
+                return pendingClicks.Remove(text);
+            }
         }
 
         public static void Label(Rect position, string text)
         {
+        }
+
+        internal static void FeedClick(string text)
+        {
+            lock (pendingClicks)
+            {
+                pendingClicks.Add(text);
+            }
         }
     }
 }

@@ -38,6 +38,8 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.ManifestDBTests),
             typeof(belmevel.Internal.ARPFileDBTests),
             typeof(belmevel.Internal.UnlockCodeDBTests),
+
+            typeof(Brilarex.Utils.TextureCompositorTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
