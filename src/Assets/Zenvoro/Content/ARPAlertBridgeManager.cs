@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Brilarex.Utils;
+
+namespace Zenvoro.Content.ARP
+{
+	/// <summary>
+	/// The app's system dialogs, over the device's dialog bridge (SystemDialogBridgeManager): each dialog's
+	/// callback gets the tag and the label of the button that closed it.
+	/// </summary>
+	public class ARPAlertBridgeManager : IARPAlertBridge
+	{
+		static ARPAlertBridgeManager cachedInstance;
+
+		public static IARPAlertBridge SharedInstance
+		{
+			get
+			{
+				InitSharedInstance();
+				return cachedInstance;
+			}
+		}
+
+		public static void InitSharedInstance()
+		{
+			if (cachedInstance == null)
+			{
+				cachedInstance = new ARPAlertBridgeManager();
+			}
+		}
+
+		private readonly Dictionary<int, ARPAlertDismissedDelegate> callbacks = new Dictionary<int, ARPAlertDismissedDelegate>();
+
+		private ARPAlertBridgeManager()
+		{
+			GameObject go = new GameObject("ARPAlertMsgReceiver", new Type[] { typeof(SystemDialogBehaviour) });
+			go.hideFlags = HideFlags.HideAndDontSave;
+
+			SystemDialogBehaviour receiver = go.GetComponent<SystemDialogBehaviour>();
+			receiver.AlertDismissedEvent += OnAlertDismissed;
+			SystemDialogBridgeManager.SharedInstance.SetMsgReceiver(receiver);
+		}
+
+		public event ARPAlertDismissedDelegate AlertDismissedEvent;
+
+		public void OpenDialog(int tag, string title, string msg, string cancelButtonTitle, ARPAlertDismissedDelegate callback)
+		{
+			callbacks[tag] = callback;
+			SystemDialogBridgeManager.SharedInstance.OpenDialog(tag, title, msg, cancelButtonTitle);
+		}
+
+		public void OpenYesNoDialog(int tag, string title, string msg, string cancelButtonTitle, string confirmButtonTitle, ARPAlertDismissedDelegate callback)
+		{
+			callbacks[tag] = callback;
+			SystemDialogBridgeManager.SharedInstance.OpenChoiceDialog(tag, title, msg, cancelButtonTitle, confirmButtonTitle);
+		}
+
+		private void OnAlertDismissed(int tag, string dismissMessage)
+		{
+			ARPAlertDismissedDelegate callback;
+			if (callbacks.TryGetValue(tag, out callback))
+			{
+				callbacks.Remove(tag);
+				if (callback != null)
+				{
+					callback(tag, dismissMessage);
+				}
+			}
+
+			if (AlertDismissedEvent != null)
+			{
+				AlertDismissedEvent(tag, dismissMessage);
+			}
+		}
+	}
+}
