@@ -36,7 +36,8 @@ namespace Zenvoro.Tests
                 typeof(AppInfoTests),
                 typeof(ARPManifestParserTests),
                 typeof(Zenvoro.Misc.StringConverterTests),
-                typeof(Brilarex.Utils.TextureCompositorTests)
+                typeof(Brilarex.Utils.TextureCompositorTests),
+                typeof(belmevel.Internal.CameraAccessTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

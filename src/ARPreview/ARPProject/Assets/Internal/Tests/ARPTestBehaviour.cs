@@ -43,6 +43,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.ThreeDInputTests),
 
             typeof(Brilarex.Utils.TextureCompositorTests),
+            typeof(belmevel.Internal.CameraAccessTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
