@@ -61,7 +61,9 @@ namespace Zenvoro.Tests
                 typeof(SceneContentLoadableTests),
                 typeof(SceneContentAudioTests),
                 typeof(ScenePlayerTests),
-                typeof(Zenvoro.Content.ARP.PageBridgeTests)
+                typeof(Zenvoro.Content.ARP.PageBridgeTests),
+                typeof(Brilarex.Utils.TextureCompositorTests),
+                typeof(belmevel.Internal.CameraAccessTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;

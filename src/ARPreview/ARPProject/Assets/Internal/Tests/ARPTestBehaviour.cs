@@ -49,6 +49,8 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.VRCamTests),
             typeof(Zenvoro.Content.VuforiaViewerTests),
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
+            typeof(Brilarex.Utils.TextureCompositorTests),
+            typeof(belmevel.Internal.CameraAccessTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
