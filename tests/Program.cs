@@ -24,6 +24,7 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
+                typeof(Zenvoro.Analytics.AnalyticUploadTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
