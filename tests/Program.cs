@@ -24,7 +24,9 @@ namespace Zenvoro.Tests
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
             QnDTestRunner.RunTests(
-                typeof(Zenvoro.Analytics.AnalyticUploadTests)
+                typeof(Zenvoro.Analytics.LogTests),
+                typeof(Zenvoro.Analytics.AnalyticUploadTests),
+                typeof(Zenvoro.Analytics.Tests.MixpanelTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
