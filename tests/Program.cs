@@ -36,6 +36,7 @@ namespace Zenvoro.Tests
                 typeof(AppInfoTests),
                 typeof(ARPManifestParserTests),
                 typeof(Zenvoro.Misc.StringConverterTests),
+                typeof(Zenvoro.Logging.LoggerTests),
                 typeof(Zenvoro.Analytics.LogTests),
                 typeof(Zenvoro.Analytics.AnalyticUploadTests),
                 typeof(Zenvoro.Analytics.Tests.MixpanelTests)
