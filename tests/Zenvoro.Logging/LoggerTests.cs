@@ -69,6 +69,21 @@ public class LoggerTests {
         Assert.AreEqual(new[] { "listedLog", "unlistedLog" }, QueuedLogIDs(BelmevelLoggerName).ToArray(), "We expect the belmevel logger, with no checklist, to queue both logs");
     }
 
+    [QnDTest]
+    public void LoggerTest_InitLoggersKeepsConfigsForNextStart() {
+        var clientConfig = Config("{\"provider\":\"mixpanel\",\"name\":\"" + ClientLoggerName + "\",\"api_key\":\"K1\",\"token\":\"T1\",\"server_url\":\"http://analytics.test/client\",\"can_use_user_id\":true,\"checklist\":[\"ChannelLoaded\"]}");
+
+        ARPlatformAnalytics.SharedInstance.InitLoggers(new[] { clientConfig }, null);
+        AnalyticsConfig[] previous = ARPlatformAnalytics.SharedInstance.GetPreviousClientAnalyticConfigs();
+
+        Assert.NotNull(previous, "We expect the configs of the last InitLoggers to be kept");
+        Assert.AreEqual(1, previous.Length, "We expect the one client config back");
+        Assert.AreEqual(new object[] { "mixpanel", ClientLoggerName, "K1", "T1", "http://analytics.test/client", true },
+            new object[] { previous[0].Provider, previous[0].Name, previous[0].APIKey, previous[0].Token, previous[0].ServerURL, previous[0].CanUseUserID },
+            "We expect the config's fields back");
+        Assert.True(previous[0].Checklist.CanTrack("ChannelLoaded") && !previous[0].Checklist.CanTrack("SceneLoaded"), "We expect the config's checklist back");
+    }
+
     private void RemoveData() {
         foreach (string name in new[] { ClientLoggerName, BelmevelLoggerName }) {
             if (Directory.Exists(LoggerDirectory(name))) {
