@@ -64,6 +64,7 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.ARP.PageBridgeTests),
                 typeof(Brilarex.Utils.TextureCompositorTests),
                 typeof(belmevel.Internal.CameraAccessTests),
+                typeof(Zenvoro.Content.ARP.SystemDialogTests),
                 typeof(Zenvoro.Logging.LoggerTests),
                 typeof(Zenvoro.Analytics.LogTests),
                 typeof(Zenvoro.Analytics.AnalyticUploadTests),

@@ -6,8 +6,9 @@ using Brilarex.Utils;
 namespace Zenvoro.Content.ARP
 {
 	/// <summary>
-	/// The app's system dialogs, over the device's dialog bridge (SystemDialogBridgeManager): each dialog's
-	/// callback gets the tag and the label of the button that closed it.
+	/// The app's and the page's system dialogs, over the device's dialog bridge (SystemDialogBridgeManager):
+	/// each dialog's callback gets the tag and the label of the button that closed it, and the page's dialogs
+	/// are answered to the page (NotifySystemAlertResponse).
 	/// </summary>
 	public class ARPAlertBridgeManager : IARPAlertBridge
 	{
@@ -40,6 +41,10 @@ namespace Zenvoro.Content.ARP
 			SystemDialogBehaviour receiver = go.GetComponent<SystemDialogBehaviour>();
 			receiver.AlertDismissedEvent += OnAlertDismissed;
 			SystemDialogBridgeManager.SharedInstance.SetMsgReceiver(receiver);
+
+			IARPCoherentController page = ARPCoherentControllerManager.SharedInstance;
+			page.SystemAlertRequestEvent += OnSystemAlertRequestEvent;
+			page.SystemChoiceDialogRequestEvent += OnSystemChoiceDialogRequestEvent;
 		}
 
 		public event ARPAlertDismissedDelegate AlertDismissedEvent;
@@ -54,6 +59,21 @@ namespace Zenvoro.Content.ARP
 		{
 			callbacks[tag] = callback;
 			SystemDialogBridgeManager.SharedInstance.OpenChoiceDialog(tag, title, msg, cancelButtonTitle, confirmButtonTitle);
+		}
+
+		private void OnSystemAlertRequestEvent(string title, string msg, string cancelButtonTitle, int tag)
+		{
+			OpenDialog(tag, title, msg, cancelButtonTitle, NotifyPage);
+		}
+
+		private void OnSystemChoiceDialogRequestEvent(string title, string msg, string yesButtonTitle, string noButtonTitle, int tag)
+		{
+			OpenYesNoDialog(tag, title, msg, noButtonTitle, yesButtonTitle, NotifyPage);
+		}
+
+		private void NotifyPage(int tag, string dismissMessage)
+		{
+			ARPCoherentControllerManager.SharedInstance.NotifySystemAlertResponse(tag, dismissMessage);
 		}
 
 		private void OnAlertDismissed(int tag, string dismissMessage)

@@ -51,6 +51,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
             typeof(Brilarex.Utils.TextureCompositorTests),
             typeof(belmevel.Internal.CameraAccessTests),
+            typeof(Zenvoro.Content.ARP.SystemDialogTests),
         };
         
         QnDTestRunner.RunTests(testClasses);

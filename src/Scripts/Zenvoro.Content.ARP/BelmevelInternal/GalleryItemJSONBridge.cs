@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+namespace belmevel.Internal
+{
+	public class GalleryItemJSONBridge
+	{
+		public static string GalleryItemsToJSON(IGalleryItem[] items)
+		{
+			JSONObject jsonObj = new JSONObject(JSONObject.Type.ARRAY);
+
+			if (items != null)
+			{
+				for (int i = 0; i < items.Length; i++)
+				{
+					if (items[i] != null)
+					{
+						jsonObj.Add(GalleryItem.ToJSON(new GalleryItem(items[i])));
+					}
+				}
+			}
+
+			return jsonObj.ToString();
+		}
+
+		public static string GalleryItemToJSON(IGalleryItem item)
+		{
+			return item == null ? string.Empty : GalleryItem.ToJSON(new GalleryItem(item)).ToString();
+		}
+	}
+}
