@@ -14,7 +14,8 @@ namespace Zenvoro.Content.ARP
 	/// </summary>
 	public class PageStandIn : IDisposable
 	{
-		private const int FrameLimit = 100;
+		// Files load on other threads, so the waits are in seconds rather than frames.
+		private const float TimeLimit = 10f;
 
 		private readonly TextWriter stdout;
 		private readonly StringWriter page = new StringWriter();
@@ -40,7 +41,8 @@ namespace Zenvoro.Content.ARP
 
 		public IEnumerator UntilReady()
 		{
-			for (int frame = 0; frame < FrameLimit && !ARPCoherentControllerManager.SharedInstance.DocumentReady; frame++)
+			float end = Time.realtimeSinceStartup + TimeLimit;
+			while (Time.realtimeSinceStartup < end && !ARPCoherentControllerManager.SharedInstance.DocumentReady)
 			{
 				yield return false;
 			}
@@ -50,7 +52,8 @@ namespace Zenvoro.Content.ARP
 		// Waits until the page has been called with a line that starts so; gives that line.
 		public IEnumerator UntilCalled(string start, Action<string> found)
 		{
-			for (int frame = 0; frame < FrameLimit; frame++)
+			float end = Time.realtimeSinceStartup + TimeLimit;
+			while (Time.realtimeSinceStartup < end)
 			{
 				foreach (string line in Calls.Split('\n'))
 				{

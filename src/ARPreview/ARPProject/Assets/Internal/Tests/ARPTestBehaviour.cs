@@ -49,9 +49,12 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.VRCamTests),
             typeof(Zenvoro.Content.VuforiaViewerTests),
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
-            typeof(Brilarex.Utils.TextureCompositorTests),
             typeof(belmevel.Internal.CameraAccessTests),
             typeof(Zenvoro.Content.ARP.SystemDialogTests),
+            typeof(Zenvoro.Content.ARP.ScreenShotTests),
+            typeof(Zenvoro.Content.ARP.CompositeScreenShotTests),
+            typeof(Zenvoro.Content.ARP.GalleryTests),
+            typeof(Zenvoro.Content.ARP.ShareTests),
         };
         
         QnDTestRunner.RunTests(testClasses);

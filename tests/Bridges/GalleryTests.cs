@@ -1,0 +1,94 @@
+using System.Collections;
+using System.IO;
+using eldalio.Tests;
+using NUnit.Framework;
+using UnityEngine;
+
+namespace Zenvoro.Content.ARP
+{
+	/// <summary>
+	/// The page's in-app gallery: photos saved to a collection come back as items, are listed as JSON,
+	/// and are removed one at a time or by collection, their files with them.
+	/// </summary>
+	[QnDTestFixture]
+	public class GalleryTests
+	{
+		private ScreenShotRig rig;
+
+		[QnDSetup]
+		public void SetUp()
+		{
+			rig = new ScreenShotRig();
+		}
+
+		[QnDTearDown]
+		public void TearDown()
+		{
+			rig.Dispose();
+		}
+
+		// Saves the photo to the collection through the page; gives the saved item.
+		private IEnumerator Save(string photo, string collection, System.Action<JSONObject> saved)
+		{
+			int before = rig.Page.Calls.Length;
+			rig.Page.Call("SavePhotoToGalleryEvent file://" + photo + " " + collection);
+			for (int frame = 0; frame < 10 && !rig.Page.Calls.Substring(before).Contains("NotifyGallerySave"); frame++)
+			{
+				yield return false;
+			}
+			string call = rig.Page.Calls.Substring(before).Trim();
+			StringAssert.StartsWith("NotifyGallerySaveSuccess ", call);
+			saved(new JSONObject(ScreenShotRig.Arguments(call)[0]));
+		}
+
+		// The page's list of the collection's items.
+		private IEnumerator List(string collection, System.Action<JSONObject> listed)
+		{
+			int before = rig.Page.Calls.Length;
+			rig.Page.Call("Callback_GetGalleryItems " + collection);
+			for (int frame = 0; frame < 10 && !rig.Page.Calls.Substring(before).Contains("Callback_GetGalleryItems answered"); frame++)
+			{
+				yield return false;
+			}
+			string answer = rig.Page.Calls.Substring(before).Trim();
+			listed(new JSONObject(ScreenShotRig.Arguments(answer.Replace(" answered", ""))[0]));
+		}
+
+		[QnDTest]
+		public IEnumerator SaveListAndRemove()
+		{
+			IEnumerator wait = rig.Page.UntilReady();
+			while (wait.MoveNext()) yield return false;
+			string first = ScreenShotRig.WritePNG("gallery1.png", 2, 2, (x, y) => new Color32(10, 20, 30, 255));
+			string second = ScreenShotRig.WritePNG("gallery2.png", 2, 2, (x, y) => new Color32(40, 50, 60, 255));
+
+			JSONObject item1 = null, item2 = null, listed = null;
+			wait = Save(first, "trip", item => item1 = item);
+			while (wait.MoveNext()) yield return false;
+			wait = Save(second, "trip", item => item2 = item);
+			while (wait.MoveNext()) yield return false;
+
+			Assert.AreEqual(first, item1.GetField("path").str);
+			Assert.AreEqual("trip", item1.GetField("collection").str);
+			Assert.AreEqual("Texture", item1.GetField("item_type").str);
+			Assert.AreNotEqual(item1.GetField("id").str, item2.GetField("id").str, "each item its own id");
+
+			wait = List("trip", items => listed = items);
+			while (wait.MoveNext()) yield return false;
+			Assert.AreEqual(2, listed.Count);
+
+			rig.Page.Call("RemoveGalleryItemEvent " + item1.GetField("id").str);
+			wait = List("trip", items => listed = items);
+			while (wait.MoveNext()) yield return false;
+			Assert.AreEqual(1, listed.Count);
+			Assert.AreEqual(item2.GetField("id").str, listed[0].GetField("id").str);
+			Assert.False(File.Exists(first), "the removed item's photo is gone");
+
+			rig.Page.Call("RemoveGalleryItemsEvent trip");
+			wait = List("trip", items => listed = items);
+			while (wait.MoveNext()) yield return false;
+			Assert.AreEqual(0, listed.Count);
+			Assert.False(File.Exists(second), "the collection's photos are gone");
+		}
+	}
+}
