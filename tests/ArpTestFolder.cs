@@ -16,6 +16,9 @@ internal class ArpTestFolder
     public const string Obj = "mtllib model.mtl\no Quad\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\nusemtl red\nf 1/1 2/2 3/3 4/4\no Tri\nf 1 2 3\n";
     public const string Mtl = "newmtl red\nKd 1 0 0\nillum 1\n";
 
+    // how long a load, an unload or anything else a test waits for may take
+    public const float TimeLimit = 30f;
+
     public readonly string Dir;
     public IARPSceneController Controller;
     public string LoadError;
@@ -69,8 +72,14 @@ internal class ArpTestFolder
         loader.ARPLoadedEvent += (id, controller) => { Controller = controller; done = true; };
         loader.ARPLoadFailedEvent += (id, cancelled, error) => { LoadError = error; done = true; };
         loader.StartLoadingARPContentsRequest(manifest);
+        float until = Time.realtimeSinceStartup + TimeLimit;
         while (!done)
         {
+            if (Time.realtimeSinceStartup > until)
+            {
+                LoadError = "The load took more than " + TimeLimit + " s";
+                yield break;
+            }
             yield return false;
         }
     }
@@ -81,8 +90,14 @@ internal class ArpTestFolder
         loader.ARPUnloadedEvent += id => done = true;
         loader.ARPUnloadFailedEvent += (id, error) => { UnloadError = error; done = true; };
         loader.StartUnloadingARPContentsRequest();
+        float until = Time.realtimeSinceStartup + TimeLimit;
         while (!done)
         {
+            if (Time.realtimeSinceStartup > until)
+            {
+                UnloadError = "The unload took more than " + TimeLimit + " s";
+                yield break;
+            }
             yield return false;
         }
         // destroyed objects are gone at the end of the frame

@@ -139,7 +139,8 @@ public class SceneContentTests
         Assert.True(content.InteractionRequest("Anim", "Play", "open"));
         Assert.True(content.InteractionRequest("Anim", "Play", "close", false));
         Assert.That(events, Is.EqualTo(new[] { "Anim/Started/open" }));
-        while (!events.Contains("Anim/Started/close"))
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (!events.Contains("Anim/Started/close") && Time.realtimeSinceStartup < limit)
         {
             yield return false;
         }
@@ -162,5 +163,82 @@ public class SceneContentTests
         }
         yield return false;
         Assert.True(door == null);
+    }
+
+    // An MP4 header: a movie of the given length (mvhd) with a video track of the given size (tkhd).
+    private static byte[] Mp4(int milliseconds, int width, int height)
+    {
+        byte[] mvhd = new byte[100];
+        Put(mvhd, 12, 1000);
+        Put(mvhd, 16, milliseconds);
+        byte[] tkhd = new byte[84];
+        Put(tkhd, 76, width << 16);
+        Put(tkhd, 80, height << 16);
+        return Concat(Box("ftyp", System.Text.Encoding.ASCII.GetBytes("isom")), Box("moov", Box("mvhd", mvhd), Box("trak", Box("tkhd", tkhd))));
+    }
+
+    private static byte[] Box(string type, params byte[][] parts)
+    {
+        byte[] body = Concat(parts);
+        byte[] box = new byte[8 + body.Length];
+        Put(box, 0, box.Length);
+        System.Text.Encoding.ASCII.GetBytes(type).CopyTo(box, 4);
+        body.CopyTo(box, 8);
+        return box;
+    }
+
+    private static byte[] Concat(params byte[][] parts)
+    {
+        List<byte> all = new List<byte>();
+        foreach (byte[] part in parts)
+        {
+            all.AddRange(part);
+        }
+        return all.ToArray();
+    }
+
+    private static void Put(byte[] data, int at, int value)
+    {
+        data[at] = (byte)(value >> 24);
+        data[at + 1] = (byte)(value >> 16);
+        data[at + 2] = (byte)(value >> 8);
+        data[at + 3] = (byte)value;
+    }
+
+    [QnDTest]
+    public IEnumerator VideoPlaysForItsLengthThroughTheVideoInteraction()
+    {
+        ArpTestFolder arp = new ArpTestFolder("video");
+        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(200, 64, 32));
+        IEnumerator load = arp.Load(arp.Manifest("<ContentConfig Name=\"clip\" Path=\"clip.mp4\" ContentType=\"video\" ThreeD=\"1\"/>"));
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.LoadError);
+        ARPScenePlayer player = (ARPScenePlayer)arp.Controller;
+        Zenvoro.Content.Video.VideoTexturePlayerBehaviour video =
+            ArpTestFolder.GameObjectOf(arp.Content("clip")).GetComponent<Zenvoro.Content.Video.VideoTexturePlayerBehaviour>();
+        Assert.That(new object[] { video.VideoDuration, video.VideoWidth, video.VideoHeight, video.IsPlaying }, Is.EqualTo(new object[] { 0.2f, 64, 32, false }));
+
+        List<string> events = new List<string>();
+        player.SceneContentInteractionEvent += (content, category, eventName, parameters) => events.Add(content.Name + "/" + category + "/" + eventName);
+        Assert.True(player.InteractionRequest("clip", "Video", "Play"));
+        Assert.True(video.IsPlaying);
+        float started = Time.time;
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (!events.Contains("clip/Video/Finished") && Time.realtimeSinceStartup < limit)
+        {
+            yield return false;
+        }
+        Assert.That(Time.time - started, Is.GreaterThanOrEqualTo(0.2f));
+        Assert.That(events, Is.EqualTo(new[] { "clip/Video/Started", "clip/Video/Finished" }));
+        Assert.False(video.IsPlaying);
+
+        IEnumerator unload = arp.Unload();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
     }
 }
