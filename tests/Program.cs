@@ -15,7 +15,7 @@ namespace Zenvoro.Tests
 
         public static int Main(string[] args)
         {
-            string root = Path.Combine(Path.GetTempPath(), "zenvoro-tests");
+            string root = Path.Combine(AppContext.BaseDirectory, "zenvoro-tests");
             if (Directory.Exists(root))
             {
                 Directory.Delete(root, true);
@@ -23,14 +23,35 @@ namespace Zenvoro.Tests
             EngineHost.TemporaryCachePath = Path.Combine(root, "cache");
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
 
+            // The content server stand-in that .ci/run starts.
+            string serverURL = Environment.GetEnvironmentVariable("ZENVORO_SERVER_URL");
+            if (!string.IsNullOrEmpty(serverURL))
+            {
+                belmevel.Internal.ServerAuthManager.GetAuthPrefsController().ServerURL = serverURL;
+            }
+
             QnDTestRunner.RunTests(
+                typeof(belmevel.Internal.ChannelDBTests),
+                typeof(belmevel.Internal.SceneDBTests),
+                typeof(belmevel.Internal.ManifestDBTests),
+                typeof(belmevel.Internal.ARPFileDBTests),
+                typeof(belmevel.Internal.UnlockCodeDBTests),
+                typeof(belmevel.Internal.ARPFileDBFileTests),
+                typeof(belmevel.Internal.GalleryDBTests),
+                typeof(belmevel.Internal.SyncUtilTests),
+                typeof(Zenvoro.Content.ArchiveOpTests),
                 typeof(belmevel.Internal.BelmevelPageBridgeTests),
                 typeof(belmevel.Internal.BelmevelPrefsTests),
                 typeof(Zenvoro.Content.Cache.FileCacheDBTests),
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.LandingPageDownloadTests),
                 typeof(belmevel.Internal.ThreeDInputTests),
+                typeof(Zenvoro.Content.StandardCameraViewerTests),
+                typeof(Zenvoro.Content.CameraPanTests),
+                typeof(Zenvoro.Content.VRCamTests),
+                typeof(Zenvoro.Content.VuforiaViewerTests),
                 typeof(ContentConfigTests),
                 typeof(Zenvoro.Content.MajMinBuildInfoTests),
                 typeof(AppInfoTests),

@@ -38,9 +38,16 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(belmevel.Internal.ManifestDBTests),
             typeof(belmevel.Internal.ARPFileDBTests),
             typeof(belmevel.Internal.UnlockCodeDBTests),
+            typeof(belmevel.Internal.ARPFileDBFileTests),
+            typeof(belmevel.Internal.SyncUtilTests),
+            typeof(Zenvoro.Content.ArchiveOpTests),
             typeof(belmevel.Internal.BelmevelPageBridgeTests),
             typeof(belmevel.Internal.BelmevelPrefsTests),
             typeof(belmevel.Internal.ThreeDInputTests),
+            typeof(Zenvoro.Content.StandardCameraViewerTests),
+            typeof(Zenvoro.Content.CameraPanTests),
+            typeof(Zenvoro.Content.VRCamTests),
+            typeof(Zenvoro.Content.VuforiaViewerTests),
         };
         
         QnDTestRunner.RunTests(testClasses);
