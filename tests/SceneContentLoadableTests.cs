@@ -142,4 +142,35 @@ public class SceneContentLoadableTests
         Assert.True(File.Exists(poster.FullFilePath));
         Assert.Null(ARPAppHelper.GenerateManifest(new ManifestDBEntry() { ID = "n", FileIDs = new[] { "thumb" } }, fileDB, ARPAppHelper.CurrentAppInfo));
     }
+
+    [QnDTest]
+    public void ChannelIsUnpackedOnceItsManifestsAre()
+    {
+        ArpTestFolder arp = new ArpTestFolder("unpacked").Png("poster.png", 2, 2, Color.white);
+        arp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = "unpacked.c", ManifestID = "unpacked.cm", SceneIDs = new[] { "unpacked.s" } });
+        sync.SceneBridge.Save(new SceneDBEntry() { ID = "unpacked.s", ManifestID = "unpacked.sm" });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "unpacked.cm", FileIDs = new[] { "unpacked.cf" } });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "unpacked.sm", FileIDs = new[] { "unpacked.sf" } });
+        try
+        {
+            Assert.False(ARPAppHelper.HasUnpackedChannel("unpacked.c", false));
+            sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "unpacked.cf", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+            Assert.True(ARPAppHelper.HasUnpackedChannel("unpacked.c", false));
+            Assert.False(ARPAppHelper.HasUnpackedChannel("unpacked.c", true));
+            sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "unpacked.sf", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+            Assert.True(ARPAppHelper.HasUnpackedChannel("unpacked.c", true));
+            Assert.False(ARPAppHelper.HasUnpackedChannel("unknown", false));
+        }
+        finally
+        {
+            sync.ChannelBridge.Remove("unpacked.c");
+            sync.SceneBridge.Remove("unpacked.s");
+            sync.ManifestBridge.Remove("unpacked.cm");
+            sync.ManifestBridge.Remove("unpacked.sm");
+            sync.ARPFileBridge.Remove("unpacked.cf");
+            sync.ARPFileBridge.Remove("unpacked.sf");
+        }
+    }
 }

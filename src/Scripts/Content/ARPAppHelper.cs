@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.IO;
 using Zenvoro.Content.ARP;
 using belmevel.Internal;
 
@@ -60,6 +61,46 @@ namespace Zenvoro.Content
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// Whether a cached channel can load without a download: its manifest, and if asked each of its scenes' manifests,
+		/// unpacked in the file database.
+		/// </summary>
+		public static bool HasUnpackedChannel (string channelID, bool includeScenes)
+		{
+			ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+			IChannelDBEntry channel = sync.ChannelBridge.FindEntry( channelID );
+			if (channel == null || !HasUnpackedManifest( sync, channel.ManifestID ))
+				return false;
+
+			if (includeScenes && channel.SceneIDs != null)
+			{
+				foreach (string sceneID in channel.SceneIDs)
+				{
+					ISceneDBEntry scene = sync.SceneBridge.FindEntry( sceneID );
+					if (scene == null || !HasUnpackedManifest( sync, scene.ManifestID ))
+						return false;
+				}
+			}
+
+			return true;
+		}
+
+		static bool HasUnpackedManifest (ISyncUtil sync, string manifestID)
+		{
+			IManifestDBEntry manifest = sync.ManifestBridge.FindEntry( manifestID );
+			if (manifest == null || manifest.FileIDs == null)
+				return false;
+
+			foreach (string fileID in manifest.FileIDs)
+			{
+				IARPFileDBEntry file = sync.ARPFileBridge.FindEntry( fileID );
+				if (file != null && file.ItemType == ARPFileDBEntryType.Zip && File.Exists( file.Path + "/manifest.xml" ))
+					return true;
+			}
+
+			return false;
 		}
 
 		static ContentPlatform PlatformForRuntime (RuntimePlatform platform)

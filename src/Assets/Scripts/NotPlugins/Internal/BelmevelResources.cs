@@ -1,6 +1,7 @@
 namespace belmevel.Internal {
     /// <summary>
-    /// The app's shared resources, one instance; so far the helper that makes the materials of OBJ models (LoadOp_Obj).
+    /// The app's shared resources, one instance; so far the helper that makes the materials of OBJ models (LoadOp_Obj)
+    /// and the cache databases (ARPAppHelper.HasUnpackedChannel).
     /// </summary>
     public class BelmevelResources
     {
@@ -11,5 +12,7 @@ namespace belmevel.Internal {
         }
 
         public IMaterialHelper MaterialHelper { get; private set; } = new MaterialHelper();
+
+        public ISyncUtil SyncUtil { get; private set; } = new SyncUtil();
     }
 }
