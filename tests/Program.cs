@@ -60,7 +60,10 @@ namespace Zenvoro.Tests
                 typeof(SceneContentTests),
                 typeof(SceneContentLoadableTests),
                 typeof(SceneContentAudioTests),
-                typeof(ScenePlayerTests)
+                typeof(ScenePlayerTests),
+                typeof(Zenvoro.Content.ARP.PageBridgeTests),
+                typeof(Brilarex.Utils.TextureCompositorTests),
+                typeof(belmevel.Internal.CameraAccessTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
