@@ -1,5 +1,7 @@
 using System.Collections;
 using System.IO;
+using Coherent.UI.Mobile;
+using Zenvoro.Coherent;
 using System.Linq;
 using belmevel.Internal;
 using NUnit.Framework;
@@ -171,6 +173,69 @@ public class SceneContentLoadableTests
             sync.ManifestBridge.Remove("unpacked.sm");
             sync.ARPFileBridge.Remove("unpacked.cf");
             sync.ARPFileBridge.Remove("unpacked.sf");
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator ChannelLoadsItsUIAndUnloads()
+    {
+        ArpTestFolder channelArp = new ArpTestFolder("channel");
+        channelArp.Manifest("<ContentConfig Name=\"ui\" Path=\"ui/index.html\" ContentType=\"channelui\"/>");
+        ArpTestFolder sceneArp = new ArpTestFolder("channelscene").Png("poster.png", 2, 2, Color.white);
+        sceneArp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = "chan", ManifestID = "chan.m", SceneIDs = new[] { "chan.s" } });
+        sync.SceneBridge.Save(new SceneDBEntry() { ID = "chan.s", ManifestID = "chan.sm" });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "chan.m", FileIDs = new[] { "chan.f" } });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "chan.sm", FileIDs = new[] { "chan.sf" } });
+        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.f", ItemType = ARPFileDBEntryType.Zip, Path = channelArp.Dir }, true, true);
+        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.sf", ItemType = ARPFileDBEntryType.Zip, Path = sceneArp.Dir }, true, true);
+
+        // the channel UI is shown in the page view
+        System.IO.TextWriter stdout = System.Console.Out;
+        StringWriter page = new StringWriter();
+        System.Console.SetOut(page);
+        GameObject viewObject = new GameObject("ChannelView");
+        viewObject.AddComponent<Camera>();
+        CoherentUIView view = viewObject.AddComponent<CoherentUIView>();
+        view.Page = "about:blank";
+        ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+        try
+        {
+            for (int frame = 0; frame < 100 && !ARPCoherentControllerManager.SharedInstance.DocumentReady; frame++)
+            {
+                yield return false;
+            }
+            ChannelLoadOp load = new ChannelLoadOp(sync.ChannelBridge.FindEntry("chan"), sync, ARPAppHelper.CurrentAppInfo);
+            while (load.MoveNext())
+            {
+                yield return false;
+            }
+            Assert.Null(load.Error);
+            Assert.That(load.LoadedChannel.ARPNames, Is.EqualTo(new[] { "channelscene" }));
+            Assert.That(load.LoadedChannel.ManifestForARP("channelscene").GetAllContentConfigs().Single().Name, Is.EqualTo("poster"));
+            Assert.NotNull(sync.ChannelBridge.FindEntry("chan").LastLoadedTime);
+            Assert.That(sync.ChannelBridge.FindLastLoadedEntry().ID, Is.EqualTo("chan"));
+            Assert.That(page.ToString(), Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
+
+            ChannelUnloadOp unload = new ChannelUnloadOp(load.LoadedChannel);
+            while (unload.MoveNext())
+            {
+                yield return false;
+            }
+            Assert.Null(unload.Error);
+            Assert.That(page.ToString(), Does.Contain("UnloadChannelUI"));
+        }
+        finally
+        {
+            System.Console.SetOut(stdout);
+            Object.Destroy(viewObject);
+            sync.ChannelBridge.Remove("chan");
+            sync.SceneBridge.Remove("chan.s");
+            sync.ManifestBridge.Remove("chan.m");
+            sync.ManifestBridge.Remove("chan.sm");
+            sync.ARPFileBridge.Remove("chan.f");
+            sync.ARPFileBridge.Remove("chan.sf");
         }
     }
 }
