@@ -1,8 +1,7 @@
 using System.Collections;
 using System.IO;
-using Coherent.UI.Mobile;
-using Zenvoro.Coherent;
 using System.Linq;
+using Coherent.UI.Mobile;
 using belmevel.Internal;
 using NUnit.Framework;
 using UnityEngine;
@@ -192,20 +191,13 @@ public class SceneContentLoadableTests
         sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.sf", ItemType = ARPFileDBEntryType.Zip, Path = sceneArp.Dir }, true, true);
 
         // the channel UI is shown in the page view
-        System.IO.TextWriter stdout = System.Console.Out;
-        StringWriter page = new StringWriter();
-        System.Console.SetOut(page);
-        GameObject viewObject = new GameObject("ChannelView");
-        viewObject.AddComponent<Camera>();
-        CoherentUIView view = viewObject.AddComponent<CoherentUIView>();
-        view.Page = "about:blank";
-        ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+        IEnumerator open = channelArp.OpenPageView();
+        while (open.MoveNext())
+        {
+            yield return false;
+        }
         try
         {
-            for (int frame = 0; frame < 100 && !ARPCoherentControllerManager.SharedInstance.DocumentReady; frame++)
-            {
-                yield return false;
-            }
             ChannelLoadOp load = new ChannelLoadOp(sync.ChannelBridge.FindEntry("chan"), sync, ARPAppHelper.CurrentAppInfo);
             while (load.MoveNext())
             {
@@ -216,7 +208,7 @@ public class SceneContentLoadableTests
             Assert.That(load.LoadedChannel.ManifestForARP("channelscene").GetAllContentConfigs().Single().Name, Is.EqualTo("poster"));
             Assert.NotNull(sync.ChannelBridge.FindEntry("chan").LastLoadedTime);
             Assert.That(sync.ChannelBridge.FindLastLoadedEntry().ID, Is.EqualTo("chan"));
-            Assert.That(page.ToString(), Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
+            Assert.That(channelArp.PageOutput.ToString(), Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
 
             ChannelUnloadOp unload = new ChannelUnloadOp(load.LoadedChannel);
             while (unload.MoveNext())
@@ -224,18 +216,68 @@ public class SceneContentLoadableTests
                 yield return false;
             }
             Assert.Null(unload.Error);
-            Assert.That(page.ToString(), Does.Contain("UnloadChannelUI"));
+            Assert.That(channelArp.PageOutput.ToString(), Does.Contain("UnloadChannelUI"));
         }
         finally
         {
-            System.Console.SetOut(stdout);
-            Object.Destroy(viewObject);
+            channelArp.ClosePageView();
             sync.ChannelBridge.Remove("chan");
             sync.SceneBridge.Remove("chan.s");
             sync.ManifestBridge.Remove("chan.m");
             sync.ManifestBridge.Remove("chan.sm");
             sync.ARPFileBridge.Remove("chan.f");
             sync.ARPFileBridge.Remove("chan.sf");
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator SceneUILoadsOnceThePageHasLoadedIt()
+    {
+        ArpTestFolder arp = new ArpTestFolder("sceneui");
+        IARPManifest manifest = arp.Manifest("<ContentConfig Name=\"hud\" Path=\"hud/index.html\" ContentType=\"sceneui\" Exclusive=\"0\"/>");
+        IEnumerator open = arp.OpenPageView();
+        while (open.MoveNext())
+        {
+            yield return false;
+        }
+        try
+        {
+            // the page says when it has the scene UI, or why not
+            foreach (string error in new[] { "\"\"", "\"no such page\"" })
+            {
+                IEnumerator load = arp.Load(manifest);
+                while (!arp.PageOutput.ToString().Contains("LoadARPUI") && load.MoveNext())
+                {
+                    yield return false;
+                }
+                Assert.That(arp.PageOutput.ToString(), Does.Contain("LoadARPUI").And.Contain(arp.Dir + "/hud/index.html"));
+                PageHost.CallFromPage("SceneUILoadedEvent " + error);
+                while (load.MoveNext())
+                {
+                    yield return false;
+                }
+                if (error == "\"\"")
+                {
+                    Assert.Null(arp.LoadError);
+                    ISceneContent_SceneUI hud = (ISceneContent_SceneUI)arp.Content("hud");
+                    Assert.That(hud.Url, Is.EqualTo("file://" + arp.Dir + "/hud/index.html"));
+                    Assert.AreSame(ARPCoherentControllerManager.SharedInstance.WebBridge, hud.WebBridge);
+                    IEnumerator unload = arp.Unload();
+                    while (unload.MoveNext())
+                    {
+                        yield return false;
+                    }
+                    arp.PageOutput.GetStringBuilder().Clear();
+                }
+                else
+                {
+                    Assert.That(arp.LoadError, Does.Contain("Failed to load scene ui: file://" + arp.Dir + "/hud/index.html\nError: no such page"));
+                }
+            }
+        }
+        finally
+        {
+            arp.ClosePageView();
         }
     }
 }
