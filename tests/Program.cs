@@ -63,7 +63,11 @@ namespace Zenvoro.Tests
                 typeof(ScenePlayerTests),
                 typeof(Zenvoro.Content.ARP.PageBridgeTests),
                 typeof(Brilarex.Utils.TextureCompositorTests),
-                typeof(belmevel.Internal.CameraAccessTests)
+                typeof(belmevel.Internal.CameraAccessTests),
+                typeof(Zenvoro.Logging.LoggerTests),
+                typeof(Zenvoro.Analytics.LogTests),
+                typeof(Zenvoro.Analytics.AnalyticUploadTests),
+                typeof(Zenvoro.Analytics.Tests.MixpanelTests)
             );
 
             DateTime end = DateTime.UtcNow + TimeLimit;
