@@ -209,7 +209,7 @@ public class SceneContentTests
     public IEnumerator VideoPlaysForItsLengthThroughTheVideoInteraction()
     {
         ArpTestFolder arp = new ArpTestFolder("video");
-        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(200, 64, 32));
+        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(1000, 64, 32));
         IEnumerator load = arp.Load(arp.Manifest("<ContentConfig Name=\"clip\" Path=\"clip.mp4\" ContentType=\"video\" ThreeD=\"1\"/>"));
         while (load.MoveNext())
         {
@@ -219,7 +219,7 @@ public class SceneContentTests
         ARPScenePlayer player = (ARPScenePlayer)arp.Controller;
         Zenvoro.Content.Video.VideoTexturePlayerBehaviour video =
             ArpTestFolder.GameObjectOf(arp.Content("clip")).GetComponent<Zenvoro.Content.Video.VideoTexturePlayerBehaviour>();
-        Assert.That(new object[] { video.VideoDuration, video.VideoWidth, video.VideoHeight, video.IsPlaying }, Is.EqualTo(new object[] { 0.2f, 64, 32, false }));
+        Assert.That(new object[] { video.VideoDuration, video.VideoWidth, video.VideoHeight, video.IsPlaying }, Is.EqualTo(new object[] { 1f, 64, 32, false }));
 
         List<string> events = new List<string>();
         player.SceneContentInteractionEvent += (content, category, eventName, parameters) => events.Add(content.Name + "/" + category + "/" + eventName);
@@ -231,7 +231,8 @@ public class SceneContentTests
         {
             yield return false;
         }
-        Assert.That(Time.time - started, Is.GreaterThanOrEqualTo(0.2f));
+        // its length, less the frame it started in (the engine stand-in caps a frame at a third of a second)
+        Assert.That(Time.time - started, Is.GreaterThan(0.6f));
         Assert.That(events, Is.EqualTo(new[] { "clip/Video/Started", "clip/Video/Finished" }));
         Assert.False(video.IsPlaying);
 
