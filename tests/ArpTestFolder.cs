@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using Coherent.UI.Mobile;
 using UnityEngine;
+using Zenvoro.Coherent;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 
@@ -15,6 +17,9 @@ internal class ArpTestFolder
     // A quad (one material) and a triangle, right-handed as exported, with their MTL library.
     public const string Obj = "mtllib model.mtl\no Quad\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\nusemtl red\nf 1/1 2/2 3/3 4/4\no Tri\nf 1 2 3\n";
     public const string Mtl = "newmtl red\nKd 1 0 0\nillum 1\n";
+
+    // how long a load, an unload or anything else a test waits for may take
+    public const float TimeLimit = 30f;
 
     public readonly string Dir;
     public IARPSceneController Controller;
@@ -69,8 +74,14 @@ internal class ArpTestFolder
         loader.ARPLoadedEvent += (id, controller) => { Controller = controller; done = true; };
         loader.ARPLoadFailedEvent += (id, cancelled, error) => { LoadError = error; done = true; };
         loader.StartLoadingARPContentsRequest(manifest);
+        float until = Time.realtimeSinceStartup + TimeLimit;
         while (!done)
         {
+            if (Time.realtimeSinceStartup > until)
+            {
+                LoadError = "The load took more than " + TimeLimit + " s";
+                yield break;
+            }
             yield return false;
         }
     }
@@ -81,8 +92,14 @@ internal class ArpTestFolder
         loader.ARPUnloadedEvent += id => done = true;
         loader.ARPUnloadFailedEvent += (id, error) => { UnloadError = error; done = true; };
         loader.StartUnloadingARPContentsRequest();
+        float until = Time.realtimeSinceStartup + TimeLimit;
         while (!done)
         {
+            if (Time.realtimeSinceStartup > until)
+            {
+                UnloadError = "The unload took more than " + TimeLimit + " s";
+                yield break;
+            }
             yield return false;
         }
         // destroyed objects are gone at the end of the frame
@@ -100,6 +117,33 @@ internal class ArpTestFolder
             }
         }
         return null;
+    }
+
+    // The page view that channel and scene UIs show in; the app's calls into the page are caught in PageOutput.
+    public StringWriter PageOutput;
+    private TextWriter stdout;
+    private GameObject pageView;
+
+    public IEnumerator OpenPageView()
+    {
+        stdout = Console.Out;
+        PageOutput = new StringWriter();
+        Console.SetOut(PageOutput);
+        pageView = new GameObject("PageView");
+        pageView.AddComponent<Camera>();
+        CoherentUIView view = pageView.AddComponent<CoherentUIView>();
+        view.Page = "about:blank";
+        ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+        for (int frame = 0; frame < 100 && !ARPCoherentControllerManager.SharedInstance.DocumentReady; frame++)
+        {
+            yield return false;
+        }
+    }
+
+    public void ClosePageView()
+    {
+        Console.SetOut(stdout);
+        UnityEngine.Object.Destroy(pageView);
     }
 
     public static GameObject GameObjectOf(ISceneContent content)

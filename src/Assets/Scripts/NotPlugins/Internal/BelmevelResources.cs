@@ -1,6 +1,7 @@
 namespace belmevel.Internal {
     /// <summary>
-    /// The app's shared resources, one instance; so far the helper that makes the materials of OBJ models (LoadOp_Obj) and the photo gallery (ScreenShotBridge).
+    /// The app's shared resources, one instance; so far the helper that makes the materials of OBJ models (LoadOp_Obj),
+    /// the cache databases (ARPAppHelper.HasUnpackedChannel) and the photo gallery (ScreenShotBridge).
     /// </summary>
     public class BelmevelResources
     {
@@ -12,11 +13,9 @@ namespace belmevel.Internal {
 
         public IMaterialHelper MaterialHelper { get; private set; } = new MaterialHelper();
 
-        private IGalleryDB galleryBridge;
+        public ISyncUtil SyncUtil { get; private set; } = new SyncUtil();
 
         // The in-app photo gallery, beside the cache databases (temporaryCachePath/data).
-        public IGalleryDB GalleryBridge {
-            get { return galleryBridge ?? (galleryBridge = new GalleryDB(UnityEngine.Application.temporaryCachePath + "/data")); }
-        }
+        public IGalleryDB GalleryBridge { get; private set; } = new GalleryDB(UnityEngine.Application.temporaryCachePath + "/data");
     }
 }
