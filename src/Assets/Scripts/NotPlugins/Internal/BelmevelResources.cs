@@ -1,7 +1,7 @@
 namespace belmevel.Internal {
     /// <summary>
     /// The app's shared resources, one instance; so far the helper that makes the materials of OBJ models (LoadOp_Obj),
-    /// the cache databases (ARPAppHelper.HasUnpackedChannel) and the photo gallery (ScreenShotBridge).
+    /// the cache databases (ARPAppHelper.HasUnpackedChannel), the photo gallery (ScreenShotBridge) and the splash.
     /// </summary>
     public class BelmevelResources
     {
@@ -17,5 +17,10 @@ namespace belmevel.Internal {
 
         // The in-app photo gallery, beside the cache databases (temporaryCachePath/data).
         public IGalleryDB GalleryBridge { get; private set; } = new GalleryDB(UnityEngine.Application.temporaryCachePath + "/data");
+
+        // The build's splash image for this device (none in the editor).
+        public UnityEngine.Texture2D GenerateSplashTex() {
+            return Brilarex.Utils.SplashHelper.GenerateSplashTex();
+        }
     }
 }
