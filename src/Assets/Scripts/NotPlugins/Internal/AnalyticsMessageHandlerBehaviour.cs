@@ -20,15 +20,22 @@ namespace belmevel.Internal {
 
     private void RegisterListeners() {
       MessageManager.SharedInstance.InteractionRequestReceivedEvent += this.OnInteractionRequestReceivedEvent;
+      ARPCoherentControllerManager.SharedInstance.AnalyticsLogRequestEvent += this.OnAnalyticsLogRequestEvent;
     }
 
     private void UnregisterListeners() {
       MessageManager.SharedInstance.InteractionRequestReceivedEvent -= this.OnInteractionRequestReceivedEvent;
+      ARPCoherentControllerManager.SharedInstance.AnalyticsLogRequestEvent -= this.OnAnalyticsLogRequestEvent;
     }
 
     #endregion
 
     #region Event Hooks
+
+    // the page's AnalyticsLogRequestEvent does the job of Analytics/Log
+    private void OnAnalyticsLogRequestEvent (string eventName, string message) {
+      this.OnInteractionRequestReceivedEvent(this, null, "Analytics", "Log", new object[] { eventName, message });
+    }
 
     private void OnInteractionRequestReceivedEvent (object callingObject, string contentName, string categoryName, string methodName, object[] parameters) {
       if (categoryName == "Analytics") {
