@@ -1,6 +1,7 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using Coherent.UI.Mobile;
 using belmevel.Internal;
 using NUnit.Framework;
 using UnityEngine;
@@ -141,5 +142,142 @@ public class SceneContentLoadableTests
         Assert.That(poster.FullFilePath, Is.EqualTo(fileDB.FindEntry("scene").Path + "/poster.png"));
         Assert.True(File.Exists(poster.FullFilePath));
         Assert.Null(ARPAppHelper.GenerateManifest(new ManifestDBEntry() { ID = "n", FileIDs = new[] { "thumb" } }, fileDB, ARPAppHelper.CurrentAppInfo));
+    }
+
+    [QnDTest]
+    public void ChannelIsUnpackedOnceItsManifestsAre()
+    {
+        ArpTestFolder arp = new ArpTestFolder("unpacked").Png("poster.png", 2, 2, Color.white);
+        arp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = "unpacked.c", ManifestID = "unpacked.cm", SceneIDs = new[] { "unpacked.s" } });
+        sync.SceneBridge.Save(new SceneDBEntry() { ID = "unpacked.s", ManifestID = "unpacked.sm" });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "unpacked.cm", FileIDs = new[] { "unpacked.cf" } });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "unpacked.sm", FileIDs = new[] { "unpacked.sf" } });
+        try
+        {
+            Assert.False(ARPAppHelper.HasUnpackedChannel("unpacked.c", false));
+            sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "unpacked.cf", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+            Assert.True(ARPAppHelper.HasUnpackedChannel("unpacked.c", false));
+            Assert.False(ARPAppHelper.HasUnpackedChannel("unpacked.c", true));
+            sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "unpacked.sf", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+            Assert.True(ARPAppHelper.HasUnpackedChannel("unpacked.c", true));
+            Assert.False(ARPAppHelper.HasUnpackedChannel("unknown", false));
+        }
+        finally
+        {
+            sync.ChannelBridge.Remove("unpacked.c");
+            sync.SceneBridge.Remove("unpacked.s");
+            sync.ManifestBridge.Remove("unpacked.cm");
+            sync.ManifestBridge.Remove("unpacked.sm");
+            sync.ARPFileBridge.Remove("unpacked.cf");
+            sync.ARPFileBridge.Remove("unpacked.sf");
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator ChannelLoadsItsUIAndUnloads()
+    {
+        ArpTestFolder channelArp = new ArpTestFolder("channel");
+        channelArp.Manifest("<ContentConfig Name=\"ui\" Path=\"ui/index.html\" ContentType=\"channelui\"/>");
+        ArpTestFolder sceneArp = new ArpTestFolder("channelscene").Png("poster.png", 2, 2, Color.white);
+        sceneArp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = "chan", ManifestID = "chan.m", SceneIDs = new[] { "chan.s" } });
+        sync.SceneBridge.Save(new SceneDBEntry() { ID = "chan.s", ManifestID = "chan.sm" });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "chan.m", FileIDs = new[] { "chan.f" } });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "chan.sm", FileIDs = new[] { "chan.sf" } });
+        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.f", ItemType = ARPFileDBEntryType.Zip, Path = channelArp.Dir }, true, true);
+        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.sf", ItemType = ARPFileDBEntryType.Zip, Path = sceneArp.Dir }, true, true);
+
+        // the channel UI is shown in the page view
+        IEnumerator open = channelArp.OpenPageView();
+        while (open.MoveNext())
+        {
+            yield return false;
+        }
+        try
+        {
+            ChannelLoadOp load = new ChannelLoadOp(sync.ChannelBridge.FindEntry("chan"), sync, ARPAppHelper.CurrentAppInfo);
+            while (load.MoveNext())
+            {
+                yield return false;
+            }
+            Assert.Null(load.Error);
+            Assert.That(load.LoadedChannel.ARPNames, Is.EqualTo(new[] { "channelscene" }));
+            Assert.That(load.LoadedChannel.ManifestForARP("channelscene").GetAllContentConfigs().Single().Name, Is.EqualTo("poster"));
+            Assert.NotNull(sync.ChannelBridge.FindEntry("chan").LastLoadedTime);
+            Assert.That(sync.ChannelBridge.FindLastLoadedEntry().ID, Is.EqualTo("chan"));
+            Assert.That(channelArp.PageOutput.ToString(), Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
+
+            ChannelUnloadOp unload = new ChannelUnloadOp(load.LoadedChannel);
+            while (unload.MoveNext())
+            {
+                yield return false;
+            }
+            Assert.Null(unload.Error);
+            Assert.That(channelArp.PageOutput.ToString(), Does.Contain("UnloadChannelUI"));
+        }
+        finally
+        {
+            channelArp.ClosePageView();
+            sync.ChannelBridge.Remove("chan");
+            sync.SceneBridge.Remove("chan.s");
+            sync.ManifestBridge.Remove("chan.m");
+            sync.ManifestBridge.Remove("chan.sm");
+            sync.ARPFileBridge.Remove("chan.f");
+            sync.ARPFileBridge.Remove("chan.sf");
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator SceneUILoadsOnceThePageHasLoadedIt()
+    {
+        ArpTestFolder arp = new ArpTestFolder("sceneui");
+        IARPManifest manifest = arp.Manifest("<ContentConfig Name=\"hud\" Path=\"hud/index.html\" ContentType=\"sceneui\" Exclusive=\"0\"/>");
+        IEnumerator open = arp.OpenPageView();
+        while (open.MoveNext())
+        {
+            yield return false;
+        }
+        try
+        {
+            // the page says when it has the scene UI, or why not
+            foreach (string error in new[] { "\"\"", "\"no such page\"" })
+            {
+                IEnumerator load = arp.Load(manifest);
+                while (!arp.PageOutput.ToString().Contains("LoadARPUI") && load.MoveNext())
+                {
+                    yield return false;
+                }
+                Assert.That(arp.PageOutput.ToString(), Does.Contain("LoadARPUI").And.Contain(arp.Dir + "/hud/index.html"));
+                PageHost.CallFromPage("SceneUILoadedEvent " + error);
+                while (load.MoveNext())
+                {
+                    yield return false;
+                }
+                if (error == "\"\"")
+                {
+                    Assert.Null(arp.LoadError);
+                    ISceneContent_SceneUI hud = (ISceneContent_SceneUI)arp.Content("hud");
+                    Assert.That(hud.Url, Is.EqualTo("file://" + arp.Dir + "/hud/index.html"));
+                    Assert.AreSame(ARPCoherentControllerManager.SharedInstance.WebBridge, hud.WebBridge);
+                    IEnumerator unload = arp.Unload();
+                    while (unload.MoveNext())
+                    {
+                        yield return false;
+                    }
+                    arp.PageOutput.GetStringBuilder().Clear();
+                }
+                else
+                {
+                    Assert.That(arp.LoadError, Does.Contain("Failed to load scene ui: file://" + arp.Dir + "/hud/index.html\nError: no such page"));
+                }
+            }
+        }
+        finally
+        {
+            arp.ClosePageView();
+        }
     }
 }
