@@ -73,8 +73,8 @@ namespace Zenvoro.Content.ARP
 				if (cachedSyncManager == null)
 				{
 					cachedSyncManager = new SyncManager();
-					cachedSyncManager.ChannelDownloader = ChannelDownloadMgr;
-					cachedSyncManager.ChannelListReceiver = ChannelDownloadConfig;
+					cachedSyncManager.ChannelDownloadManager = ChannelDownloadMgr;
+					cachedSyncManager.ChannelListBridge = ChannelDownloadConfig;
 				}
 				
 				return cachedSyncManager;
