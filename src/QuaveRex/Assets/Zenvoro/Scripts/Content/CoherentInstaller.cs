@@ -19,7 +19,7 @@ namespace Zenvoro.Content
 			{
 				if (string.IsNullOrEmpty(CustomInstallDir))
 				{
-					return Application.temporaryCachePath + "/uiresources";
+					return ARPAndroidCoherentInstaller.InstallDir;
 				}
 				return CustomInstallDir;
 			}
@@ -45,6 +45,15 @@ namespace Zenvoro.Content
 			{
 				CoherentInstallCompleteEvent(finishedOp.InstallDir, finishedOp.Skipped, finishedOp.Error);
 			}
+		}
+	}
+
+	// Where the installer puts the UI resources when no custom folder is given (the Android build's folder).
+	public static class ARPAndroidCoherentInstaller
+	{
+		public static string InstallDir
+		{
+			get { return Application.temporaryCachePath + "/uiresources"; }
 		}
 	}
 
