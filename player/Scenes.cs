@@ -1,0 +1,94 @@
+using belmevel.Internal;
+using UnityEngine;
+using Zenvoro.Content;
+using Zenvoro.Content.ARP;
+
+namespace Zenvoro.Player
+{
+    /// <summary>
+    /// The app's two scenes as the editor holds them, built with the app's own classes: scene 0 with the
+    /// SetupController, and scene 1 with the app's sequence, its message handlers and its viewers.
+    /// A scene's objects are made inactive, joined, then woken up, as a scene load does.
+    /// </summary>
+    public static class Scenes
+    {
+        public const string SetupSceneName = "Setup";
+        public const string MainSceneName = "Main";
+
+        private static bool registered;
+
+        // Scene 0 and scene 1, in build order, once a process.
+        public static void Register()
+        {
+            if (registered)
+            {
+                return;
+            }
+            registered = true;
+            EngineHost.AddScene(SetupSceneName, BuildSetupScene);
+            EngineHost.AddScene(MainSceneName, BuildMainScene);
+        }
+
+        public static void BuildSetupScene()
+        {
+            // The page view prefab is an asset, not a scene object: it lies asleep under an inactive holder.
+            GameObject prefabs = NewObject("Prefabs");
+            GameObject viewPrefab = NewObject("CoherentUIView", prefabs);
+            viewPrefab.SetActive(true);
+            viewPrefab.AddComponent<Camera>();
+            CoherentUIView view = viewPrefab.AddComponent<CoherentUIView>();
+            view.Page = "coui://uiresources/prelanding/default.html";
+            view.UseCameraDimensions = true;
+
+            GameObject setup = NewObject("SetupController");
+            SetupController controller = setup.AddComponent<SetupController>();
+            controller.CUIInstaller = setup.AddComponent<CoherentInstaller>();
+            controller.CoherentPrefab = view;
+            controller.CustomNextLevelName = MainSceneName;
+            controller.RetryRefreshDuration = 1.0f;
+
+            setup.SetActive(true);
+        }
+
+        public static void BuildMainScene()
+        {
+            GameObject viewers = NewObject("SceneViewerManager");
+            SceneViewerManager viewerManager = viewers.AddComponent<SceneViewerManager>();
+            viewers.AddComponent<ARPSceneViewerEventHandlerBehaviour>().ViewerManager = viewerManager;
+
+            GameObject sequence = NewObject("ChannelSequence");
+            ChannelSequenceBehaviour channelSequence = sequence.AddComponent<ChannelSequenceBehaviour>();
+            channelSequence.ViewerManager = viewerManager;
+            sequence.AddComponent<ChannelSequenceMonitorBehaviour>();
+
+            GameObject app = NewObject("AppSequence");
+            AppSequenceBehaviour appSequence = app.AddComponent<AppSequenceBehaviour>();
+            appSequence.ContentController = channelSequence;
+            app.AddComponent<CoherentChannelDownloadBridgeBehaviour>();
+
+            GameObject handlers = NewObject("MessageHandlers");
+            handlers.AddComponent<SyncMessageHandlerBehaviour>().AppSequenceMgr = appSequence;
+            handlers.AddComponent<AnalyticsMessageHandlerBehaviour>();
+            handlers.AddComponent<ThreeDInputWatcher>();
+            handlers.AddComponent<InputMessageBehaviour>();
+            handlers.AddComponent<BelmevelInputProviderBehaviour>();
+            handlers.AddComponent<DeviceSleepBehaviour>().ViewManager = viewerManager;
+
+            sequence.SetActive(true);
+            viewers.SetActive(true);
+            app.SetActive(true);
+            handlers.SetActive(true);
+        }
+
+        private static GameObject NewObject(string name, GameObject parent = null)
+        {
+            GameObject gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            if (parent != null)
+            {
+                gameObject.transform.parent = parent.transform;
+            }
+            return gameObject;
+        }
+    }
+}
