@@ -22,6 +22,7 @@ namespace Zenvoro.Tests
             }
             EngineHost.TemporaryCachePath = Path.Combine(root, "cache");
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
+            EngineHost.DataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
 
             // The content server stand-in that .ci/run starts.
             string serverURL = Environment.GetEnvironmentVariable("ZENVORO_SERVER_URL");
@@ -62,6 +63,7 @@ namespace Zenvoro.Tests
                 typeof(SceneContentAudioTests),
                 typeof(ScenePlayerTests),
                 typeof(Zenvoro.Content.ARP.PageBridgeTests),
+                typeof(Zenvoro.Content.ARP.StartTests),
                 typeof(Brilarex.Utils.TextureCompositorTests),
                 typeof(belmevel.Internal.CameraAccessTests),
                 typeof(Zenvoro.Logging.LoggerTests),

@@ -49,6 +49,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.VRCamTests),
             typeof(Zenvoro.Content.VuforiaViewerTests),
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
+            typeof(Zenvoro.Content.ARP.StartTests),
             typeof(Brilarex.Utils.TextureCompositorTests),
             typeof(belmevel.Internal.CameraAccessTests),
         };
