@@ -46,6 +46,7 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.ChannelListRequestTests),
                 typeof(belmevel.Internal.LandingPageDownloadTests),
                 typeof(belmevel.Internal.ThreeDInputTests),
                 typeof(Zenvoro.Content.StandardCameraViewerTests),
