@@ -47,6 +47,7 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
                 typeof(belmevel.Internal.ChannelListRequestTests),
+                typeof(Zenvoro.Content.ARP.ChannelDownloadTests),
                 typeof(belmevel.Internal.LandingPageDownloadTests),
                 typeof(belmevel.Internal.ThreeDInputTests),
                 typeof(Zenvoro.Content.StandardCameraViewerTests),
