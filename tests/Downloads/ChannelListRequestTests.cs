@@ -50,7 +50,7 @@ public class ChannelListRequestTests {
         ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(pageView.GetComponent<CoherentUIView>()));
         syncObject = new GameObject("ChannelListRequestTests-Sync");
         SyncManager syncManager = new SyncManager();
-        syncManager.ChannelListBridge = syncObject.AddComponent<CoherentChannelDownloadBridgeBehaviour>();
+        syncManager.ChannelListReceiver = syncObject.AddComponent<CoherentChannelDownloadBridgeBehaviour>();
         string requestedCode = null;
         IChannelListResponse response = null;
         syncManager.ChannelListRequestStartedEvent += (unlockCode) => { requestedCode = unlockCode; };

@@ -26,7 +26,7 @@ namespace belmevel.Internal
         public event SyncManagerChannelElementDownloadCompletedDelegate ChannelElementDownloadCompletedEvent;
         public event SyncManagerChannelElementDownloadFailedDelegate ChannelElementDownloadFailedEvent;
 
-        public IChannelDownloadManager ChannelDownloadManager
+        public IChannelDownloadManager ChannelDownloader
         {
             get { return channelDownloadManager; }
             set
@@ -63,7 +63,7 @@ namespace belmevel.Internal
             }
         }
 
-        public IChannelListBridge ChannelListBridge
+        public IChannelListBridge ChannelListReceiver
         {
             get { return channelListBridge; }
             set
@@ -84,12 +84,12 @@ namespace belmevel.Internal
             }
         }
 
-        public IChannelDownloadManagerStatus ChannelDownloader
+        IChannelDownloadManagerStatus ISyncManager.ChannelDownloader
         {
             get { return channelDownloadManager; }
         }
 
-        public IChannelListBridgeStatus ChannelListReceiver
+        IChannelListBridgeStatus ISyncManager.ChannelListReceiver
         {
             get { return channelListBridge; }
         }
