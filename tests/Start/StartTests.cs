@@ -102,6 +102,7 @@ namespace Zenvoro.Content.ARP
 				yield return false;
 			}
 
+			belmevel.Internal.ARPAuthHelper.SetUnlockCode(string.Empty);
 			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync SetUnlockCode SAMPLE");
 			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync RequestChannelList false");
 			wait = Until(() => Page.Contains("NotifyChannelListRequestCompleted\n"), "The channel list never came");

@@ -73,8 +73,8 @@ namespace Zenvoro.Content.ARP
 				if (cachedSyncManager == null)
 				{
 					cachedSyncManager = new SyncManager();
-					cachedSyncManager.ChannelDownloadManager = ChannelDownloadMgr;
-					cachedSyncManager.ChannelListBridge = ChannelDownloadConfig;
+					cachedSyncManager.ChannelDownloader = ChannelDownloadMgr;
+					cachedSyncManager.ChannelListReceiver = ChannelDownloadConfig;
 				}
 				
 				return cachedSyncManager;
