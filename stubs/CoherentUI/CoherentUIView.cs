@@ -52,6 +52,7 @@ public class CoherentUIView : MonoBehaviour
 
     public bool IsReadyForBindings { get; private set; }
 
+    // Instantiate copies every field of an engine stand-in's component: a copy starts as a new view.
     void Awake()
     {
         Listener = new UnityViewListener();
