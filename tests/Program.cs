@@ -22,6 +22,7 @@ namespace Zenvoro.Tests
             }
             EngineHost.TemporaryCachePath = Path.Combine(root, "cache");
             EngineHost.PlayerPrefsPath = Path.Combine(root, "PlayerPrefs.txt");
+            EngineHost.DataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
 
             // The content server stand-in that .ci/run starts.
             string serverURL = Environment.GetEnvironmentVariable("ZENVORO_SERVER_URL");
@@ -46,6 +47,8 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
                 typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
                 typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+                typeof(belmevel.Internal.ChannelListRequestTests),
+                typeof(Zenvoro.Content.ARP.ChannelDownloadTests),
                 typeof(belmevel.Internal.LandingPageDownloadTests),
                 typeof(belmevel.Internal.ThreeDInputTests),
                 typeof(Zenvoro.Content.StandardCameraViewerTests),
@@ -62,6 +65,7 @@ namespace Zenvoro.Tests
                 typeof(SceneContentAudioTests),
                 typeof(ScenePlayerTests),
                 typeof(Zenvoro.Content.ARP.PageBridgeTests),
+                typeof(Zenvoro.Content.ARP.StartTests),
                 typeof(belmevel.Internal.CameraAccessTests),
                 typeof(Zenvoro.Content.ARP.SystemDialogTests),
                 typeof(Zenvoro.Content.ARP.ScreenShotTests),

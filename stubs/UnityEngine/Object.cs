@@ -184,13 +184,19 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        // Scene objects are found only while their GameObject is active; assets always.
+        // Scene objects are found only while their GameObject is active; assets always. Objects kept
+        // out of the scene (HideFlags.DontSave, on them or their GameObject) are not found.
         private static bool IsFindable(Object obj)
         {
+            if (KeptOutOfScene(obj))
+            {
+                return false;
+            }
             Component component = obj as Component;
             if (!ReferenceEquals(component, null))
             {
-                return !ReferenceEquals(component.gameObject, null) && component.gameObject.activeInHierarchy;
+                return !ReferenceEquals(component.gameObject, null) && component.gameObject.activeInHierarchy
+                    && !KeptOutOfScene(component.gameObject);
             }
             GameObject gameObject = obj as GameObject;
             if (!ReferenceEquals(gameObject, null))
@@ -198,6 +204,11 @@ namespace UnityEngine
                 return gameObject.activeInHierarchy;
             }
             return true;
+        }
+
+        private static bool KeptOutOfScene(Object obj)
+        {
+            return (obj.hideFlags & HideFlags.DontSave) == HideFlags.DontSave;
         }
 
         // A snapshot of the objects that are alive, in creation order.

@@ -49,6 +49,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.VRCamTests),
             typeof(Zenvoro.Content.VuforiaViewerTests),
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
+            typeof(Zenvoro.Content.ARP.StartTests),
             typeof(belmevel.Internal.CameraAccessTests),
             typeof(Zenvoro.Content.ARP.SystemDialogTests),
             typeof(Zenvoro.Content.ARP.ScreenShotTests),
