@@ -25,6 +25,7 @@ namespace Zenvoro.Player
                 return 2;
             }
 
+            Console.SetIn(new DeviceInput(Console.In));
             EngineHost.DataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
             ServerAuthManager.GetAuthPrefsController().ServerURL = args[0];
             Scenes.Register();
@@ -47,6 +48,30 @@ namespace Zenvoro.Player
                 }
             }
             return 0;
+        }
+
+        // The person at the device shares standard input with the page: a line "ClickButton <label>" clicks
+        // the on-screen button of that label (the off-device mock dialog's); every other line is the page's.
+        private sealed class DeviceInput : TextReader
+        {
+            private const string Click = "ClickButton ";
+
+            private readonly TextReader input;
+
+            public DeviceInput(TextReader input)
+            {
+                this.input = input;
+            }
+
+            public override string ReadLine()
+            {
+                string line;
+                while ((line = input.ReadLine()) != null && line.StartsWith(Click, StringComparison.Ordinal))
+                {
+                    EngineHost.ClickButton(line.Substring(Click.Length).Trim().Trim('"'));
+                }
+                return line;
+            }
         }
     }
 }

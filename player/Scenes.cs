@@ -2,12 +2,13 @@ using belmevel.Internal;
 using UnityEngine;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
+using Zenvoro.Rendering;
 
 namespace Zenvoro.Player
 {
     /// <summary>
     /// The app's two scenes as the editor holds them, built with the app's own classes: scene 0 with the
-    /// SetupController, and scene 1 with the app's sequence, its message handlers and its viewers.
+    /// SetupController, and scene 1 with the app's sequence, its message handlers, its viewers and its photos.
     /// A scene's objects are made inactive, joined, then woken up, as a scene load does.
     /// </summary>
     public static class Scenes
@@ -74,10 +75,26 @@ namespace Zenvoro.Player
             handlers.AddComponent<BelmevelInputProviderBehaviour>();
             handlers.AddComponent<DeviceSleepBehaviour>().ViewManager = viewerManager;
 
+            // The photos: the bridge to the page, and the shot with its shutter camera (off until a shot)
+            // and shutter anims.
+            GameObject photos = NewObject("ScreenShots");
+            GameObject shutterCam = NewObject("ShutterCam", photos);
+            shutterCam.AddComponent<Camera>();
+            shutterCam.AddComponent<CameraEventBroadcaster>();
+            AnimSequenceBehaviour shutterAnims = photos.AddComponent<AnimSequenceBehaviour>();
+            shutterAnims.AnimManifestText = "a 0 6 capture once\na 7 12 open once\n";
+            ScreenShotBehaviour shots = photos.AddComponent<ScreenShotBehaviour>();
+            shots.ShutterCamGO = shutterCam;
+            shots.AnimSequence = shutterAnims;
+            shots.AnimName_Capture = "capture";
+            shots.AnimName_Open = "open";
+            photos.AddComponent<ScreenShotBridge>().ScreenShotCaptureBhvr = shots;
+
             sequence.SetActive(true);
             viewers.SetActive(true);
             app.SetActive(true);
             handlers.SetActive(true);
+            photos.SetActive(true);
         }
 
         private static GameObject NewObject(string name, GameObject parent = null)
