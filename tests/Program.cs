@@ -52,6 +52,7 @@ namespace Zenvoro.Tests
                 typeof(Zenvoro.Content.CameraPanTests),
                 typeof(Zenvoro.Content.VRCamTests),
                 typeof(Zenvoro.Content.VuforiaViewerTests),
+                typeof(Zenvoro.Content.ARP.ViewerSwitchTests),
                 typeof(ContentConfigTests),
                 typeof(Zenvoro.Content.MajMinBuildInfoTests),
                 typeof(AppInfoTests),

@@ -48,6 +48,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.CameraPanTests),
             typeof(Zenvoro.Content.VRCamTests),
             typeof(Zenvoro.Content.VuforiaViewerTests),
+            typeof(Zenvoro.Content.ARP.ViewerSwitchTests),
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
             typeof(Brilarex.Utils.TextureCompositorTests),
             typeof(belmevel.Internal.CameraAccessTests),

@@ -1,0 +1,97 @@
+using System.Collections;
+using System.Collections.Generic;
+using eldalio.Tests;
+using NUnit.Framework;
+using UnityEngine;
+
+namespace Zenvoro.Content.ARP
+{
+	/// <summary>
+	/// The viewer manager switches to the viewer each view config asks for: a new viewer replaces the current
+	/// one, which is destroyed with its camera; a config that allows it reuses the current viewer; a reset
+	/// goes back to the empty viewer.
+	/// </summary>
+	[QnDTestFixture]
+	public class ViewerSwitchTests
+	{
+		private GameObject managerGO;
+		private readonly List<string> events = new List<string>();
+
+		[QnDTearDown]
+		public void TearDown()
+		{
+			if (managerGO != null)
+			{
+				Object.DestroyImmediate(managerGO);
+			}
+		}
+
+		private static ViewConfig_StandardCamera CameraConfig(string name, float fov, bool canReuse)
+		{
+			ViewConfig_StandardCamera config = new ViewConfig_StandardCamera();
+			config.Name = name;
+			config.ShouldGenerateCamera = true;
+			config.CanReuseViewer = canReuse;
+			CameraConfig cameraConfig = new CameraConfig();
+			cameraConfig.FOV = fov;
+			config.AddConfig(cameraConfig);
+			return config;
+		}
+
+		[QnDTest]
+		public IEnumerator SwitchViewers()
+		{
+			managerGO = new GameObject("Viewers");
+			SceneViewerManager manager = managerGO.AddComponent<SceneViewerManager>();
+			manager.ViewerCreatedEvent += (viewer, independent) => events.Add("Created " + viewer.Config.Name);
+			manager.ViewerSwitchedEvent += (viewer, newViewer) => events.Add((newViewer ? "Switched " : "Reused ") + viewer.Config.Name);
+			manager.ViewerWillDestroyEvent += (viewer, independent) => events.Add("WillDestroy " + viewer.Config.Name);
+			manager.ViewerDestroyedEvent += (viewer, independent) => events.Add("Destroyed " + viewer.Config.Name);
+
+			// The first viewer: a standard camera.
+			Assert.IsTrue(manager.SwitchAndLoadViewer(CameraConfig("Room", 50f, false)));
+			for (int frame = 0; frame < 20 && manager.IsSwitchingViewer; frame++)
+			{
+				yield return false;
+			}
+			Assert.IsFalse(manager.IsSwitchingViewer, "the switch didn't end");
+			ISceneViewer room = manager.CurrentViewer;
+			Assert.IsInstanceOf<ISceneViewer_StandardCamera>(room);
+			Camera roomCam = room.GetPrimaryCam();
+			Assert.AreEqual(50f, roomCam.fieldOfView);
+
+			// A config that may reuse it reloads the same viewer with its own camera.
+			Assert.IsTrue(manager.SwitchAndLoadViewer(CameraConfig("Hall", 70f, true)));
+			for (int frame = 0; frame < 20 && manager.IsSwitchingViewer; frame++)
+			{
+				yield return false;
+			}
+			Assert.IsFalse(manager.IsSwitchingViewer, "the switch didn't end");
+			Assert.AreSame(room, manager.CurrentViewer, "the viewer was not reused");
+			Assert.AreEqual("Hall", manager.CurrentViewer.Config.Name);
+			Assert.AreEqual(70f, manager.CurrentViewer.GetPrimaryCam().fieldOfView);
+
+			// Resetting to the empty viewer replaces it, and the standard viewer goes with its camera.
+			Camera hallCam = manager.CurrentViewer.GetPrimaryCam();
+			Assert.IsTrue(manager.ResetViewers(new DummyViewConfig("Empty", ViewType.Empty)));
+			for (int frame = 0; frame < 20 && manager.IsSwitchingViewer; frame++)
+			{
+				yield return false;
+			}
+			Assert.IsFalse(manager.IsSwitchingViewer, "the switch didn't end");
+			Assert.IsInstanceOf<ISceneViewer_Empty>(manager.CurrentViewer);
+			Assert.IsFalse(manager.CurrentViewer.IsTrackingScene);
+			Camera emptyCam = manager.CurrentViewer.GetPrimaryCam();
+			Assert.AreEqual(0, emptyCam.cullingMask);
+			Assert.AreEqual(999f, emptyCam.depth);
+			Assert.IsTrue(room == null || ((SceneViewer)room) == null, "the standard viewer was not destroyed");
+			Assert.IsTrue(hallCam == null, "the standard viewer's camera was left behind");
+
+			CollectionAssert.AreEqual(new string[] {
+				"Created Room", "Switched Room",
+				"Reused Hall",
+				"Created Empty", "Switched Empty", "WillDestroy Hall", "Destroyed Hall"
+			}, events);
+		}
+	}
+}
