@@ -50,6 +50,7 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.VuforiaViewerTests),
             typeof(Zenvoro.Content.ARP.ViewerSwitchTests),
             typeof(Zenvoro.Content.ARP.PageBridgeTests),
+            typeof(Zenvoro.Content.ARP.StartTests),
             typeof(Brilarex.Utils.TextureCompositorTests),
             typeof(belmevel.Internal.CameraAccessTests),
         };
