@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using belmevel.Internal;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
@@ -9,20 +10,36 @@ namespace Zenvoro.Content.ARP
 	/// <summary>
 	/// The viewer manager switches to the viewer each view config asks for: a new viewer replaces the current
 	/// one, which is destroyed with its camera; a config that allows it reuses the current viewer; a reset
-	/// goes back to the empty viewer.
+	/// goes back to the empty viewer. The page hears of each step as a Viewer message.
 	/// </summary>
 	[QnDTestFixture]
 	public class ViewerSwitchTests
 	{
 		private GameObject managerGO;
 		private readonly List<string> events = new List<string>();
+		private readonly List<string> pageMessages = new List<string>();
+
+		[QnDSetup]
+		public void SetUp()
+		{
+			MessageManager.SharedInstance.ContentMessageReceivedEvent += OnContentMessage;
+		}
 
 		[QnDTearDown]
 		public void TearDown()
 		{
+			MessageManager.SharedInstance.ContentMessageReceivedEvent -= OnContentMessage;
 			if (managerGO != null)
 			{
 				Object.DestroyImmediate(managerGO);
+			}
+		}
+
+		private void OnContentMessage(object callingObject, string contentName, string categoryName, string methodName, object[] parameters)
+		{
+			if (categoryName == "Viewer" && methodName != "SetBearing")
+			{
+				pageMessages.Add(methodName + " " + contentName);
 			}
 		}
 
@@ -43,6 +60,7 @@ namespace Zenvoro.Content.ARP
 		{
 			managerGO = new GameObject("Viewers");
 			SceneViewerManager manager = managerGO.AddComponent<SceneViewerManager>();
+			managerGO.AddComponent<ARPSceneViewerEventHandlerBehaviour>();
 			manager.ViewerCreatedEvent += (viewer, independent) => events.Add("Created " + viewer.Config.Name);
 			manager.ViewerSwitchedEvent += (viewer, newViewer) => events.Add((newViewer ? "Switched " : "Reused ") + viewer.Config.Name);
 			manager.ViewerWillDestroyEvent += (viewer, independent) => events.Add("WillDestroy " + viewer.Config.Name);
@@ -92,6 +110,11 @@ namespace Zenvoro.Content.ARP
 				"Reused Hall",
 				"Created Empty", "Switched Empty", "WillDestroy Hall", "Destroyed Hall"
 			}, events);
+			CollectionAssert.AreEqual(new string[] {
+				"Created Room", "Loaded Room",
+				"Unloaded Room", "Loaded Hall",
+				"Created Empty", "Loaded Empty", "Unloaded Hall", "WillDestroy Hall", "Destroyed Hall"
+			}, pageMessages, "the page didn't hear of the viewers' steps");
 		}
 	}
 }
