@@ -1,8 +1,6 @@
-using System;
-using UnityEngine;
-
 namespace belmevel.Internal
 {
+	// The gallery items as the page reads them: JSON objects in GalleryItem's form.
 	public class GalleryItemJSONBridge
 	{
 		public static string GalleryItemsToJSON(IGalleryItem[] items)
