@@ -31,53 +31,9 @@ namespace Zenvoro.Tests
                 belmevel.Internal.ServerAuthManager.GetAuthPrefsController().ServerURL = serverURL;
             }
 
-            QnDTestRunner.RunTests(
-                typeof(belmevel.Internal.ChannelDBTests),
-                typeof(belmevel.Internal.SceneDBTests),
-                typeof(belmevel.Internal.ManifestDBTests),
-                typeof(belmevel.Internal.ARPFileDBTests),
-                typeof(belmevel.Internal.UnlockCodeDBTests),
-                typeof(belmevel.Internal.ARPFileDBFileTests),
-                typeof(belmevel.Internal.GalleryDBTests),
-                typeof(belmevel.Internal.SyncUtilTests),
-                typeof(Zenvoro.Content.ArchiveOpTests),
-                typeof(belmevel.Internal.BelmevelPageBridgeTests),
-                typeof(belmevel.Internal.BelmevelPrefsTests),
-                typeof(Zenvoro.Content.Cache.FileCacheDBTests),
-                typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
-                typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
-                typeof(Zenvoro.Content.Cache.DownloadCacherTests),
-                typeof(belmevel.Internal.ChannelListRequestTests),
-                typeof(Zenvoro.Content.ARP.ChannelDownloadTests),
-                typeof(belmevel.Internal.LandingPageDownloadTests),
-                typeof(belmevel.Internal.ThreeDInputTests),
-                typeof(Zenvoro.Content.StandardCameraViewerTests),
-                typeof(Zenvoro.Content.CameraPanTests),
-                typeof(Zenvoro.Content.VRCamTests),
-                typeof(Zenvoro.Content.VuforiaViewerTests),
-                typeof(Zenvoro.Content.ARP.ViewerSwitchTests),
-                typeof(ContentConfigTests),
-                typeof(Zenvoro.Content.MajMinBuildInfoTests),
-                typeof(AppInfoTests),
-                typeof(ARPManifestParserTests),
-                typeof(Zenvoro.Misc.StringConverterTests),
-                typeof(SceneContentTests),
-                typeof(SceneContentLoadableTests),
-                typeof(SceneContentAudioTests),
-                typeof(ScenePlayerTests),
-                typeof(Zenvoro.Content.ARP.PageBridgeTests),
-                typeof(Zenvoro.Content.ARP.StartTests),
-                typeof(belmevel.Internal.CameraAccessTests),
-                typeof(Zenvoro.Content.ARP.SystemDialogTests),
-                typeof(Zenvoro.Content.ARP.ScreenShotTests),
-                typeof(Zenvoro.Content.ARP.CompositeScreenShotTests),
-                typeof(Zenvoro.Content.ARP.GalleryTests),
-                typeof(Zenvoro.Content.ARP.ShareTests),
-                typeof(Zenvoro.Logging.LoggerTests),
-                typeof(Zenvoro.Analytics.LogTests),
-                typeof(Zenvoro.Analytics.AnalyticUploadTests),
-                typeof(Zenvoro.Analytics.Tests.MixpanelTests)
-            );
+            // The app's own harness, as the app starts it: a GameObject carrying ARPTestBehaviour.
+            new GameObject("ARPTestBehaviour").AddComponent<ARPTestBehaviour>();
+            EngineHost.RunFrame();
 
             DateTime end = DateTime.UtcNow + TimeLimit;
             while (!QnDTestRunner.LastRun.IsDone)

@@ -12,6 +12,9 @@ public class ARPTestBehaviour : MonoBehaviour
             typeof(Zenvoro.Content.Cache.FileCacheEntryTests),
 			typeof(Zenvoro.Content.Cache.FileCacheManagerTests),
             typeof(Zenvoro.Content.Cache.DownloadCacherTests),
+            typeof(belmevel.Internal.ChannelListRequestTests),
+            typeof(Zenvoro.Content.ARP.ChannelDownloadTests),
+            typeof(belmevel.Internal.LandingPageDownloadTests),
 			
             typeof(ContentConfigTests),
             typeof(SceneContentTests),
