@@ -41,13 +41,7 @@ namespace UnityEngine
         // Runs one frame, with the real time since the previous frame as its time step.
         public static void RunFrame()
         {
-            PlayerLoop.RunFrame(null);
-        }
-
-        // Runs one frame that advances game time by the given step (for repeatable runs).
-        public static void RunFrame(float deltaTime)
-        {
-            PlayerLoop.RunFrame(deltaTime);
+            PlayerLoop.RunFrame();
         }
 
         // ---- Input: the devices stay quiet until fed; a feed is seen from the next frame on ----

@@ -164,7 +164,7 @@ namespace UnityEngine
 
         // ---- The frame ----
 
-        internal static void RunFrame(float? fixedDeltaTime)
+        internal static void RunFrame()
         {
             if (inFrame)
             {
@@ -215,7 +215,7 @@ namespace UnityEngine
             {
                 inFrame = false;
             }
-            AdvanceTime(fixedDeltaTime);
+            AdvanceTime();
         }
 
         private static void RunInvokes()
@@ -313,12 +313,12 @@ namespace UnityEngine
             }
         }
 
-        private static void AdvanceTime(float? fixedDeltaTime)
+        private static void AdvanceTime()
         {
             long now = Stopwatch.GetTimestamp();
             float measured = (float)((now - lastFrameEnd) / (double)Stopwatch.Frequency);
             lastFrameEnd = now;
-            float delta = fixedDeltaTime ?? Math.Min(measured, MaximumDeltaTime);
+            float delta = Math.Min(measured, MaximumDeltaTime);
             Time.Advance(delta);
         }
 
