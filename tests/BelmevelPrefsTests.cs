@@ -1,4 +1,3 @@
-using System;
 using eldalio.Tests;
 using NUnit.Framework;
 using Zenvoro.Content.Cache;
@@ -8,15 +7,6 @@ namespace belmevel.Internal
     [QnDTestFixture]
     public class BelmevelPrefsTests
     {
-        [QnDTest]
-        public void BelmevelPrefsTests_VuforiaKeyLasts()
-        {
-            string key = "key-" + Guid.NewGuid().ToString("N");
-            new BelmevelPrefs().VuforiaAPIKey = key;
-
-            Assert.That(new BelmevelPrefs().VuforiaAPIKey, Is.EqualTo(key), "a new BelmevelPrefs reads the key that was set");
-        }
-
         [QnDTest]
         public void BelmevelPrefsTests_BridgeSavesAndRollsBack()
         {

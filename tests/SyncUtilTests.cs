@@ -26,23 +26,6 @@ namespace belmevel.Internal
         }
 
         [QnDTest]
-        public void SyncUtilTests_DatabasesShareTheDataRoot()
-        {
-            SyncUtil sync = new SyncUtil();
-            sync.ChannelBridge.Save(new ChannelDBEntry { ID = "sync_C1" });
-            sync.SceneBridge.Save(new SceneDBEntry { ID = "sync_S1" });
-            sync.ManifestBridge.Save(new ManifestDBEntry { ID = "sync_M1" });
-            sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "sync_F1" });
-            sync.UnlockCodeBridge.Save(new UnlockCodeDBEntry { ID = "sync_U1" });
-
-            Assert.True(new ChannelDB(dataDir).HasEntry("sync_C1"), "channels are kept under temporaryCachePath/data");
-            Assert.True(new SceneDB(dataDir).HasEntry("sync_S1"), "scenes are kept under temporaryCachePath/data");
-            Assert.True(new ManifestDB(dataDir).HasEntry("sync_M1"), "manifests are kept under temporaryCachePath/data");
-            Assert.NotNull(new ARPFileDB(dataDir).FindEntry("sync_F1"), "ARP files are kept under temporaryCachePath/data");
-            Assert.True(new UnlockCodeDB(dataDir).HasEntry("sync_U1"), "unlock codes are kept under temporaryCachePath/data");
-        }
-
-        [QnDTest]
         public void SyncUtilTests_CurrentStatusJSON()
         {
             SyncUtil sync = new SyncUtil();

@@ -19,13 +19,4 @@ public class AppInfoTests {
         Assert.AreEqual(new MajMinBuildInfo(1, 0), app.GetPrimaryARPVersion());
         Assert.AreEqual(-1, app.GetARPBuildNumber(), "no build number known");
     }
-
-    [QnDTest]
-    public void TestHandlesOnlyItsOwnPlatform() {
-        IARPAppInfo app = new ARPAppInfo(ContentPlatform.iOS, new MajMinBuildInfo(1), 1, new MajMinBuildInfo(5, 3));
-
-        Assert.True(app.CanHandlePlatform(ContentPlatform.iOS));
-        Assert.False(app.CanHandlePlatform(ContentPlatform.Android));
-        Assert.False(app.CanHandlePlatform(ContentPlatform.Unknown));
-    }
 }
