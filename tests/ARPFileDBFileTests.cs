@@ -19,8 +19,7 @@ namespace belmevel.Internal
         [QnDSetup]
         public void InitTester()
         {
-            rootDir = Application.temporaryCachePath + "/Tests/ARPFileDBFiles";
-            RemoveData();
+            rootDir = TestDir.Fresh(Application.temporaryCachePath + "/Tests/ARPFileDBFiles");
             workDir = rootDir + "/work";
             Directory.CreateDirectory(workDir);
             db = new ARPFileDB(rootDir + "/db");
@@ -29,7 +28,7 @@ namespace belmevel.Internal
         [QnDTearDown]
         public void WindUpTester()
         {
-            RemoveData();
+            TestDir.Remove(rootDir);
         }
 
         [QnDTest]
@@ -100,14 +99,6 @@ namespace belmevel.Internal
             entry.ItemType = ARPFileDBEntryType.Zip;
             entry.Path = path;
             return entry;
-        }
-
-        private void RemoveData()
-        {
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
         }
     }
 }

@@ -20,15 +20,14 @@ namespace Zenvoro.Content
         [QnDSetup]
         public void InitTester()
         {
-            workDir = Application.temporaryCachePath + "/Tests/Archives";
-            RemoveData();
+            workDir = TestDir.Fresh(Application.temporaryCachePath + "/Tests/Archives");
             Directory.CreateDirectory(workDir);
         }
 
         [QnDTearDown]
         public void WindUpTester()
         {
-            RemoveData();
+            TestDir.Remove(workDir);
         }
 
         [QnDTest]
@@ -205,14 +204,6 @@ namespace Zenvoro.Content
             {
             }
             op.Dispose();
-        }
-
-        private void RemoveData()
-        {
-            if (Directory.Exists(workDir))
-            {
-                Directory.Delete(workDir, true);
-            }
         }
     }
 }

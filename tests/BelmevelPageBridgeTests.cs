@@ -11,6 +11,8 @@ namespace belmevel.Internal
     {
         private const string PageID = "test_page";
 
+        private static string PageRoot { get { return Application.temporaryCachePath + "/data/pages/" + PageID; } }
+
         private string workDir;
         private BelmevelPageBridge pages;
 
@@ -18,7 +20,7 @@ namespace belmevel.Internal
         public void InitTester()
         {
             workDir = Application.temporaryCachePath + "/Tests/PageDB";
-            RemoveData();
+            TestDir.Remove(workDir, PageRoot);
             Directory.CreateDirectory(workDir);
             pages = new BelmevelPageBridge();
         }
@@ -26,7 +28,7 @@ namespace belmevel.Internal
         [QnDTearDown]
         public void WindUpTester()
         {
-            RemoveData();
+            TestDir.Remove(workDir, PageRoot);
         }
 
         [QnDTest]
@@ -78,18 +80,6 @@ namespace belmevel.Internal
             }
             File.WriteAllText(dir + "/img/logo.png", "png");
             return dir;
-        }
-
-        private void RemoveData()
-        {
-            string pageRoot = Application.temporaryCachePath + "/data/pages/" + PageID;
-            foreach (string dir in new[] { workDir, pageRoot })
-            {
-                if (Directory.Exists(dir))
-                {
-                    Directory.Delete(dir, true);
-                }
-            }
         }
     }
 }

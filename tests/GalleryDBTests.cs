@@ -17,11 +17,7 @@ namespace belmevel.Internal
         [QnDSetup]
         public void InitTester()
         {
-            rootDir = Application.temporaryCachePath + "/Tests/GalleryDB";
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
+            rootDir = TestDir.Fresh(Application.temporaryCachePath + "/Tests/GalleryDB");
             photoDir = rootDir + "/photos";
             Directory.CreateDirectory(photoDir);
             db = new GalleryDB(rootDir);
@@ -30,10 +26,7 @@ namespace belmevel.Internal
         [QnDTearDown]
         public void WindUpTester()
         {
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
+            TestDir.Remove(rootDir);
         }
 
         [QnDTest]

@@ -17,21 +17,14 @@ namespace belmevel.Internal
         [QnDSetup]
         public void InitTester()
         {
-            rootDir = Application.temporaryCachePath + "/Tests/SceneDB";
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
+            rootDir = TestDir.Fresh(Application.temporaryCachePath + "/Tests/SceneDB");
             db = new SceneDB(rootDir);
         }
 
         [QnDTearDown]
         public void WindUpTester()
         {
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
+            TestDir.Remove(rootDir);
         }
 
         [QnDTest]

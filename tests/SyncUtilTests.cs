@@ -15,14 +15,13 @@ namespace belmevel.Internal
         [QnDSetup]
         public void InitTester()
         {
-            dataDir = Application.temporaryCachePath + "/data";
-            RemoveData();
+            dataDir = TestDir.Fresh(Application.temporaryCachePath + "/data");
         }
 
         [QnDTearDown]
         public void WindUpTester()
         {
-            RemoveData();
+            TestDir.Remove(dataDir);
         }
 
         [QnDTest]
@@ -68,14 +67,6 @@ namespace belmevel.Internal
             Assert.That(status.GetField("id").str, Is.EqualTo(id), "id");
             Assert.That(status.GetField("cached").b, Is.EqualTo(cached), id + ": cached");
             Assert.That(status.GetField("up_to_date").b, Is.EqualTo(upToDate), id + ": up_to_date");
-        }
-
-        private void RemoveData()
-        {
-            if (Directory.Exists(dataDir))
-            {
-                Directory.Delete(dataDir, true);
-            }
         }
     }
 }

@@ -16,21 +16,14 @@ namespace belmevel.Internal
         [QnDSetup]
         public void InitTester()
         {
-            rootDir = Application.temporaryCachePath + "/Tests/UnlockCodeDB";
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
+            rootDir = TestDir.Fresh(Application.temporaryCachePath + "/Tests/UnlockCodeDB");
             db = new UnlockCodeDB(rootDir);
         }
 
         [QnDTearDown]
         public void WindUpTester()
         {
-            if (Directory.Exists(rootDir))
-            {
-                Directory.Delete(rootDir, true);
-            }
+            TestDir.Remove(rootDir);
         }
 
         [QnDTest]

@@ -40,11 +40,8 @@ public class ChannelDownloadTests {
     }
 
     private void RemoveData() {
-        foreach (string dir in new string[] { "/data", "/downloadcache", "/tmp/arpunpack" }) {
-            if (Directory.Exists(Application.temporaryCachePath + dir)) {
-                Directory.Delete(Application.temporaryCachePath + dir, true);
-            }
-        }
+        string cache = Application.temporaryCachePath;
+        TestDir.Remove(cache + "/data", cache + "/downloadcache", cache + "/tmp/arpunpack");
     }
 
     private IChannelCacheInfo channel;

@@ -28,9 +28,7 @@ public class LandingPageDownloadTests {
     }
 
     private void RemoveData() {
-        if (Directory.Exists(Application.temporaryCachePath + "/data/pages")) {
-            Directory.Delete(Application.temporaryCachePath + "/data/pages", true);
-        }
+        TestDir.Remove(Application.temporaryCachePath + "/data/pages");
     }
 
     // Steps the op; fails past half a minute.

@@ -67,9 +67,7 @@ public class LogTests {
     }
 
     private void RemoveData() {
-        if (Directory.Exists(BridgeDirectory)) {
-            Directory.Delete(BridgeDirectory, true);
-        }
+        TestDir.Remove(BridgeDirectory);
     }
 }
 

@@ -39,13 +39,13 @@ public class DownloadCacherTests {
 
     [QnDSetup]
     public void InitTester() {
-        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        TestDir.Remove(RootDir);
     }
 
     [QnDTearDown]
     public void WindUpTester() {
         DownloadCacheEntry.SetWebBridgeResolver(null);
-        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        TestDir.Remove(RootDir);
     }
 
     [QnDTest]

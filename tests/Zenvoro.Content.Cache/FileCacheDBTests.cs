@@ -15,12 +15,12 @@ public class FileCacheDBTests {
 
     [QnDSetup]
     public void InitTester() {
-        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        TestDir.Remove(RootDir);
     }
 
     [QnDTearDown]
     public void WindUpTester() {
-        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        TestDir.Remove(RootDir);
     }
 
     [QnDTest]

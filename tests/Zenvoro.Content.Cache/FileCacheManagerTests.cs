@@ -12,13 +12,13 @@ public class FileCacheManagerTests {
 
     [QnDSetup]
     public void InitTester() {
-        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        TestDir.Remove(RootDir);
         Directory.CreateDirectory(RootDir);
     }
 
     [QnDTearDown]
     public void WindUpTester() {
-        if (Directory.Exists(RootDir)) { Directory.Delete(RootDir, true); }
+        TestDir.Remove(RootDir);
     }
 
     [QnDTest]

@@ -85,11 +85,7 @@ public class LoggerTests {
     }
 
     private void RemoveData() {
-        foreach (string name in new[] { ClientLoggerName, BelmevelLoggerName }) {
-            if (Directory.Exists(LoggerDirectory(name))) {
-                Directory.Delete(LoggerDirectory(name), true);
-            }
-        }
+        TestDir.Remove(LoggerDirectory(ClientLoggerName), LoggerDirectory(BelmevelLoggerName));
     }
 }
 
