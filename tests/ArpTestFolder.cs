@@ -1,10 +1,7 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Coherent.UI.Mobile;
 using UnityEngine;
-using Zenvoro.Coherent;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 
@@ -117,33 +114,6 @@ internal class ArpTestFolder
             }
         }
         return null;
-    }
-
-    // The page view that channel and scene UIs show in; the app's calls into the page are caught in PageOutput.
-    public StringWriter PageOutput;
-    private TextWriter stdout;
-    private GameObject pageView;
-
-    public IEnumerator OpenPageView()
-    {
-        stdout = Console.Out;
-        PageOutput = new StringWriter();
-        Console.SetOut(PageOutput);
-        pageView = new GameObject("PageView");
-        pageView.AddComponent<Camera>();
-        CoherentUIView view = pageView.AddComponent<CoherentUIView>();
-        view.Page = "about:blank";
-        ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
-        for (int frame = 0; frame < 100 && !ARPCoherentControllerManager.SharedInstance.DocumentReady; frame++)
-        {
-            yield return false;
-        }
-    }
-
-    public void ClosePageView()
-    {
-        Console.SetOut(stdout);
-        UnityEngine.Object.Destroy(pageView);
     }
 
     public static GameObject GameObjectOf(ISceneContent content)

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
-using Coherent.UI.Mobile;
 using belmevel.Internal;
 using NUnit.Framework;
 using UnityEngine;
@@ -191,7 +190,8 @@ public class SceneContentLoadableTests
         sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.sf", ItemType = ARPFileDBEntryType.Zip, Path = sceneArp.Dir }, true, true);
 
         // the channel UI is shown in the page view
-        IEnumerator open = channelArp.OpenPageView();
+        PageStandIn page = new PageStandIn();
+        IEnumerator open = page.UntilReady();
         while (open.MoveNext())
         {
             yield return false;
@@ -208,7 +208,7 @@ public class SceneContentLoadableTests
             Assert.That(load.LoadedChannel.ManifestForARP("channelscene").GetAllContentConfigs().Single().Name, Is.EqualTo("poster"));
             Assert.NotNull(sync.ChannelBridge.FindEntry("chan").LastLoadedTime);
             Assert.That(sync.ChannelBridge.FindLastLoadedEntry().ID, Is.EqualTo("chan"));
-            Assert.That(channelArp.PageOutput.ToString(), Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
+            Assert.That(page.Calls, Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
 
             ChannelUnloadOp unload = new ChannelUnloadOp(load.LoadedChannel);
             while (unload.MoveNext())
@@ -216,11 +216,11 @@ public class SceneContentLoadableTests
                 yield return false;
             }
             Assert.Null(unload.Error);
-            Assert.That(channelArp.PageOutput.ToString(), Does.Contain("UnloadChannelUI"));
+            Assert.That(page.Calls, Does.Contain("UnloadChannelUI"));
         }
         finally
         {
-            channelArp.ClosePageView();
+            page.Dispose();
             sync.ChannelBridge.Remove("chan");
             sync.SceneBridge.Remove("chan.s");
             sync.ManifestBridge.Remove("chan.m");
@@ -235,7 +235,8 @@ public class SceneContentLoadableTests
     {
         ArpTestFolder arp = new ArpTestFolder("sceneui");
         IARPManifest manifest = arp.Manifest("<ContentConfig Name=\"hud\" Path=\"hud/index.html\" ContentType=\"sceneui\" Exclusive=\"0\"/>");
-        IEnumerator open = arp.OpenPageView();
+        PageStandIn page = new PageStandIn();
+        IEnumerator open = page.UntilReady();
         while (open.MoveNext())
         {
             yield return false;
@@ -243,15 +244,16 @@ public class SceneContentLoadableTests
         try
         {
             // the page says when it has the scene UI, or why not
+            int from = 0;
             foreach (string error in new[] { "\"\"", "\"no such page\"" })
             {
                 IEnumerator load = arp.Load(manifest);
-                while (!arp.PageOutput.ToString().Contains("LoadARPUI") && load.MoveNext())
+                while (!page.Calls.Substring(from).Contains("LoadARPUI") && load.MoveNext())
                 {
                     yield return false;
                 }
-                Assert.That(arp.PageOutput.ToString(), Does.Contain("LoadARPUI").And.Contain(arp.Dir + "/hud/index.html"));
-                PageHost.CallFromPage("SceneUILoadedEvent " + error);
+                Assert.That(page.Calls.Substring(from), Does.Contain("LoadARPUI").And.Contain(arp.Dir + "/hud/index.html"));
+                page.Call("SceneUILoadedEvent " + error);
                 while (load.MoveNext())
                 {
                     yield return false;
@@ -267,7 +269,7 @@ public class SceneContentLoadableTests
                     {
                         yield return false;
                     }
-                    arp.PageOutput.GetStringBuilder().Clear();
+                    from = page.Calls.Length;
                 }
                 else
                 {
@@ -277,7 +279,7 @@ public class SceneContentLoadableTests
         }
         finally
         {
-            arp.ClosePageView();
+            page.Dispose();
         }
     }
 }

@@ -32,11 +32,9 @@ namespace Zenvoro.Content.ARP
 		{
 			int before = rig.Page.Calls.Length;
 			rig.Page.Call("SavePhotoToGalleryEvent file://" + photo + " " + collection);
-			for (int frame = 0; frame < 10 && !rig.Page.Calls.Substring(before).Contains("NotifyGallerySave"); frame++)
-			{
-				yield return false;
-			}
-			string call = rig.Page.Calls.Substring(before).Trim();
+			string call = null;
+			IEnumerator wait = rig.Page.UntilCalled("NotifyGallerySave", line => call = line, before);
+			while (wait.MoveNext()) yield return false;
 			StringAssert.StartsWith("NotifyGallerySaveSuccess ", call);
 			saved(new JSONObject(ScreenShotRig.Arguments(call)[0]));
 		}
@@ -46,11 +44,9 @@ namespace Zenvoro.Content.ARP
 		{
 			int before = rig.Page.Calls.Length;
 			rig.Page.Call("Callback_GetGalleryItems " + collection);
-			for (int frame = 0; frame < 10 && !rig.Page.Calls.Substring(before).Contains("Callback_GetGalleryItems answered"); frame++)
-			{
-				yield return false;
-			}
-			string answer = rig.Page.Calls.Substring(before).Trim();
+			string answer = null;
+			IEnumerator wait = rig.Page.UntilCalled("Callback_GetGalleryItems answered", line => answer = line, before);
+			while (wait.MoveNext()) yield return false;
 			listed(new JSONObject(ScreenShotRig.Arguments(answer.Replace(" answered", ""))[0]));
 		}
 

@@ -49,13 +49,14 @@ namespace Zenvoro.Content.ARP
 			Assert.True(ARPCoherentControllerManager.SharedInstance.DocumentReady, "The page never became ready.");
 		}
 
-		// Waits until the page has been called with a line that starts so; gives that line.
-		public IEnumerator UntilCalled(string start, Action<string> found)
+		// Waits until the page has been called with a line that starts so (after the first 'from' characters
+		// of Calls); gives that line.
+		public IEnumerator UntilCalled(string start, Action<string> found, int from = 0)
 		{
 			float end = Time.realtimeSinceStartup + TimeLimit;
 			while (Time.realtimeSinceStartup < end)
 			{
-				foreach (string line in Calls.Split('\n'))
+				foreach (string line in Calls.Substring(from).Split('\n'))
 				{
 					if (line.StartsWith(start, StringComparison.Ordinal))
 					{

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Coherent.UI.Mobile;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
-using Zenvoro.Coherent;
 using Zenvoro.Content.ARP;
 
 namespace belmevel.Internal {
@@ -16,12 +14,12 @@ namespace belmevel.Internal {
 [QnDTestFixture]
 public class ChannelListRequestTests {
 
-    private GameObject pageView;
+    private PageStandIn page;
     private GameObject syncObject;
 
     [QnDTearDown]
     public void WindUpTester() {
-        UnityEngine.Object.Destroy(pageView);
+        page?.Dispose();
         UnityEngine.Object.Destroy(syncObject);
     }
 
@@ -44,10 +42,7 @@ public class ChannelListRequestTests {
 
     [QnDTest]
     public IEnumerator ChannelListRequestTests_NewFormatThroughSyncManager() {
-        pageView = new GameObject("ChannelListRequestTests-View");
-        pageView.AddComponent<Camera>();
-        pageView.AddComponent<CoherentUIView>().Page = "about:blank";
-        ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(pageView.GetComponent<CoherentUIView>()));
+        page = new PageStandIn();
         syncObject = new GameObject("ChannelListRequestTests-Sync");
         SyncManager syncManager = new SyncManager();
         syncManager.ChannelListReceiver = syncObject.AddComponent<CoherentChannelDownloadBridgeBehaviour>();

@@ -1,10 +1,6 @@
-using System;
 using System.Collections;
-using System.IO;
-using Coherent.UI.Mobile;
 using eldalio.Tests;
 using NUnit.Framework;
-using UnityEngine;
 using Zenvoro.Coherent;
 
 namespace Zenvoro.Content.ARP
@@ -18,44 +14,24 @@ namespace Zenvoro.Content.ARP
 	{
 		private const int FrameLimit = 100;
 
-		private TextWriter stdout;
-		private StringWriter page;
-		private GameObject viewObject;
+		private PageStandIn page;
 
 		[QnDSetup]
 		public void Setup()
 		{
-			stdout = Console.Out;
-			page = new StringWriter();
-			Console.SetOut(page);
-
-			viewObject = new GameObject("PageBridgeTests-View");
-			viewObject.AddComponent<Camera>();
-			CoherentUIView view = viewObject.AddComponent<CoherentUIView>();
-			view.Page = "about:blank";
-			ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+			page = new PageStandIn();
 		}
 
 		[QnDTearDown]
 		public void TearDown()
 		{
-			Console.SetOut(stdout);
-			UnityEngine.Object.Destroy(viewObject);
-		}
-
-		private static IEnumerator UntilDocumentReady()
-		{
-			for (int frame = 0; frame < FrameLimit && !ARPCoherentControllerManager.SharedInstance.DocumentReady; frame++)
-			{
-				yield return false;
-			}
-			Assert.True(ARPCoherentControllerManager.SharedInstance.DocumentReady, "The page never became ready.");
+			page.Dispose();
 		}
 
 		[QnDTest]
 		public IEnumerator CallFromThePageReachesItsHandler()
 		{
-			IEnumerator ready = UntilDocumentReady();
+			IEnumerator ready = page.UntilReady();
 			while (ready.MoveNext())
 			{
 				yield return false;
@@ -75,10 +51,10 @@ namespace Zenvoro.Content.ARP
 			controller.Callback_GetUnlockCode = () => "CODE 1";
 			try
 			{
-				PageHost.CallFromPage("OpenUrlRequestEvent \"http://example.org/a page\" true");
-				PageHost.CallFromPage("ContentInstructionRequest \"\" Sync DownloadChannel ch1");
-				PageHost.CallFromPage("Callback_GetUnlockCode");
-				PageHost.CallFromPage("NoSuchCall 1");
+				page.Call("OpenUrlRequestEvent \"http://example.org/a page\" true");
+				page.Call("ContentInstructionRequest \"\" Sync DownloadChannel ch1");
+				page.Call("Callback_GetUnlockCode");
+				page.Call("NoSuchCall 1");
 				yield return false;
 				yield return false;
 			}
@@ -92,14 +68,14 @@ namespace Zenvoro.Content.ARP
 			Assert.That(openedUrl, Is.EqualTo("http://example.org/a page"));
 			Assert.That(openedExternally, Is.EqualTo(true));
 			Assert.That(instruction, Is.EqualTo("|Sync|DownloadChannel|ch1"));
-			StringAssert.Contains("Callback_GetUnlockCode answered \"CODE 1\"", page.ToString());
-			StringAssert.Contains("No event or call is registered under the name 'NoSuchCall'.", page.ToString());
+			StringAssert.Contains("Callback_GetUnlockCode answered \"CODE 1\"", page.Calls);
+			StringAssert.Contains("No event or call is registered under the name 'NoSuchCall'.", page.Calls);
 		}
 
 		[QnDTest]
 		public IEnumerator NotifyCallReachesThePage()
 		{
-			IEnumerator ready = UntilDocumentReady();
+			IEnumerator ready = page.UntilReady();
 			while (ready.MoveNext())
 			{
 				yield return false;
@@ -111,8 +87,8 @@ namespace Zenvoro.Content.ARP
 			syncState.LastLoadedChannelID = "ch1";
 			controller.WebBridge.NotifySyncState(syncState);
 
-			StringAssert.Contains("NotifyChannelDownloadProgress \"ch 1\" 0.5 10\n", page.ToString().Replace("\r", ""));
-			StringAssert.Contains("NotifySyncState {\"CurrentCacheStateJSON\":null,\"CurrentUnlockCodeState\":null,\"RemoteComparisonStateJSON\":null,\"LastLoadedChannelID\":\"ch1\"}", page.ToString());
+			StringAssert.Contains("NotifyChannelDownloadProgress \"ch 1\" 0.5 10\n", page.Calls);
+			StringAssert.Contains("NotifySyncState {\"CurrentCacheStateJSON\":null,\"CurrentUnlockCodeState\":null,\"RemoteComparisonStateJSON\":null,\"LastLoadedChannelID\":\"ch1\"}", page.Calls);
 
 			bool landingLoaded = false;
 			LandingPageLoadedDelegate onLanding = () => { landingLoaded = true; };
@@ -124,7 +100,7 @@ namespace Zenvoro.Content.ARP
 			}
 			controller.LandingPageLoadedEvent -= onLanding;
 
-			StringAssert.Contains("Load \"about:blank#landing\"", page.ToString());
+			StringAssert.Contains("Load \"about:blank#landing\"", page.Calls);
 			Assert.True(landingLoaded, "The landing page was never reported loaded.");
 			Assert.True(controller.DocumentReady);
 		}
