@@ -10,7 +10,7 @@ namespace Zenvoro.Content.ARP
 	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent.
 	/// </summary>
 	[QnDTestFixture]
-	public class CompositeScreenShotTests
+	public class CompositeScreenShotTests : ScreenShotFixture
 	{
 		private static readonly Color32 Green = new Color32(0, 255, 0, 255);
 		private static readonly Color32 Red = new Color32(255, 0, 0, 255);
@@ -19,20 +19,6 @@ namespace Zenvoro.Content.ARP
 		private static readonly Color32 Cyan = new Color32(0, 255, 255, 255);
 		private static readonly Color32 Black = new Color32(0, 0, 0, 255);
 		private static readonly Color32 None = new Color32(0, 0, 0, 0);
-
-		private ScreenShotRig rig;
-
-		[QnDSetup]
-		public void SetUp()
-		{
-			rig = new ScreenShotRig();
-		}
-
-		[QnDTearDown]
-		public void TearDown()
-		{
-			rig.Dispose();
-		}
 
 		[QnDTest]
 		public IEnumerator FrameOverPhotoFilledAndCropped()

@@ -11,22 +11,8 @@ namespace Zenvoro.Content.ARP
 	/// and are removed one at a time or by collection, their files with them.
 	/// </summary>
 	[QnDTestFixture]
-	public class GalleryTests
+	public class GalleryTests : ScreenShotFixture
 	{
-		private ScreenShotRig rig;
-
-		[QnDSetup]
-		public void SetUp()
-		{
-			rig = new ScreenShotRig();
-		}
-
-		[QnDTearDown]
-		public void TearDown()
-		{
-			rig.Dispose();
-		}
-
 		// Saves the photo to the collection through the page; gives the saved item.
 		private IEnumerator Save(string photo, string collection, System.Action<JSONObject> saved)
 		{

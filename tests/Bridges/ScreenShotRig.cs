@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.Json;
+using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
 using Zenvoro.Rendering;
@@ -88,6 +89,26 @@ namespace Zenvoro.Content.ARP
 		{
 			UnityEngine.Object.DestroyImmediate(Root);
 			Page.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// For the photo fixtures: a fresh ScreenShotRig for each test, disposed after it.
+	/// </summary>
+	public abstract class ScreenShotFixture
+	{
+		protected ScreenShotRig rig;
+
+		[QnDSetup]
+		public void SetUpRig()
+		{
+			rig = new ScreenShotRig();
+		}
+
+		[QnDTearDown]
+		public void DisposeRig()
+		{
+			rig.Dispose();
 		}
 	}
 }

@@ -11,22 +11,8 @@ namespace Zenvoro.Content.ARP
 	/// gets its URL; then the page has it saved to the camera roll (the plugin's stand-in copies it there).
 	/// </summary>
 	[QnDTestFixture]
-	public class ScreenShotTests
+	public class ScreenShotTests : ScreenShotFixture
 	{
-		private ScreenShotRig rig;
-
-		[QnDSetup]
-		public void SetUp()
-		{
-			rig = new ScreenShotRig();
-		}
-
-		[QnDTearDown]
-		public void TearDown()
-		{
-			rig.Dispose();
-		}
-
 		[QnDTest]
 		public IEnumerator ScreenshotWrittenThenSavedToCameraRoll()
 		{

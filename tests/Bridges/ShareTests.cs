@@ -11,26 +11,23 @@ namespace Zenvoro.Content.ARP
 	/// would share, with the photo as a file on disk), and the bridge raises ShareContentRequestedEvent.
 	/// </summary>
 	[QnDTestFixture]
-	public class ShareTests
+	public class ShareTests : ScreenShotFixture
 	{
-		private ScreenShotRig rig;
 		private TextWriter stderr;
 		private StringWriter log;
 
 		[QnDSetup]
-		public void SetUp()
+		public void CatchStandardError()
 		{
-			rig = new ScreenShotRig();
 			stderr = System.Console.Error;
 			log = new StringWriter();
 			System.Console.SetError(log);
 		}
 
 		[QnDTearDown]
-		public void TearDown()
+		public void RestoreStandardError()
 		{
 			System.Console.SetError(stderr);
-			rig.Dispose();
 		}
 
 		[QnDTest]
