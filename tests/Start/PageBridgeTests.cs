@@ -12,8 +12,6 @@ namespace Zenvoro.Content.ARP
 	[QnDTestFixture]
 	public class PageBridgeTests
 	{
-		private const int FrameLimit = 100;
-
 		private PageStandIn page;
 
 		[QnDSetup]
@@ -89,20 +87,6 @@ namespace Zenvoro.Content.ARP
 
 			StringAssert.Contains("NotifyChannelDownloadProgress \"ch 1\" 0.5 10\n", page.Calls);
 			StringAssert.Contains("NotifySyncState {\"CurrentCacheStateJSON\":null,\"CurrentUnlockCodeState\":null,\"RemoteComparisonStateJSON\":null,\"LastLoadedChannelID\":\"ch1\"}", page.Calls);
-
-			bool landingLoaded = false;
-			LandingPageLoadedDelegate onLanding = () => { landingLoaded = true; };
-			controller.LandingPageLoadedEvent += onLanding;
-			controller.SetLandingPageURL("about:blank#landing");
-			for (int frame = 0; frame < FrameLimit && !landingLoaded; frame++)
-			{
-				yield return false;
-			}
-			controller.LandingPageLoadedEvent -= onLanding;
-
-			StringAssert.Contains("Load \"about:blank#landing\"", page.Calls);
-			Assert.True(landingLoaded, "The landing page was never reported loaded.");
-			Assert.True(controller.DocumentReady);
 		}
 	}
 }

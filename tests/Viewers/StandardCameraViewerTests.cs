@@ -9,7 +9,8 @@ using Zenvoro.Content.ARP;
 namespace Zenvoro.Content
 {
 	/// <summary>
-	/// The standard camera viewer builds its camera from the view config's camera, controls and transform configs.
+	/// The standard camera viewer builds its camera from the view config's camera and transform configs
+	/// (CameraPanTests drives the controls config's controller).
 	/// </summary>
 	[QnDTestFixture]
 	public class StandardCameraViewerTests
@@ -59,11 +60,6 @@ namespace Zenvoro.Content
 			cameraConfig.BgColor = new Color(0.25f, 0.5f, 0.75f, 1f);
 			cameraConfig.AudioListener = false;
 			config.AddConfig(cameraConfig);
-			CameraControlsConfig controlsConfig = new CameraControlsConfig();
-			controlsConfig.DefaultControlMode = CameraControlMode.ManualRotation;
-			controlsConfig.ManualRotationPanRateX = 2f;
-			controlsConfig.ManualRotationMinYAngle = 45f;
-			config.AddConfig(controlsConfig);
 
 			viewer = SceneViewerFactory.ViewerForMap(config);
 			Assert.IsInstanceOf<SceneViewer_StandardCamera>(viewer);
@@ -90,12 +86,6 @@ namespace Zenvoro.Content
 			Assert.AreSame(viewer.transform, cam.transform.parent.parent);
 			Assert.AreEqual(0f, Vector3.Distance(new Vector3(1f, 2f, 3f), cam.transform.position), 1e-4f, "the transform config's position was not kept");
 			Assert.AreEqual(0f, Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), cam.transform.rotation), 1e-3f, "the transform config's rotation was not kept");
-
-			CameraController controller = cam.GetComponent<CameraController>();
-			Assert.IsNotNull(controller, "the camera has no controller");
-			Assert.AreEqual(CameraControlMode.ManualRotation, controller.ControlMode);
-			Assert.AreEqual(2f, controller.InputCfg_PanRateX);
-			Assert.AreEqual(45f, controller.InputCfg_MinYAngle);
 
 			// The page is told the camera's bearing each frame.
 			Assert.IsNotEmpty(bearings, "no bearing reached the page");
