@@ -149,29 +149,47 @@ public class SceneContentLoadableTests
         ArpTestFolder arp = new ArpTestFolder("unpacked").Png("poster.png", 2, 2, Color.white);
         arp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
         ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
-        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = "unpacked.c", ManifestID = "unpacked.cm", SceneIDs = new[] { "unpacked.s" } });
-        sync.SceneBridge.Save(new SceneDBEntry() { ID = "unpacked.s", ManifestID = "unpacked.sm" });
-        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "unpacked.cm", FileIDs = new[] { "unpacked.cf" } });
-        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "unpacked.sm", FileIDs = new[] { "unpacked.sf" } });
+        SaveChannel(sync, "unpacked.c");
         try
         {
             Assert.False(ARPAppHelper.HasUnpackedChannel("unpacked.c", false));
-            sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "unpacked.cf", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+            SaveFiles(sync, "unpacked.c.cf", arp.Dir);
             Assert.True(ARPAppHelper.HasUnpackedChannel("unpacked.c", false));
             Assert.False(ARPAppHelper.HasUnpackedChannel("unpacked.c", true));
-            sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "unpacked.sf", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+            SaveFiles(sync, "unpacked.c.sf", arp.Dir);
             Assert.True(ARPAppHelper.HasUnpackedChannel("unpacked.c", true));
             Assert.False(ARPAppHelper.HasUnpackedChannel("unknown", false));
         }
         finally
         {
-            sync.ChannelBridge.Remove("unpacked.c");
-            sync.SceneBridge.Remove("unpacked.s");
-            sync.ManifestBridge.Remove("unpacked.cm");
-            sync.ManifestBridge.Remove("unpacked.sm");
-            sync.ARPFileBridge.Remove("unpacked.cf");
-            sync.ARPFileBridge.Remove("unpacked.sf");
+            RemoveChannel(sync, "unpacked.c");
         }
+    }
+
+    // A channel of one scene in the sync databases: the channel, its scene <id>.s, and their manifests <id>.cm and
+    // <id>.sm, which name the files <id>.cf and <id>.sf.
+    private static void SaveChannel(ISyncUtil sync, string id)
+    {
+        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = id, ManifestID = id + ".cm", SceneIDs = new[] { id + ".s" } });
+        sync.SceneBridge.Save(new SceneDBEntry() { ID = id + ".s", ManifestID = id + ".sm" });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = id + ".cm", FileIDs = new[] { id + ".cf" } });
+        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = id + ".sm", FileIDs = new[] { id + ".sf" } });
+    }
+
+    // An unpacked ARP folder as the files of that id.
+    private static void SaveFiles(ISyncUtil sync, string id, string dir)
+    {
+        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = id, ItemType = ARPFileDBEntryType.Zip, Path = dir }, true, true);
+    }
+
+    private static void RemoveChannel(ISyncUtil sync, string id)
+    {
+        sync.ChannelBridge.Remove(id);
+        sync.SceneBridge.Remove(id + ".s");
+        sync.ManifestBridge.Remove(id + ".cm");
+        sync.ManifestBridge.Remove(id + ".sm");
+        sync.ARPFileBridge.Remove(id + ".cf");
+        sync.ARPFileBridge.Remove(id + ".sf");
     }
 
     [QnDTest]
@@ -182,12 +200,9 @@ public class SceneContentLoadableTests
         ArpTestFolder sceneArp = new ArpTestFolder("channelscene").Png("poster.png", 2, 2, Color.white);
         sceneArp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
         ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
-        sync.ChannelBridge.Save(new ChannelDBEntry() { ID = "chan", ManifestID = "chan.m", SceneIDs = new[] { "chan.s" } });
-        sync.SceneBridge.Save(new SceneDBEntry() { ID = "chan.s", ManifestID = "chan.sm" });
-        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "chan.m", FileIDs = new[] { "chan.f" } });
-        sync.ManifestBridge.Save(new ManifestDBEntry() { ID = "chan.sm", FileIDs = new[] { "chan.sf" } });
-        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.f", ItemType = ARPFileDBEntryType.Zip, Path = channelArp.Dir }, true, true);
-        sync.ARPFileBridge.Save(new ARPFileDBEntry() { ID = "chan.sf", ItemType = ARPFileDBEntryType.Zip, Path = sceneArp.Dir }, true, true);
+        SaveChannel(sync, "chan");
+        SaveFiles(sync, "chan.cf", channelArp.Dir);
+        SaveFiles(sync, "chan.sf", sceneArp.Dir);
 
         // the channel UI is shown in the page view
         PageStandIn page = new PageStandIn();
@@ -208,7 +223,7 @@ public class SceneContentLoadableTests
             Assert.That(load.LoadedChannel.ManifestForARP("channelscene").GetAllContentConfigs().Single().Name, Is.EqualTo("poster"));
             Assert.NotNull(sync.ChannelBridge.FindEntry("chan").LastLoadedTime);
             Assert.That(sync.ChannelBridge.FindLastLoadedEntry().ID, Is.EqualTo("chan"));
-            Assert.That(page.Calls, Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.f").Path + "/ui/index.html"));
+            Assert.That(page.Calls, Does.Contain("LoadChannelUI").And.Contain(sync.ARPFileBridge.FindEntry("chan.cf").Path + "/ui/index.html"));
 
             ChannelUnloadOp unload = new ChannelUnloadOp(load.LoadedChannel);
             while (unload.MoveNext())
@@ -221,12 +236,7 @@ public class SceneContentLoadableTests
         finally
         {
             page.Dispose();
-            sync.ChannelBridge.Remove("chan");
-            sync.SceneBridge.Remove("chan.s");
-            sync.ManifestBridge.Remove("chan.m");
-            sync.ManifestBridge.Remove("chan.sm");
-            sync.ARPFileBridge.Remove("chan.f");
-            sync.ARPFileBridge.Remove("chan.sf");
+            RemoveChannel(sync, "chan");
         }
     }
 
