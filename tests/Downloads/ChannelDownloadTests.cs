@@ -110,7 +110,10 @@ public class ChannelDownloadTests {
         while (request.MoveNext()) { yield return false; }
 
         Assert.True(manager.StartDownloadingChannelRequest(channel, syncUtil));
-        while (!events.Contains("channel started")) { yield return false; }
+        for (float start = Time.realtimeSinceStartup; !events.Contains("channel started"); ) {
+            Assert.Less(Time.realtimeSinceStartup, start + 30f, "The download should start");
+            yield return false;
+        }
         Assert.True(manager.CancelChannelDownload(channel.ID));
         Assert.False(manager.IsDownloadingChannel(channel.ID));
         Assert.That(manager.NumDownloadingChannels, Is.EqualTo(0));
