@@ -18,10 +18,6 @@ namespace Brilarex.Data
 		private LoadObjectFromCacheStringDelegate<TOutputData> loadHandler;
 		private GenerateCacheStringDelegate<TInputData> writeHandler;
 
-		public FileSystemDataBridge()
-		{
-		}
-
 		public string DataBaseRootDir { get; set; }
 
 		public string StorageDir
@@ -60,7 +56,7 @@ namespace Brilarex.Data
 
 		public string[] GetCachedIDs()
 		{
-			if (string.IsNullOrEmpty(DataBaseRootDir) || !Directory.Exists(DataBaseRootDir))
+			if (!Directory.Exists(DataBaseRootDir))
 				return new string[0];
 
 			var ids = new List<string>();
@@ -95,7 +91,7 @@ namespace Brilarex.Data
 
 		public TOutputData GetData(string id)
 		{
-			if (!HasData(id) || loadHandler == null)
+			if (!HasData(id))
 				return default(TOutputData);
 
 			return loadHandler(File.ReadAllText(DataFile(id)));
@@ -159,18 +155,14 @@ namespace Brilarex.Data
 
 		public void Set(string id, TInputData data)
 		{
-			string text = writeHandler == null ? string.Empty : writeHandler(data);
 			Directory.CreateDirectory(IDDirectory(id));
-			File.WriteAllText(DataFile(id), text ?? string.Empty);
+			File.WriteAllText(DataFile(id), writeHandler(data));
 		}
 
 		public void SetCacheTime(string id, DateTime toTime)
 		{
-			if (toTime.Kind != DateTimeKind.Utc)
-				toTime = toTime.ToUniversalTime();
-
 			Directory.CreateDirectory(IDDirectory(id));
-			File.WriteAllText(CacheTimeFile(id), toTime.Ticks.ToString());
+			File.WriteAllText(CacheTimeFile(id), toTime.ToUniversalTime().Ticks.ToString());
 		}
 
 		/// <summary>
@@ -222,7 +214,7 @@ namespace Brilarex.Data
 
 		public void DropAll()
 		{
-			if (!string.IsNullOrEmpty(DataBaseRootDir) && Directory.Exists(DataBaseRootDir))
+			if (Directory.Exists(DataBaseRootDir))
 				Directory.Delete(DataBaseRootDir, true);
 		}
 
