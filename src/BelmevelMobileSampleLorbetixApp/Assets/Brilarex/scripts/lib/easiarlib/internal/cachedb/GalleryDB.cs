@@ -76,12 +76,7 @@ namespace belmevel.Internal
 
         public IGalleryItem[] All(Predicate<IGalleryItem> match)
         {
-            if (match == null)
-            {
-                return this.All();
-            }
-
-            return Array.FindAll(this.All(), match);
+            return this.DB.GetCachedData(match);
         }
 
         /// <summary>
