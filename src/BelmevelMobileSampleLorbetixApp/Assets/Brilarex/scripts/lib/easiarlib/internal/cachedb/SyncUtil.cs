@@ -11,15 +11,13 @@ namespace belmevel.Internal
     {
         public SyncUtil()
         {
-            this.RootDir = Application.temporaryCachePath + "/data";
-            this.ARPFileBridge = new ARPFileDB(this.RootDir);
-            this.ManifestBridge = new ManifestDB(this.RootDir);
-            this.ChannelBridge = new ChannelDB(this.RootDir);
-            this.SceneBridge = new SceneDB(this.RootDir);
-            this.UnlockCodeBridge = new UnlockCodeDB(this.RootDir);
+            string rootDir = Application.temporaryCachePath + "/data";
+            this.ARPFileBridge = new ARPFileDB(rootDir);
+            this.ManifestBridge = new ManifestDB(rootDir);
+            this.ChannelBridge = new ChannelDB(rootDir);
+            this.SceneBridge = new SceneDB(rootDir);
+            this.UnlockCodeBridge = new UnlockCodeDB(rootDir);
         }
-
-        private string RootDir { get; set; }
 
         public IARPFileDB ARPFileBridge { get; private set; }
         public IManifestDB ManifestBridge { get; private set; }
@@ -100,10 +98,7 @@ namespace belmevel.Internal
                 return false;
             }
 
-            DateTime cachedUTC = cachedTime.Value.Kind != DateTimeKind.Utc ? cachedTime.Value.ToUniversalTime() : cachedTime.Value;
-            DateTime serverUTC = serverTime.Value.Kind != DateTimeKind.Utc ? serverTime.Value.ToUniversalTime() : serverTime.Value;
-
-            return serverUTC.Ticks / TimeSpan.TicksPerSecond <= cachedUTC.Ticks / TimeSpan.TicksPerSecond;
+            return serverTime.Value.ToUniversalTime().Ticks / TimeSpan.TicksPerSecond <= cachedTime.Value.ToUniversalTime().Ticks / TimeSpan.TicksPerSecond;
         }
 
         private Predicate<T> IDMatch<T>(string[] forIds, Func<T, string> idOf)
