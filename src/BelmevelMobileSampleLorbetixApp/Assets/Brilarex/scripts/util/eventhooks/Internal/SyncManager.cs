@@ -31,20 +31,6 @@ namespace belmevel.Internal
             get { return channelDownloadManager; }
             set
             {
-                if (channelDownloadManager != null)
-                {
-                    channelDownloadManager.ChannelSyncStartedEvent -= OnChannelSyncStarted;
-                    channelDownloadManager.ChannelSyncProgressEvent -= OnChannelSyncProgress;
-                    channelDownloadManager.ChannelSyncCompletedEvent -= OnChannelSyncCompleted;
-                    channelDownloadManager.ChannelSyncFailedEvent -= OnChannelSyncFailed;
-                    channelDownloadManager.ChannelSyncCancelledEvent -= OnChannelSyncCancelled;
-                    channelDownloadManager.ChannelObjectDownloadStartedEvent -= OnChannelObjectDownloadStarted;
-                    channelDownloadManager.ChannelObjectDownloadCompletedEvent -= OnChannelObjectDownloadCompleted;
-                    channelDownloadManager.ChannelObjectDownloadFailedEvent -= OnChannelObjectDownloadFailed;
-                    channelDownloadManager.ChannelElementDownloadStartedEvent -= OnChannelElementDownloadStarted;
-                    channelDownloadManager.ChannelElementDownloadCompletedEvent -= OnChannelElementDownloadCompleted;
-                    channelDownloadManager.ChannelElementDownloadFailedEvent -= OnChannelElementDownloadFailed;
-                }
                 channelDownloadManager = value;
                 if (channelDownloadManager != null)
                 {
@@ -68,12 +54,6 @@ namespace belmevel.Internal
             get { return channelListBridge; }
             set
             {
-                if (channelListBridge != null)
-                {
-                    channelListBridge.ChannelListRequestStartedEvent -= OnChannelListRequestStarted;
-                    channelListBridge.ChannelListRequestProgressEvent -= OnChannelListRequestProgress;
-                    channelListBridge.ChannelListResponseEvent -= OnChannelListResponse;
-                }
                 channelListBridge = value;
                 if (channelListBridge != null)
                 {
