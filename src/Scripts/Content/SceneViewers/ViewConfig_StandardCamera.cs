@@ -13,10 +13,7 @@ namespace Zenvoro.Content
 
 		public void AddConfig (IComponentConfig config)
 		{
-			if (config != null)
-			{
-				componentConfigs.Add( config );
-			}
+			componentConfigs.Add( config );
 		}
 
 		#region IViewConfig implementation

@@ -13,10 +13,7 @@ namespace Zenvoro.Content
 
 		public void AddConfig (IContentConfig_QCARDataset config)
 		{
-			if (config != null)
-			{
-				dataSetConfigs.Add( config );
-			}
+			dataSetConfigs.Add( config );
 		}
 
 		public void SetOverlayConfig (IContentConfig_WebPage config)
