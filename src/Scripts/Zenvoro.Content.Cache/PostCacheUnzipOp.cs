@@ -44,23 +44,20 @@ namespace Zenvoro.Content.Cache
 				{
 					throw new Exception("Failed to unpack '" + forEntry.Url + "'", unzipOp.Exception);
 				}
-				if (validityCB != null && !validityCB(unpackDirectory, forEntry))
+				if (!validityCB(unpackDirectory, forEntry))
 				{
 					throw new Exception("The files unpacked from '" + forEntry.Url + "' are not valid");
 				}
 				curProgress = 0.5f;
 
-				ISimpleOp postOp = postUnpackLogic != null ? postUnpackLogic(unpackDirectory, forEntry, progressCB) : null;
-				if (postOp != null)
+				ISimpleOp postOp = postUnpackLogic(unpackDirectory, forEntry, progressCB);
+				while (postOp.MoveNext())
 				{
-					while (postOp.MoveNext())
-					{
-						yield return false;
-					}
-					if (postOp.Exception != null)
-					{
-						throw new Exception("Failed to process the files unpacked from '" + forEntry.Url + "'", postOp.Exception);
-					}
+					yield return false;
+				}
+				if (postOp.Exception != null)
+				{
+					throw new Exception("Failed to process the files unpacked from '" + forEntry.Url + "'", postOp.Exception);
 				}
 				curProgress = 1f;
 			}
