@@ -28,7 +28,7 @@ namespace Zenvoro.Content.Cache
 		}
 
 		// A finished entry for a file already in the cache.
-		private DownloadCacheEntry(IDownloadCacheInstructionMap map, IFileCacheEntry cached)
+		internal DownloadCacheEntry(IDownloadCacheInstructionMap map, IFileCacheEntry cached)
 		{
 			Map = map;
 			FullFilePath = cached.FullFilePath;
@@ -47,11 +47,6 @@ namespace Zenvoro.Content.Cache
 			return url => url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
 				? (IDownloadCacheWebBridge)new T()
 				: new WWWBridge();
-		}
-
-		internal static DownloadCacheEntry FromCache(IDownloadCacheInstructionMap map, IFileCacheEntry cached)
-		{
-			return new DownloadCacheEntry(map, cached);
 		}
 
 		public string Url { get { return Map.URL; } }

@@ -51,7 +51,7 @@ namespace Zenvoro.Content.Cache
 			{
 				return running;
 			}
-			return FileCache.HasCachedEntry(url) ? DownloadCacheEntry.FromCache(new DownloadCacheInstructionMap() { URL = url }, FileCache.GetEntry(url)) : null;
+			return FileCache.HasCachedEntry(url) ? new DownloadCacheEntry(new DownloadCacheInstructionMap() { URL = url }, FileCache.GetEntry(url)) : null;
 		}
 
 		public IDownloadCacheEntry DownloadUrl(string url)
