@@ -7,15 +7,9 @@ namespace belmevel.Internal
 		{
 			JSONObject jsonObj = new JSONObject(JSONObject.Type.ARRAY);
 
-			if (items != null)
+			for (int i = 0; i < items.Length; i++)
 			{
-				for (int i = 0; i < items.Length; i++)
-				{
-					if (items[i] != null)
-					{
-						jsonObj.Add(GalleryItem.ToJSON(new GalleryItem(items[i])));
-					}
-				}
+				jsonObj.Add(GalleryItem.ToJSON(new GalleryItem(items[i])));
 			}
 
 			return jsonObj.ToString();
@@ -23,7 +17,7 @@ namespace belmevel.Internal
 
 		public static string GalleryItemToJSON(IGalleryItem item)
 		{
-			return item == null ? string.Empty : GalleryItem.ToJSON(new GalleryItem(item)).ToString();
+			return GalleryItem.ToJSON(new GalleryItem(item)).ToString();
 		}
 	}
 }
