@@ -191,11 +191,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            PlayerLoop.StopCoroutines(this);
-        }
-
         public void Invoke(string methodName, float time)
         {
             if (Messages.Find(GetType(), methodName) == null)

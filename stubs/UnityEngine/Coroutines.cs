@@ -27,26 +27,14 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         private volatile bool done;
-        private float progressValue;
 
         public bool isDone
         {
             get { return done; }
         }
 
-        public float progress
-        {
-            get { return done ? 1f : progressValue; }
-        }
-
-        internal void SetProgress(float value)
-        {
-            progressValue = value;
-        }
-
         internal void Complete()
         {
-            progressValue = 1f;
             done = true;
         }
     }

@@ -57,26 +57,10 @@ namespace UnityEngine
             Input.FeedKey(key, held);
         }
 
-        public static void SetMouseButton(int button, bool held)
-        {
-            Input.FeedMouseButton(button, held);
-        }
-
-        public static void SetMousePosition(Vector3 position)
-        {
-            Input.FeedMousePosition(position);
-        }
-
         // Gives the device a gyroscope, with its attitude and gravity vector.
         public static void SetGyro(Quaternion attitude, Vector3 gravity)
         {
             Input.gyro.Feed(attitude, gravity);
-        }
-
-        // The compass's headings in degrees and its raw magnetic field vector.
-        public static void SetCompass(float magneticHeading, float trueHeading, Vector3 rawVector)
-        {
-            Input.compass.Feed(magneticHeading, trueHeading, rawVector);
         }
 
         // A click on the IMGUI button that shows this text: the next GUI.Button drawn with it returns true.

@@ -1,7 +1,7 @@
 // Part of the stand-in for the Unity engine: Input with its touches, mouse, keys, Gyroscope, Compass and
-// LocationService (quiet devices: nothing touched or pressed, no motion, no heading, no location unless the
-// host feeds them through EngineHost; a feed is sampled at the start of the next frame, as a device's input
-// is), and LayerMask's layer names.
+// LocationService (quiet devices: nothing touched or pressed and no motion unless the host feeds touches, keys
+// or the gyroscope through EngineHost; a feed is sampled at the start of the next frame, as a device's input
+// is; the mouse, compass and location are never fed and stay still), and LayerMask's layer names.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,7 +17,6 @@ namespace UnityEngine
         private static int fedTouchesFrame;
         private static readonly List<KeyValuePair<int, bool>> fedButtons = new List<KeyValuePair<int, bool>>();
         private static int fedButtonsFrame;
-        private static Vector3 mousePositionValue = new Vector3(0f, 0f, 0f);
 
         // The input of the frame last sampled. Keys are held by KeyCode; mouse button n as -1 - n.
         private static int sampledFrame = -1;
@@ -71,7 +70,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition
         {
-            get { return mousePositionValue; }
+            get { return new Vector3(0f, 0f, 0f); }
         }
 
         public static Gyroscope gyro
@@ -103,16 +102,6 @@ namespace UnityEngine
         internal static void FeedKey(KeyCode key, bool held)
         {
             FeedButton((int)key, held);
-        }
-
-        internal static void FeedMouseButton(int button, bool held)
-        {
-            FeedButton(-1 - button, held);
-        }
-
-        internal static void FeedMousePosition(Vector3 position)
-        {
-            mousePositionValue = position;
         }
 
         private static void FeedButton(int button, bool held)
@@ -269,21 +258,13 @@ namespace UnityEngine
 
         public bool enabled { get; set; }
 
-        public float magneticHeading { get; private set; }
+        public float magneticHeading { get; }
 
-        public float trueHeading { get; private set; }
+        public float trueHeading { get; }
 
-        public Vector3 rawVector { get; private set; }
+        public Vector3 rawVector { get; }
 
-        public double timestamp { get; private set; }
-
-        internal void Feed(float magnetic, float trueNorth, Vector3 raw)
-        {
-            magneticHeading = magnetic;
-            trueHeading = trueNorth;
-            rawVector = raw;
-            timestamp = Time.realtimeSinceStartup;
-        }
+        public double timestamp { get; }
     }
 
     public enum LocationServiceStatus

@@ -704,11 +704,6 @@ namespace UnityEngine
             }
             return current + (delta > 0f ? maxDelta : -maxDelta);
         }
-
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
-        }
     }
 
     public struct Rect
@@ -871,15 +866,6 @@ namespace UnityEngine
             lock (generator)
             {
                 return generator.Next(min, max);
-            }
-        }
-
-        // Both ends included.
-        public static float Range(float min, float max)
-        {
-            lock (generator)
-            {
-                return min + (float)generator.NextDouble() * (max - min);
             }
         }
     }

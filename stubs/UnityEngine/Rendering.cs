@@ -65,21 +65,9 @@ namespace UnityEngine
             colors[propertyName] = value;
         }
 
-        public Color GetColor(string propertyName)
-        {
-            Color value;
-            return colors.TryGetValue(propertyName, out value) ? value : default(Color);
-        }
-
         public void SetFloat(string propertyName, float value)
         {
             floats[propertyName] = value;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            float value;
-            return floats.TryGetValue(propertyName, out value) ? value : 0f;
         }
 
         public void SetTexture(string propertyName, Texture value)
@@ -179,11 +167,6 @@ namespace UnityEngine
         public void SetTriangles(int[] triangles, int submesh)
         {
             subMeshTriangles[submesh] = triangles == null ? new int[0] : (int[])triangles.Clone();
-        }
-
-        public int[] GetTriangles(int submesh)
-        {
-            return (int[])subMeshTriangles[submesh].Clone();
         }
 
         public Vector2[] uv
