@@ -46,11 +46,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            SetSelectedGameObject(selected, new BaseEventData(this));
-        }
-
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             currentSelectedGameObject = selected;

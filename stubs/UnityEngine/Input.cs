@@ -270,9 +270,7 @@ namespace UnityEngine
     public enum LocationServiceStatus
     {
         Stopped = 0,
-        Initializing = 1,
-        Running = 2,
-        Failed = 3
+        Running = 2
     }
 
     // There is no location device: the service never runs.

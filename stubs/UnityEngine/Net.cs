@@ -27,16 +27,6 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, byte[] postData)
-            : this(url, postData, null)
-        {
-        }
-
-        public WWW(string url, WWWForm form)
-            : this(url, form.data, form.headers)
-        {
-        }
-
         // With post data the request is a POST, without it a GET.
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -266,25 +256,10 @@ namespace UnityEngine
             fields.Append(Uri.EscapeDataString(value ?? ""));
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
         // The fields as an application/x-www-form-urlencoded body.
         public byte[] data
         {
             get { return Encoding.UTF8.GetBytes(fields.ToString()); }
-        }
-
-        public Dictionary<string, string> headers
-        {
-            get
-            {
-                Dictionary<string, string> result = new Dictionary<string, string>();
-                result["Content-Type"] = "application/x-www-form-urlencoded";
-                return result;
-            }
         }
     }
 

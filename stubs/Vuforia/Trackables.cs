@@ -23,9 +23,7 @@ namespace Vuforia
 
         public enum Status
         {
-            NOT_FOUND = -1,
             UNKNOWN = 0,
-            UNDEFINED = 1,
             DETECTED = 2,
             TRACKED = 3,
             EXTENDED_TRACKED = 4

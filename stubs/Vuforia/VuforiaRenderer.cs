@@ -16,8 +16,7 @@ namespace Vuforia
         public enum VideoBackgroundReflection
         {
             DEFAULT,
-            ON,
-            OFF
+            ON
         }
 
         public struct Vec2I

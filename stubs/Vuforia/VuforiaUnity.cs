@@ -21,7 +21,6 @@ namespace Vuforia
         public enum StorageType
         {
             STORAGE_APP,
-            STORAGE_APPRESOURCE,
             STORAGE_ABSOLUTE
         }
     }
