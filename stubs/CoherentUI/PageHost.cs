@@ -205,7 +205,7 @@ namespace Coherent.UI.Mobile
             }
             else if (value is string || value is char)
             {
-                AppendString(text, value.ToString());
+                JSONObject.AppendQuoted(text, value.ToString());
             }
             else if (value is bool)
             {
@@ -240,7 +240,7 @@ namespace Coherent.UI.Mobile
             }
             else
             {
-                AppendString(text, value.ToString());
+                JSONObject.AppendQuoted(text, value.ToString());
             }
         }
 
@@ -268,41 +268,11 @@ namespace Coherent.UI.Mobile
                     text.Append(',');
                 }
                 first = false;
-                AppendString(text, named != null ? named.Name : member.Name);
+                JSONObject.AppendQuoted(text, named != null ? named.Name : member.Name);
                 text.Append(':');
                 AppendJson(text, field != null ? field.GetValue(value) : property.GetValue(value));
             }
             text.Append('}');
-        }
-
-        private static void AppendString(StringBuilder text, string value)
-        {
-            text.Append('"');
-            foreach (char c in value)
-            {
-                switch (c)
-                {
-                    case '"':
-                        text.Append("\\\"");
-                        break;
-                    case '\\':
-                        text.Append("\\\\");
-                        break;
-                    case '\n':
-                        text.Append("\\n");
-                        break;
-                    case '\r':
-                        text.Append("\\r");
-                        break;
-                    case '\t':
-                        text.Append("\\t");
-                        break;
-                    default:
-                        text.Append(c);
-                        break;
-                }
-            }
-            text.Append('"');
         }
     }
 }

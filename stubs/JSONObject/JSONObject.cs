@@ -265,7 +265,8 @@ public class JSONObject
         }
     }
 
-    private static void AppendQuoted(StringBuilder builder, string text)
+    // A JSON string literal; the Coherent UI stand-in prints its calls into the page with it too.
+    internal static void AppendQuoted(StringBuilder builder, string text)
     {
         builder.Append('"');
         if (text != null)

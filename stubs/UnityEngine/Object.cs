@@ -119,30 +119,32 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            if (!IsAlive(obj))
+            if (MayDestroy(obj))
             {
-                return;
+                PlayerLoop.QueueDestroy(obj);
             }
-            if (obj is Transform)
-            {
-                Debug.LogError("Destroying the Transform component is not allowed; destroy the GameObject instead.");
-                return;
-            }
-            PlayerLoop.QueueDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
         {
+            if (MayDestroy(obj))
+            {
+                obj.DestroyNow();
+            }
+        }
+
+        private static bool MayDestroy(Object obj)
+        {
             if (!IsAlive(obj))
             {
-                return;
+                return false;
             }
             if (obj is Transform)
             {
                 Debug.LogError("Destroying the Transform component is not allowed; destroy the GameObject instead.");
-                return;
+                return false;
             }
-            obj.DestroyNow();
+            return true;
         }
 
         // Runs the destruction; scene objects override this to run OnDisable/OnDestroy and detach.
