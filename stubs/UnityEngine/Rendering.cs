@@ -292,13 +292,7 @@ namespace UnityEngine
 
         private static int Texel(float coordinate, int size, TextureWrapMode wrapMode)
         {
-            int texel = (int)Math.Floor(coordinate * size);
-            if (wrapMode == TextureWrapMode.Clamp)
-            {
-                return Math.Clamp(texel, 0, size - 1);
-            }
-            int wrapped = texel % size;
-            return wrapped < 0 ? wrapped + size : wrapped;
+            return Texture.Wrap((int)Math.Floor(coordinate * size), size, wrapMode);
         }
 
         // Source over destination, by the source's alpha.

@@ -81,6 +81,17 @@ namespace UnityEngine
                 Array.Copy(src, (srcY + row) * srcWidth + srcX, dst, (dstY + row) * dstWidth + dstX, Math.Max(0, blockWidth));
             }
         }
+
+        // A texel index brought inside 0..size-1 by the wrap mode.
+        internal static int Wrap(int texel, int size, TextureWrapMode wrapMode)
+        {
+            if (wrapMode == TextureWrapMode.Clamp)
+            {
+                return Math.Clamp(texel, 0, size - 1);
+            }
+            int wrapped = texel % size;
+            return wrapped < 0 ? wrapped + size : wrapped;
+        }
     }
 
     public class Texture2D : Texture
@@ -194,8 +205,8 @@ namespace UnityEngine
             {
                 return Color.clear;
             }
-            x = WrapCoordinate(x, width);
-            y = WrapCoordinate(y, height);
+            x = Wrap(x, width, wrapMode);
+            y = Wrap(y, height, wrapMode);
             Color32 c = pixels[y * width + x];
             return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
         }
@@ -206,8 +217,12 @@ namespace UnityEngine
             {
                 return;
             }
-            byte alpha = HasAlpha(textureFormat) ? ToByte(color.a) : (byte)255;
-            pixels[y * width + x] = new Color32(ToByte(color.r), ToByte(color.g), ToByte(color.b), alpha);
+            Color32 c = Graphics.ToColor32(color);
+            if (!HasAlpha(textureFormat))
+            {
+                c.a = 255;
+            }
+            pixels[y * width + x] = c;
         }
 
         // The CPU copy is the texture, so there is nothing to upload.
@@ -259,21 +274,6 @@ namespace UnityEngine
         private static bool HasAlpha(TextureFormat format)
         {
             return format != TextureFormat.RGB24 && format != TextureFormat.RGB565;
-        }
-
-        private int WrapCoordinate(int value, int size)
-        {
-            if (wrapMode == TextureWrapMode.Clamp)
-            {
-                return Math.Clamp(value, 0, size - 1);
-            }
-            int wrapped = value % size;
-            return wrapped < 0 ? wrapped + size : wrapped;
-        }
-
-        private static byte ToByte(float value)
-        {
-            return (byte)Math.Round(Math.Clamp(value, 0f, 1f) * 255f);
         }
     }
 
