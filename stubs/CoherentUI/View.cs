@@ -9,10 +9,9 @@ using UnityEngine;
 
 namespace Coherent.UI.Mobile
 {
+    // A response header of a loaded page; the app only passes the (empty) array along.
     public struct HTTPHeader
     {
-        public string Field;
-        public string Content;
     }
 
     public class View
