@@ -142,14 +142,6 @@ namespace UnityEngine
 
         public Mesh mesh
         {
-            get
-            {
-                if (sharedMesh == null)
-                {
-                    sharedMesh = new Mesh();
-                }
-                return sharedMesh;
-            }
             set { sharedMesh = value; }
         }
     }

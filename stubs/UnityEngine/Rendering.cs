@@ -153,7 +153,6 @@ namespace UnityEngine
         // One sub-mesh a material of the renderer.
         public int subMeshCount
         {
-            get { return subMeshTriangles.Count; }
             set
             {
                 while (subMeshTriangles.Count < value)
@@ -171,13 +170,11 @@ namespace UnityEngine
 
         public Vector2[] uv
         {
-            get { return (Vector2[])meshUv.Clone(); }
             set { meshUv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
         }
 
         public Vector3[] normals
         {
-            get { return (Vector3[])meshNormals.Clone(); }
             set { meshNormals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
         }
 
