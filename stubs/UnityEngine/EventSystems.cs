@@ -49,10 +49,6 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             currentSelectedGameObject = selected;
-            if (pointer != null)
-            {
-                pointer.selectedObject = selected;
-            }
         }
 
         // Everything the enabled raycasters hit under the pointer, nearest first.
@@ -113,8 +109,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem)
         {
         }
-
-        public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData
