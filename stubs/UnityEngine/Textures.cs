@@ -109,11 +109,6 @@ namespace UnityEngine
             Allocate(width, height, HasAlpha(format) ? default(Color32) : new Color32(0, 0, 0, 255));
         }
 
-        public TextureFormat format
-        {
-            get { return textureFormat; }
-        }
-
         // Replaces size and pixels with the decoded PNG or JPEG; on bad data the texture is left as it was.
         public bool LoadImage(byte[] data)
         {
