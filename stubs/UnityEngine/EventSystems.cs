@@ -46,18 +46,9 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            SetSelectedGameObject(selected, new BaseEventData(this));
-        }
-
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             currentSelectedGameObject = selected;
-            if (pointer != null)
-            {
-                pointer.selectedObject = selected;
-            }
         }
 
         // Everything the enabled raycasters hit under the pointer, nearest first.
@@ -118,8 +109,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem)
         {
         }
-
-        public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData

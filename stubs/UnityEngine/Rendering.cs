@@ -65,21 +65,9 @@ namespace UnityEngine
             colors[propertyName] = value;
         }
 
-        public Color GetColor(string propertyName)
-        {
-            Color value;
-            return colors.TryGetValue(propertyName, out value) ? value : default(Color);
-        }
-
         public void SetFloat(string propertyName, float value)
         {
             floats[propertyName] = value;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            float value;
-            return floats.TryGetValue(propertyName, out value) ? value : 0f;
         }
 
         public void SetTexture(string propertyName, Texture value)
@@ -165,7 +153,6 @@ namespace UnityEngine
         // One sub-mesh a material of the renderer.
         public int subMeshCount
         {
-            get { return subMeshTriangles.Count; }
             set
             {
                 while (subMeshTriangles.Count < value)
@@ -181,20 +168,13 @@ namespace UnityEngine
             subMeshTriangles[submesh] = triangles == null ? new int[0] : (int[])triangles.Clone();
         }
 
-        public int[] GetTriangles(int submesh)
-        {
-            return (int[])subMeshTriangles[submesh].Clone();
-        }
-
         public Vector2[] uv
         {
-            get { return (Vector2[])meshUv.Clone(); }
             set { meshUv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
         }
 
         public Vector3[] normals
         {
-            get { return (Vector3[])meshNormals.Clone(); }
             set { meshNormals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
         }
 
@@ -309,13 +289,7 @@ namespace UnityEngine
 
         private static int Texel(float coordinate, int size, TextureWrapMode wrapMode)
         {
-            int texel = (int)Math.Floor(coordinate * size);
-            if (wrapMode == TextureWrapMode.Clamp)
-            {
-                return Math.Clamp(texel, 0, size - 1);
-            }
-            int wrapped = texel % size;
-            return wrapped < 0 ? wrapped + size : wrapped;
+            return Texture.Wrap((int)Math.Floor(coordinate * size), size, wrapMode);
         }
 
         // Source over destination, by the source's alpha.
