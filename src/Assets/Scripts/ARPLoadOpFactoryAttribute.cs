@@ -64,7 +64,7 @@ namespace Zenvoro.Content.ARP
 			return targetTypes.ToArray();
 		}
 
-		private static Dictionary<Type, T[]> GetTypeAttributeMap<T>(bool inherit = true, params Assembly[] inAssemblies) where T : System.Attribute
+		internal static Dictionary<Type, T[]> GetTypeAttributeMap<T>(bool inherit = true, params Assembly[] inAssemblies) where T : System.Attribute
 		{ 
 			var retMap = new Dictionary<Type, T[]>();
 
