@@ -46,7 +46,7 @@ namespace Zenvoro.Content
 		/// </summary>
 		public static IARPManifest GenerateManifest (IManifestDBEntry forEntry, IARPFileDB fileDB, IARPAppInfo appInfo)
 		{
-			if (forEntry == null || fileDB == null || forEntry.FileIDs == null)
+			if (forEntry.FileIDs == null)
 				return null;
 
 			foreach (string fileID in forEntry.FileIDs)

@@ -120,10 +120,6 @@ namespace eldalio.ProcessedInput
 
 		public bool TouchIsTap(ITouch touch)
 		{
-			if (touch == null)
-			{
-				return false;
-			}
 			if (inputParser != null)
 			{
 				return inputParser.TouchIsTap(touch);
@@ -157,7 +153,7 @@ namespace eldalio.ProcessedInput
 			// Touches lifted last frame are gone now.
 			touches.RemoveAll(t => !t.IsActive);
 
-			SimpleTouch[] rawTouches = InputProvider.GetTouches() ?? new SimpleTouch[0];
+			SimpleTouch[] rawTouches = InputProvider.GetTouches();
 			List<CachedTouch> started = new List<CachedTouch>();
 			List<CachedTouch> seen = new List<CachedTouch>();
 			for (int i = 0; i < rawTouches.Length && seen.Count < MaxTouchCount; i++)

@@ -315,11 +315,6 @@ namespace Zenvoro.Content.ARP
 
         private IEnumerator DestroyViewer(SceneViewer viewer, bool independent)
         {
-            if (viewer == null)
-            {
-                yield break;
-            }
-
             if (viewer.ModuleIsActive)
             {
                 viewer.DeactivateModule();
