@@ -30,7 +30,7 @@ namespace Zenvoro.Player
             EngineHost.AddScene(MainSceneName, BuildMainScene);
         }
 
-        public static void BuildSetupScene()
+        private static void BuildSetupScene()
         {
             // The page view prefab is an asset, not a scene object: it lies asleep under an inactive holder.
             GameObject prefabs = NewObject("Prefabs");
@@ -51,7 +51,7 @@ namespace Zenvoro.Player
             setup.SetActive(true);
         }
 
-        public static void BuildMainScene()
+        private static void BuildMainScene()
         {
             GameObject viewers = NewObject("SceneViewerManager");
             SceneViewerManager viewerManager = viewers.AddComponent<SceneViewerManager>();
