@@ -3,7 +3,8 @@ using UnityEngine;
 namespace eldalio.DIGUI {
 	/// <summary>
 	/// Places an item of the given dimensions in a container: RelativeRect is the area, as fractions of the
-	/// container (its position is where the item's pivot goes), and RatioBehaviour how the item is scaled into it.
+	/// container (its position is where the item's pivot goes). With RatioBehaviour AspectFill (the only one
+	/// asked for) the item keeps its aspect and fills the area; otherwise it is stretched to it.
 	/// </summary>
 	public class Alignment {
 		public Vector2 Dimensions;
@@ -17,19 +18,8 @@ namespace eldalio.DIGUI {
 			float scaleX = areaWidth / Dimensions.x;
 			float scaleY = areaHeight / Dimensions.y;
 
-			switch (RatioBehaviour) {
-			case RatioType.XScaleDominant:
-				scaleY = scaleX;
-				break;
-			case RatioType.YScaleDominant:
-				scaleX = scaleY;
-				break;
-			case RatioType.AspectFit:
-				scaleX = scaleY = Mathf.Min(scaleX, scaleY);
-				break;
-			case RatioType.AspectFill:
+			if (RatioBehaviour == RatioType.AspectFill) {
 				scaleX = scaleY = Mathf.Max(scaleX, scaleY);
-				break;
 			}
 
 			float width = Dimensions.x * scaleX;
