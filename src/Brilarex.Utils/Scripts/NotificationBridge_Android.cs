@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 
 namespace Brilarex.Utils
 {
@@ -40,16 +39,9 @@ namespace Brilarex.Utils
 
 		public void RegisterForNotifications ()
 		{
-			try
+			using( AndroidJavaClass jc = new AndroidJavaClass( "brilarex.unity.UnityNotificationBridge" ) )
 			{
-				using( AndroidJavaClass jc = new AndroidJavaClass( "brilarex.unity.UnityNotificationBridge" ) )
-				{
-					jc.CallStatic( "Binding_RegisterForNotifications" );
-				}
-			}
-			catch( Exception err )
-			{
-				Debug.LogWarning( "NotificationBridge_Android.RegisterForNotifications failed: " + err.Message );
+				jc.CallStatic( "Binding_RegisterForNotifications" );
 			}
 		}
 
@@ -64,17 +56,9 @@ namespace Brilarex.Utils
 
 		T CallBinding<T>(string methodName)
 		{
-			try
+			using( AndroidJavaClass jc = new AndroidJavaClass( "brilarex.unity.UnityNotificationBridge" ) )
 			{
-				using( AndroidJavaClass jc = new AndroidJavaClass( "brilarex.unity.UnityNotificationBridge" ) )
-				{
-					return jc.CallStatic<T>( methodName );
-				}
-			}
-			catch( Exception err )
-			{
-				Debug.LogWarning( "NotificationBridge_Android." + methodName + " failed: " + err.Message );
-				return default(T);
+				return jc.CallStatic<T>( methodName );
 			}
 		}
 	}

@@ -9,10 +9,6 @@ namespace eldalio.Misc
 		/// </summary>
 		public static string GetFullHierachyName(this Transform transform)
 		{
-			if (transform == null)
-			{
-				return string.Empty;
-			}
 			string name = transform.name;
 			for (Transform parent = transform.parent; parent != null; parent = parent.parent)
 			{
