@@ -11,7 +11,6 @@ namespace eldalio.Operations
         protected IEnumerator curOp;
         protected float curProgress;
 
-        private bool finishedEventRaised;
         private bool disposedOp;
 
         public SimpleOperation()
@@ -54,7 +53,6 @@ namespace eldalio.Operations
             catch (Exception ex)
             {
                 Exception = ex;
-                stepped = false;
             }
 
             if (!stepped)
@@ -83,13 +81,9 @@ namespace eldalio.Operations
         private void Finish()
         {
             IsDone = true;
-            if (!finishedEventRaised)
+            if (OperationFinishedEvent != null)
             {
-                finishedEventRaised = true;
-                if (OperationFinishedEvent != null)
-                {
-                    OperationFinishedEvent(this as T);
-                }
+                OperationFinishedEvent(this as T);
             }
         }
     }
