@@ -32,9 +32,9 @@ namespace Zenvoro.Analytics
 		
 		public MixpanelUpdateOperation Operation {get; private set;}
 		public Dictionary<string, object> Vals {get; private set;}
-		public string IP {get; private set;}
+		public string IP {get { return null; }}
 		public DateTime? Time {get; private set;}
-		public bool IgnoreTime {get; private set;}
+		public bool IgnoreTime {get { return false; }}
 		
 		//the operation's key in a Mixpanel update: $set, $set_once, $add, $append, $union, $unset, $delete
 		public static string OperationName(MixpanelUpdateOperation operation)

@@ -112,14 +112,6 @@ namespace Zenvoro.Analytics
 			{
 				body["$time"] = new DateTimeOffset(update.Time.Value.ToUniversalTime()).ToUnixTimeMilliseconds();
 			}
-			if (update.IP != null)
-			{
-				body["$ip"] = update.IP;
-			}
-			if (update.IgnoreTime)
-			{
-				body["$ignore_time"] = true;
-			}
 			
 			object vals = update.Vals;
 			if (update.Operation == MixpanelUpdateOperation.Unset)
