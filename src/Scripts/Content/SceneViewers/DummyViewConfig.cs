@@ -11,12 +11,12 @@ namespace Zenvoro.Content
 			Type = type;
 		}
 
-		public string Name { get; set; }
+		public string Name { get; private set; }
 
 		public ViewType Type { get; private set; }
 
-		public bool CanReuseViewer { get; set; }
+		public bool CanReuseViewer { get; private set; }
 
-		public bool? SupportsInput { get; set; }
+		public bool? SupportsInput { get; private set; }
 	}
 }
