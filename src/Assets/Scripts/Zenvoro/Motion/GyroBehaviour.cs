@@ -57,7 +57,7 @@ namespace Zenvoro.Motion
     void Update()
     {
       var status = gyro;
-      if(status == null || status.Running == false)
+      if(status.Running == false)
         return;
 
       var target = status.Rotation;

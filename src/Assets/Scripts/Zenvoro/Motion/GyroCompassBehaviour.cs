@@ -57,8 +57,7 @@ namespace Zenvoro.Motion
     void OnEnable()
     {
       SharedGyroBridge.AddListener(this);
-      if(compass != null)
-        compass.ApplyRotation = false;
+      compass.ApplyRotation = false;
 
       offset = null;
       lastRawRotation = null;
@@ -68,18 +67,17 @@ namespace Zenvoro.Motion
     void OnDisable()
     {
       var gyro = SharedGyroBridge.SharedStatus as IGyro;
-      if(gyro != null && offset != null)
+      if(offset != null)
         gyro.RotationOffset = Quaternion.identity;
 
       SharedGyroBridge.RemoveListener(this);
-      if(compass != null)
-        compass.ApplyRotation = true;
+      compass.ApplyRotation = true;
     }
 
     void Update()
     {
       var gyro = SharedGyroBridge.SharedStatus as IGyro;
-      if(gyro == null || gyro.Running == false || compass == null || compass.Heading == null)
+      if(gyro.Running == false || compass.Heading == null)
         return;
 
       // the gyro's rotation without the correction made so far
