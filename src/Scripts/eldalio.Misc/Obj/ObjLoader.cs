@@ -256,14 +256,10 @@ namespace eldalio.Misc.Obj {
     }
 
     private float ReadFloat(string[] tokens, int index) {
-      float value;
       if (index >= tokens.Length) {
         throw Failure("'" + tokens[0] + "' needs " + index + " numbers");
       }
-      if (!float.TryParse(tokens[index], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
-        throw Failure("'" + tokens[index] + "' is not a number");
-      }
-      return value;
+      return ObjMtl.ReadFloat(tokens[index], filepath, lineNumber);
     }
 
     private static string RestOf(string line, string[] tokens) {

@@ -144,7 +144,7 @@ namespace eldalio.Misc.Obj {
       return new Color(ReadFloat(tokens[1], path, lineNumber), ReadFloat(tokens[2], path, lineNumber), ReadFloat(tokens[3], path, lineNumber));
     }
 
-    private static float ReadFloat(string text, string path, int lineNumber) {
+    internal static float ReadFloat(string text, string path, int lineNumber) {
       float value;
       if (!float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
         throw new FormatException(Path.GetFileName(path) + " line " + lineNumber + ": '" + text + "' is not a number");
