@@ -193,7 +193,7 @@ namespace Zenvoro.Content.ARP
         {
             pendingViewer = viewer;
 
-            Exception failure = null;
+            ViewerException failure = null;
             IEnumerator load = InitAndLoad(viewer, ex => { failure = ex; });
             while (load.MoveNext())
             {
@@ -203,11 +203,7 @@ namespace Zenvoro.Content.ARP
             pendingViewer = null;
             if (failure != null)
             {
-                ViewerException viewerException = failure as ViewerException;
-                ViewerErrorCode errorCode = viewerException != null
-                    ? viewerException.ErrorCode
-                    : (viewer.IsInitialised ? ViewerErrorCode.Load_UnknownError : ViewerErrorCode.Init_UnknownError);
-                RaiseViewerSwitchFailedEvent(viewer, errorCode, failure.Message);
+                RaiseViewerSwitchFailedEvent(viewer, failure.ErrorCode, failure.Message);
 
                 IEnumerator destroyFailed = DestroyViewer(viewer, false);
                 while (destroyFailed.MoveNext())
@@ -240,7 +236,7 @@ namespace Zenvoro.Content.ARP
             }
 
             viewer.SetViewConfig(forConfig);
-            Exception failure = null;
+            ViewerException failure = null;
             IEnumerator load = InitAndLoad(viewer, ex => { failure = ex; });
             while (load.MoveNext())
             {
@@ -249,8 +245,7 @@ namespace Zenvoro.Content.ARP
 
             if (failure != null)
             {
-                ViewerException viewerException = failure as ViewerException;
-                RaiseViewerSwitchFailedEvent(viewer, viewerException != null ? viewerException.ErrorCode : ViewerErrorCode.Load_UnknownError, failure.Message);
+                RaiseViewerSwitchFailedEvent(viewer, failure.ErrorCode, failure.Message);
                 yield break;
             }
 
@@ -259,7 +254,7 @@ namespace Zenvoro.Content.ARP
 
         private IEnumerator LoadIndependentViewer(SceneViewer viewer)
         {
-            Exception failure = null;
+            ViewerException failure = null;
             IEnumerator load = InitAndLoad(viewer, ex => { failure = ex; });
             while (load.MoveNext())
             {
@@ -273,9 +268,10 @@ namespace Zenvoro.Content.ARP
         }
 
         /// <summary>
-        /// Initialises the viewer (if it isn't yet) and loads its content; hands on the exception it failed with, if any.
+        /// Initialises the viewer (if it isn't yet) and loads its content; hands on the exception it failed with, if any,
+        /// as a ViewerException (an unknown init or load error when the viewer threw another).
         /// </summary>
-        private IEnumerator InitAndLoad(SceneViewer viewer, Action<Exception> onFailure)
+        private IEnumerator InitAndLoad(SceneViewer viewer, Action<ViewerException> onFailure)
         {
             Exception failure = null;
             ILoaderModuleErrorDelegate onFailed = (module, ex) => { failure = ex; };
@@ -309,7 +305,8 @@ namespace Zenvoro.Content.ARP
             }
             if (failure != null)
             {
-                onFailure(failure);
+                onFailure(failure as ViewerException ?? new ViewerException(failure.Message,
+                    viewer.IsInitialised ? ViewerErrorCode.Load_UnknownError : ViewerErrorCode.Init_UnknownError, failure));
             }
         }
 
