@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Coherent.UI.Mobile.Binding;
 using eldalio;
+using ProcessedInput = eldalio.ProcessedInput;
 
 namespace Zenvoro.Content.ARP
 {
@@ -20,22 +21,22 @@ namespace Zenvoro.Content.ARP
 		[CoherentProperty("phase")]
 		public int StateRaw;
 
-		public eldalio.ProcessedInput.TouchState State
+		public ProcessedInput.TouchState State
 		{
 			get
 			{
 				switch( StateRaw )
 				{
 					case 0:
-						return eldalio.ProcessedInput.TouchState.Inactive;
+						return ProcessedInput.TouchState.Inactive;
 					case 1:
-						return eldalio.ProcessedInput.TouchState.Down;
+						return ProcessedInput.TouchState.Down;
 					case 2:
-						return eldalio.ProcessedInput.TouchState.Active;
+						return ProcessedInput.TouchState.Active;
 					case 3:
-						return eldalio.ProcessedInput.TouchState.Up;
+						return ProcessedInput.TouchState.Up;
 					default:
-						return (eldalio.ProcessedInput.TouchState)StateRaw;
+						return (ProcessedInput.TouchState)StateRaw;
 				}
 			}
 		}
