@@ -21,14 +21,7 @@ namespace Brilarex.Utils
 			{
 				if( cachedInstance == null )
 				{
-					if( Application.platform != RuntimePlatform.Android )
-					{
-						cachedInstance = new MockSharer();
-					}
-					else
-					{
-						cachedInstance = new AndroidSharer();
-					}
+					cachedInstance = Application.platform != RuntimePlatform.Android ? new MockSharer() : new AndroidSharer();
 				}
 
 

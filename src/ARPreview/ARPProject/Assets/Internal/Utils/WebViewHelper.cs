@@ -11,14 +11,7 @@ namespace Brilarex.Utils
 			{
 				if (cachedInstance == null)
 				{
-					if (Application.platform != RuntimePlatform.Android)
-					{
-						cachedInstance = new MockWebViewHelper();
-					}
-					else
-					{
-						cachedInstance = new AndroidWebViewHelper();
-					}
+					cachedInstance = Application.platform != RuntimePlatform.Android ? new MockWebViewHelper() : new AndroidWebViewHelper();
 				}
 				return cachedInstance;
 			}
