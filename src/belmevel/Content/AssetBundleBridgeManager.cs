@@ -21,10 +21,6 @@ namespace Zenvoro.Content
 
         public IAssetBundleBridge BridgeForBundle(AssetBundle bundle)
         {
-            if (bundle == null)
-            {
-                return null;
-            }
             IAssetBundleBridge bridge;
             if (!bridges.TryGetValue(bundle, out bridge))
             {

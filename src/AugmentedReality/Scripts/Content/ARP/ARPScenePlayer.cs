@@ -57,7 +57,7 @@ namespace Zenvoro.Content.ARP {
         }
 
         public bool AddContent(ISceneContent content) {
-            if (content == null || contents.Contains(content)) {
+            if (contents.Contains(content)) {
                 return false;
             }
             contents.Add(content);
@@ -98,7 +98,7 @@ namespace Zenvoro.Content.ARP {
         }
 
         public bool StartLoadingContent(IContentConfig forConfig) {
-            if (forConfig == null || !configs.Contains(forConfig) || IsUnloading || IsUnloaded
+            if (!configs.Contains(forConfig) || IsUnloading || IsUnloaded
                 || loading.Exists(map => map.Config == forConfig)) {
                 return false;
             }
