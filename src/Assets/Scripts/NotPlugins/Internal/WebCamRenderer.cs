@@ -44,22 +44,13 @@ namespace belmevel.Internal
 				webCamTex = new WebCamTexture();
 			}
 			webCamTex.Play();
-			if (bgCam != null)
-			{
-				bgCam.enabled = true;
-			}
+			bgCam.enabled = true;
 		}
 
 		void OnDisable()
 		{
-			if (webCamTex != null)
-			{
-				webCamTex.Stop();
-			}
-			if (bgCam != null)
-			{
-				bgCam.enabled = false;
-			}
+			webCamTex.Stop();
+			bgCam.enabled = false;
 		}
 
 		void OnDestroy()
