@@ -141,7 +141,7 @@ namespace Zenvoro.AR.QCAR
 				return new DataSet[0];
 			}
 			List<DataSet> inactive = new List<DataSet>(tracker.GetDataSets());
-			inactive.RemoveAll(dataSet => new List<DataSet>(tracker.GetActiveDataSets()).Contains(dataSet));
+			inactive.RemoveAll(new List<DataSet>(tracker.GetActiveDataSets()).Contains);
 			return inactive.ToArray();
 		}
 
