@@ -17,8 +17,6 @@ namespace Zenvoro.Coherent
 		{
 			CoherentUIView view;
 			object proxyObject;
-			int viewX;
-			int viewY;
 			List<KeyValuePair<string, Delegate>> events = new List<KeyValuePair<string, Delegate>>();
 			List<KeyValuePair<string, Delegate>> calls = new List<KeyValuePair<string, Delegate>>();
 
@@ -68,17 +66,9 @@ namespace Zenvoro.Coherent
 				get { return null; }
 			}
 
-			public int ViewX
-			{
-				get { return viewX; }
-				set { viewX = value; }
-			}
+			public int ViewX { get; set; }
 
-			public int ViewY
-			{
-				get { return viewY; }
-				set { viewY = value; }
-			}
+			public int ViewY { get; set; }
 
 			public int ViewWidth
 			{
