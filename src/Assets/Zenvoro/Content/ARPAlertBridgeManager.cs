@@ -82,10 +82,7 @@ namespace Zenvoro.Content.ARP
 			if (callbacks.TryGetValue(tag, out callback))
 			{
 				callbacks.Remove(tag);
-				if (callback != null)
-				{
-					callback(tag, dismissMessage);
-				}
+				callback(tag, dismissMessage);
 			}
 
 			if (AlertDismissedEvent != null)

@@ -15,12 +15,12 @@ namespace Zenvoro.AR.Controllers
 
 		public string ID
 		{
-			get { return trackableBehaviour == null || trackableBehaviour.Trackable == null ? null : trackableBehaviour.Trackable.ID.ToString(); }
+			get { return trackableBehaviour.Trackable == null ? null : trackableBehaviour.Trackable.ID.ToString(); }
 		}
 
 		public string Name
 		{
-			get { return trackableBehaviour == null ? null : trackableBehaviour.TrackableName; }
+			get { return trackableBehaviour.TrackableName; }
 		}
 
 		public GameObject GameObject
