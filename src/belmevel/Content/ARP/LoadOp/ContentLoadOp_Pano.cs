@@ -114,8 +114,7 @@ namespace Zenvoro.Content.ARP
 
                 mtlCfg.Name = panoMatName;
 
-                mtlProp.Name = "_MainTex";
-                mtlProp.SetFallbackType(MaterialPropertyType.Texture2D);
+                mtlProp.SetRawData("_MainTexture",MaterialPropertyType.Texture2D);
 
                 mtlCfg.AddProperty(mtlProp);
 
