@@ -114,7 +114,8 @@ namespace Zenvoro.Content.ARP
 
                 mtlCfg.Name = panoMatName;
 
-                mtlProp.SetRawData("_MainTexture",MaterialPropertyType.Texture2D);
+                mtlProp.Name = "_MainTex";
+                mtlProp.SetFallbackType(MaterialPropertyType.Texture2D);
 
                 mtlCfg.AddProperty(mtlProp);
 
