@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 using eldalio.Operations;
@@ -165,6 +166,9 @@ namespace Zenvoro.Content
 	public class SceneContentInteraction_Video : ISceneContentInteraction, ISceneContentInteraction_EventBroadcaster, ISceneContentInteraction_Video
 	{
 		private VideoTexturePlayerBehaviour player;
+		private Action fullScreenShownCB;
+		private Action fullScreenHiddenCB;
+		private List<Material> materials = new List<Material>();
 		
 		//a video on a texture in the scene
 		public SceneContentInteraction_Video(VideoTexturePlayerBehaviour player)
@@ -172,11 +176,13 @@ namespace Zenvoro.Content
 			Player = player;
 		}
 		
-		//a full screen video (no caller gives it anything to do as it is shown and hidden)
+		//a full screen video, with what to do as it is shown and hidden
 		public SceneContentInteraction_Video(VideoTexturePlayerBehaviour player, Action fullScreenShownCB, Action fullScreenHiddenCB)
 			: this(player)
 		{
 			IsFullScreenVideo = true;
+			this.fullScreenShownCB = fullScreenShownCB;
+			this.fullScreenHiddenCB = fullScreenHiddenCB;
 		}
 		
 		public event InteractionEventHandler InteractionEvent = delegate{};
@@ -210,9 +216,24 @@ namespace Zenvoro.Content
 			}
 		}
 		
-		//drawing the video into materials is the renderer's work, so there is nothing to keep here
+		//a material that shows the video texture in its texture properties
 		public void AddMaterial(IMaterialConfig config)
 		{
+			if (config == null)
+				return;
+			
+			Material mat = new Material(Shader.Find(string.IsNullOrEmpty(config.ShaderName) ? "Unlit/Texture" : config.ShaderName));
+			mat.name = config.Name;
+			config.ApplyProperties(mat);
+			
+			IMaterialProperty[] props = config.Properties;
+			for (int i = 0; props != null && i < props.Length; i++)
+			{
+				if (props[i].Type == MaterialPropertyType.Texture2D && player != null)
+					mat.SetTexture(props[i].Name, player.VideoTexture);
+			}
+			
+			materials.Add(mat);
 		}
 		
 		public void PlayVideo(bool canResume=true)
@@ -235,18 +256,27 @@ namespace Zenvoro.Content
 		
 		private void OnVideoStarted()
 		{
+			if (IsFullScreenVideo && fullScreenShownCB != null)
+				fullScreenShownCB();
+			
 			VidStartedEvent();
 			RaiseInteractionEvent(this, "Video", "Started");
 		}
 		
 		private void OnVideoStopped()
 		{
+			if (IsFullScreenVideo && fullScreenHiddenCB != null)
+				fullScreenHiddenCB();
+			
 			VidStoppedEvent();
 			RaiseInteractionEvent(this, "Video", "Stopped");
 		}
 		
 		private void OnVideoFinished()
 		{
+			if (IsFullScreenVideo && fullScreenHiddenCB != null)
+				fullScreenHiddenCB();
+			
 			VidFinishedEvent();
 			RaiseInteractionEvent(this, "Video", "Finished");
 		}
@@ -262,6 +292,7 @@ namespace Zenvoro.Content
 				player.UnloadVideo();
 			
 			Player = null;
+			materials.Clear();
 			return null;
 		}
 	}

@@ -15,6 +15,9 @@ namespace Zenvoro.Content.ARP
 		public bool ShowOnStart;
 		public ISceneContent[] PanoContent;
 		
+		public CameraControlMode ControlMode = CameraControlMode.Gyro;
+		public bool VRModeState;
+		
 		void Start()
 		{
 			if (ShowOnStart)
@@ -39,17 +42,19 @@ namespace Zenvoro.Content.ARP
 			gameObject.SetActive(false);
 		}
 		
-		// nothing reads a pano's control or VR mode, so there is none to keep
 		public void SetGyroMode()
 		{
+			ControlMode = CameraControlMode.Gyro;
 		}
 		
 		public void SetDragMode()
 		{
+			ControlMode = CameraControlMode.ManualRotation;
 		}
 		
 		public void SetVRModeState(bool toState)
 		{
+			VRModeState = toState;
 		}
 		
 		private void SetContentActive(bool toState)
