@@ -5,16 +5,17 @@ using UnityEngine;
 namespace Zenvoro.Content
 {
 	/// <summary>
-	/// Scene content shown by a GameObject (which may be null): active while it is active, destroyed on unload
-	/// (every caller asks for that).
+	/// Scene content shown by a GameObject (which may be null): active while it is active, destroyed on unload if asked.
 	/// </summary>
 	public class SceneContent_GameObject : SceneContent, ISceneContent_GameObject
 	{
 		private GameObject gameObject;
+		private bool destroyOnUnload;
 		
 		public SceneContent_GameObject(GameObject gameObject, bool destroyOnUnload)
 		{
 			this.gameObject = gameObject;
+			this.destroyOnUnload = destroyOnUnload;
 		}
 		
 		public GameObject GameObject
@@ -35,7 +36,7 @@ namespace Zenvoro.Content
 		
 		protected override IEnumerator UnloadLogic()
 		{
-			if (gameObject != null)
+			if (destroyOnUnload && gameObject != null)
 				Object.Destroy(gameObject);
 			
 			gameObject = null;
