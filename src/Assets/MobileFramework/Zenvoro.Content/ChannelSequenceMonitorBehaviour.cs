@@ -70,6 +70,7 @@ namespace Zenvoro.Content.ARP
                 if (player != null)
                 {
                     player.VisibilityChangedEvent += OnPlayerVisibilityChangedEvent;
+                    player.SceneContentInteractionEvent += OnSceneContentInteractionEvent;
                 }
             }
         }
@@ -92,6 +93,7 @@ namespace Zenvoro.Content.ARP
                 if (player != null)
                 {
                     player.VisibilityChangedEvent -= OnPlayerVisibilityChangedEvent;
+                    player.SceneContentInteractionEvent -= OnSceneContentInteractionEvent;
                 }
             }
         }
@@ -255,6 +257,11 @@ namespace Zenvoro.Content.ARP
             {
                 ARPCoherentControllerManager.SharedInstance.NotifyARPHidden(player.SceneName);
             }
+        }
+
+        void OnSceneContentInteractionEvent(ISceneContent content, string category, string eventName, params object[] parameters)
+        {
+            ForwardMessageToJS(content, content.FullPath, category, eventName, parameters);
         }
 
         void OnSceneContentLoadStartedEvent(IARPSceneController controller, ARPSceneControllerContentLoadEventArgs args)

@@ -173,6 +173,19 @@ namespace Zenvoro.Content.ARP {
             get { return IsUnloaded ? 1f : unloadCount == 0 ? 0f : (float)(unloadCount - unloading.Count) / unloadCount; }
         }
 
+        // The page's content instructions reach the loaded content by path while the player is enabled.
+        void OnEnable() {
+            belmevel.Internal.MessageManager.SharedInstance.InteractionRequestReceivedEvent += OnInteractionRequestReceived;
+        }
+
+        void OnDisable() {
+            belmevel.Internal.MessageManager.SharedInstance.InteractionRequestReceivedEvent -= OnInteractionRequestReceived;
+        }
+
+        private void OnInteractionRequestReceived(object callingObject, string contentName, string categoryName, string methodName, object[] parameters) {
+            InteractionRequest(contentName, categoryName, methodName, parameters);
+        }
+
         void Update() {
             foreach (var map in loading.ToArray()) {
                 PumpLoad(map);
