@@ -9,7 +9,8 @@ using Zenvoro.Content.ARP;
 namespace belmevel.Internal {
 /// <summary>
 /// The channel list of the unlock code SAMPLE from the content server stand-in: in the new format as the app asks
-/// for it (SyncManager, the channel list bridge once the page is ready), and in the legacy format.
+/// for it (SyncManager, the channel list bridge once the page is ready), only for the codes asked for, and in the
+/// legacy format.
 /// </summary>
 [QnDTestFixture]
 public class ChannelListRequestTests {
@@ -81,6 +82,23 @@ public class ChannelListRequestTests {
         Assert.That(two.Manifest.Files[1].ItemType, Is.EqualTo(ARPFileDBEntryType.Texture));
         Assert.That(two.Scenes.Single().ID, Is.EqualTo("scene.two"));
         Assert.That(two.Scenes[0].Manifest.Files.Single().Url, Is.EqualTo(Server + "/app/scenes/two.zip"));
+    }
+
+    [QnDTest]
+    public IEnumerator ChannelListRequestTests_OnlyTheCodesAskedFor() {
+        SyncUtil syncUtil = new SyncUtil();
+        syncUtil.UnlockCodeBridge.RemoveAll();
+        ServerAuth auth = AuthFor(Server);
+        auth.UnlockCode = "WRONG";
+        ChannelListRequestOp op = new ChannelListRequestOp(auth, syncUtil);
+        for (float start = Time.realtimeSinceStartup; Stepping(op, start); ) { yield return false; }
+        Assert.That(op.Response.ErrorCode, Is.EqualTo(ChannelListRequestErrorType.Request), "A code the server doesn't know fails");
+
+        syncUtil.UnlockCodeBridge.Save(new UnlockCodeDBEntry { ID = "uc.sample", Name = "sample" });
+        op = new ChannelListRequestOp(auth, syncUtil);
+        for (float start = Time.realtimeSinceStartup; Stepping(op, start); ) { yield return false; }
+        syncUtil.UnlockCodeBridge.RemoveAll();
+        Assert.That(op.Response.UnlockCodeData.Single().Name, Is.EqualTo("SAMPLE"), "The known codes are asked for too");
     }
 
     [QnDTest]

@@ -98,6 +98,7 @@ public class DownloadCacherTests {
         DownloadCacheInstructionMap map = new DownloadCacheInstructionMap();
         map.URL = ServerFile("app/scenes/two/manifest.xml");
         map.VirtualEntry = FileCacheEntry.CreateFinishedEntry(map.URL, "VirtualEntryPath", first.CacheTime.Value.AddDays(1));
+        map.PrepareDownloadLogic = Zenvoro.Content.ARP.ARPDownloadHelper.DownloadPreparationLogic; // the time goes as since=, as ARPFileDLOp asks
         IDownloadCacheEntry virtualHit = manager.DownloadUrl(map);
         for (float start = Time.realtimeSinceStartup; Waiting(virtualHit, start); ) { yield return false; }
         Assert.Null(virtualHit.Error);
