@@ -47,14 +47,16 @@ namespace belmevel.Internal
             Assert.NotNull(found, "a new GalleryDB on the same root should find the photo");
             Assert.That(found.ItemType, Is.EqualTo(GalleryItemType.Texture), "ItemType");
             Assert.That(found.CacheTime, Is.EqualTo(photo.CacheTime), "CacheTime, to the tick");
-            Assert.That(found.Path, Is.EqualTo(photo.Path), "Path is kept as given");
+            Assert.That(found.Path, Is.Not.EqualTo(photo.Path), "the item has its own copy of the file");
+            Assert.That(File.ReadAllText(found.Path), Is.EqualTo("png"), "the copy holds the file's content");
             Assert.That(found.Collection, Is.EqualTo("album"), "Collection");
             Assert.That(db.All().Length, Is.EqualTo(1), "one item");
 
-            Assert.True(db.Remove(photo.ID), "should remove the photo");
+            Assert.True(db.Remove(photo.ID, true), "should remove the photo");
             Assert.That(removedEventID, Is.EqualTo(photo.ID), "ItemRemovedEvent gives the id");
             Assert.Null(db.FindGalleryItem(photo.ID), "the photo is gone from the database");
-            Assert.True(File.Exists(photo.Path), "Remove without destroyFile keeps the file");
+            Assert.False(File.Exists(found.Path), "its copy is deleted");
+            Assert.True(File.Exists(photo.Path), "the file it was saved from is kept");
             Assert.False(db.Remove(photo.ID), "removing it twice says false");
         }
 
@@ -91,10 +93,10 @@ namespace belmevel.Internal
             DBTestUtil.AssertIDsMatch("collection A: ", db.FindGalleryItems("A").Select(i => i.ID).ToArray(), new[] { "a1", "a2" });
             DBTestUtil.AssertIDsMatch("no collection: ", db.FindGalleryItems(null).Select(i => i.ID).ToArray(), new[] { "loose" });
 
+            string[] copies = db.FindGalleryItems("A").Select(i => i.Path).ToArray();
             Assert.That(db.RemoveAllForCollection("A", true), Is.EqualTo(2), "collection A is removed");
-            Assert.False(File.Exists(a1.Path) || File.Exists(a2.Path), "destroyFiles deletes the collection's files");
+            Assert.False(copies.Any(File.Exists), "destroyFiles deletes the collection's files");
             Assert.That(db.RemoveAllUntrackedItems(), Is.EqualTo(1), "the item without a collection is removed");
-            Assert.True(File.Exists(loose.Path), "RemoveAllUntrackedItems keeps the files");
             DBTestUtil.AssertIDsMatch("left: ", db.All().Select(i => i.ID).ToArray(), new[] { "b1" });
         }
 

@@ -7,8 +7,8 @@ using UnityEngine;
 namespace Zenvoro.Content.ARP
 {
 	/// <summary>
-	/// The page's in-app gallery: photos saved to a collection come back as items, are listed as JSON,
-	/// and are removed one at a time or by collection, their files with them.
+	/// The page's in-app gallery: photos saved to a collection come back as items with their own copies of the
+	/// photos, are listed as JSON, and are removed one at a time or by collection, their copies with them.
 	/// </summary>
 	[QnDTestFixture]
 	public class GalleryTests : ScreenShotFixture
@@ -41,16 +41,18 @@ namespace Zenvoro.Content.ARP
 		{
 			IEnumerator wait = rig.Page.UntilReady();
 			while (wait.MoveNext()) yield return false;
-			string first = ScreenShotRig.WritePNG("gallery1.png", 2, 2, (x, y) => new Color32(10, 20, 30, 255));
-			string second = ScreenShotRig.WritePNG("gallery2.png", 2, 2, (x, y) => new Color32(40, 50, 60, 255));
-
+			// Two composites, one after the other, at the same path.
+			string photo = ScreenShotRig.WritePNG("gallery.png", 2, 2, (x, y) => new Color32(10, 20, 30, 255));
 			JSONObject item1 = null, item2 = null, listed = null;
-			wait = Save(first, "trip", item => item1 = item);
+			wait = Save(photo, "trip", item => item1 = item);
 			while (wait.MoveNext()) yield return false;
-			wait = Save(second, "trip", item => item2 = item);
+			ScreenShotRig.WritePNG("gallery.png", 2, 2, (x, y) => new Color32(40, 50, 60, 255));
+			wait = Save(photo, "trip", item => item2 = item);
 			while (wait.MoveNext()) yield return false;
 
-			Assert.AreEqual(first, item1.GetField("path").str);
+			string first = item1.GetField("path").str, second = item2.GetField("path").str;
+			Assert.AreEqual(10, ScreenShotRig.ReadPNG(first).GetPixels32()[0].r, "the first item keeps its own picture");
+			Assert.AreEqual(40, ScreenShotRig.ReadPNG(second).GetPixels32()[0].r, "the second item has its own");
 			Assert.AreEqual("trip", item1.GetField("collection").str);
 			Assert.AreEqual("Texture", item1.GetField("item_type").str);
 			Assert.AreNotEqual(item1.GetField("id").str, item2.GetField("id").str, "each item its own id");
@@ -64,7 +66,8 @@ namespace Zenvoro.Content.ARP
 			while (wait.MoveNext()) yield return false;
 			Assert.AreEqual(1, listed.Count);
 			Assert.AreEqual(item2.GetField("id").str, listed[0].GetField("id").str);
-			Assert.False(File.Exists(first), "the removed item's photo is gone");
+			Assert.False(File.Exists(first), "the removed item's copy is gone");
+			Assert.True(File.Exists(second) && File.Exists(photo), "only the removed item's copy");
 
 			rig.Page.Call("RemoveGalleryItemsEvent trip");
 			wait = List("trip", items => listed = items);

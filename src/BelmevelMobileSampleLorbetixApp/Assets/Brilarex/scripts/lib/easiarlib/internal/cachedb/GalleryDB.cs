@@ -6,7 +6,8 @@ namespace belmevel.Internal
     using System.IO;
 
     /// <summary>
-    /// Implementation of IGalleryDB. An item's record holds the path of its file, which stays where it is.
+    /// Implementation of IGalleryDB. An item keeps its own copy of its file in the item's data folder, and its
+    /// record holds the path of that copy.
     /// </summary>
     public class GalleryDB : IGalleryDB
     {
@@ -80,7 +81,8 @@ namespace belmevel.Internal
         }
 
         /// <summary>
-        /// Saves the item; an item without a cache time gets the current time.
+        /// Saves the item with its own copy of its file; an item without a cache time gets the current time.
+        /// False when the file doesn't exist.
         /// </summary>
         public bool Save(IGalleryItem item)
         {
@@ -95,6 +97,13 @@ namespace belmevel.Internal
                 toSave.CacheTime = DateTime.UtcNow;
             }
 
+            string copy = Path.Combine(this.DB.GetDataDirectory(toSave.ID), Path.GetFileName(toSave.Path));
+            if (toSave.Path != copy && !this.DB.SetFiles(toSave.ID, string.Empty, true, toSave.Path))
+            {
+                return false;
+            }
+
+            toSave.Path = copy;
             this.DB.Set(toSave.ID, toSave);
 
             if (this.ItemSavedEvent != null)
