@@ -106,16 +106,23 @@ public class ARPManifestParserTests {
         video.SetName("Clip");
         video.SetUrl("http://example.com/clip.mp4");
         manifest.AddContentConfig(video);
+        ContentConfig_Audio audio = new ContentConfig_Audio();
+        audio.SetName("Chime");
+        audio.ThreeDSound = true;
+        audio.MaxDistance = 40f;
+        manifest.AddContentConfig(audio);
 
         IARPManifest readBack = ARPManifestParser.ManifestFromText(ARPManifestParser.TextFromManifest(manifest), App);
 
         Assert.AreEqual(ContentPlatform.iOS, readBack.VersionInfo.Platform);
         IContentConfig[] configs = readBack.GetAllContentConfigs();
-        Assert.AreEqual(2, configs.Length);
+        Assert.AreEqual(3, configs.Length);
         Assert.True(configs[0] is IContentConfig_Texture && configs[0].Name == "Poster");
         Assert.AreEqual("images/my poster.png", configs[0].RelativeFilePath, "a relative path is written relative");
         Assert.True(configs[1] is IContentConfig_Video && configs[1].Name == "Clip");
         Assert.AreEqual("http://example.com/clip.mp4", configs[1].Url, "a url is written as the url");
+        IContentConfig_Audio chime = configs[2] as IContentConfig_Audio;
+        Assert.True(chime.ThreeDSound && chime.MaxDistance == 40f && chime.MinDistance == 1f, "audio as a ContentConfig");
     }
 
     [QnDTest]

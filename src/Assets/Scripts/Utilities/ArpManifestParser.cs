@@ -701,6 +701,19 @@ namespace Zenvoro.Content.ARP
                         break;
                     }
 
+                case ContentType.Audio:
+                    {
+                        ContentConfig cfg = new ContentConfig(name, url);
+                        if(level.HasValue)
+                        { cfg.SetContentLevel(level.Value); }
+
+                        XmlReader xmlReader = new XmlNodeReader(xmlNode);
+                        xmlReader.Read();
+                        retVal = ContentConfig_Audio.CreateFromXML(xmlReader, cfg);
+                        xmlReader.Close();
+                        break;
+                    }
+
                 case ContentType.ChannelUI:
                     {
                         ContentConfig_ChannelUI cfg = new ContentConfig_ChannelUI();
