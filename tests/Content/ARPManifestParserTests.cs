@@ -140,11 +140,14 @@ public class ARPManifestParserTests {
         Assert.False(OverrideApplies("ARPVersion=\"&gt;2.1\"", App), "ARP version");
         Assert.True(OverrideApplies("Build=\"&gt;=100\"", App), "build");
         Assert.False(OverrideApplies("UnityVersion=\"five\"", App), "not a version");
+        Assert.True(OverrideApplies("Platform=\"=android\"", App), "platform with an operator");
+        Assert.False(OverrideApplies("Platform=\"!=android\"", App), "not this platform");
+        Assert.True(OverrideApplies("Platform=\"!=ios\"", App), "not another platform");
+        Assert.False(OverrideApplies("Platform=\"&gt;ios\"", App), "platforms have no order");
     }
 
     [QnDTest]
     public void TestOverrideConditionsMustAllHold() {
-        Assert.True(OverrideApplies("Platform=\"=android\"", App), "platform with an operator");
         Assert.False(OverrideApplies("Platform=\"ios\"", App), "other platform");
         Assert.False(OverrideApplies("Platform=\"android\" UnityVersion=\"4\"", App), "one of two fails");
         Assert.False(OverrideApplies("Color=\"red\"", App), "unknown condition");

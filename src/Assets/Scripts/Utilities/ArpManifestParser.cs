@@ -1666,8 +1666,11 @@ namespace Zenvoro.Content.ARP
 #region Platform
                     case "platform":
                         {
+                            if(op != ComparisonOperator.None && op != ComparisonOperator.EqualTo && op != ComparisonOperator.NotEqualTo)
+                            { return false; }
+
                             ContentPlatform platform = ContentPlatformFromString_V0(val);
-                            if(!appInfo.CanHandlePlatform(platform))
+                            if(appInfo.CanHandlePlatform(platform) == (op == ComparisonOperator.NotEqualTo))
                             { return false; }
 
                             break;
