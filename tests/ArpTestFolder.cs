@@ -13,7 +13,7 @@ internal class ArpTestFolder
 {
     // A quad (one material) and a triangle, right-handed as exported, with their MTL library.
     public const string Obj = "mtllib model.mtl\no Quad\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\nusemtl red\nf 1/1 2/2 3/3 4/4\no Tri\nf 1 2 3\n";
-    public const string Mtl = "newmtl red\nKd 1 0 0\nillum 1\n";
+    public const string Mtl = "newmtl red\nKd 1 0 0\nmap_Kd poster.png\nillum 1\n";
 
     // how long a load, an unload or anything else a test waits for may take
     public const float TimeLimit = 30f;

@@ -59,6 +59,7 @@ public class SceneContentLoadableTests
         Assert.That(quad.vertices.Min(v => v.x), Is.EqualTo(-2f));
         Material red = model.transform.Find("Quad").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.That(red.shader.name, Is.EqualTo("mtl_1_diffuse"));
+        Assert.That(red.GetTexture("map_Kd").width, Is.EqualTo(4), "the MTL's texture, in the property its shader declares");
         Assert.NotNull(model.transform.Find("Tri"));
 
         // audio: made from the SceneAudio prefab

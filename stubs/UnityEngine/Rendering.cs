@@ -5,15 +5,15 @@
 
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
     public class Material : Object
     {
         private const string MainTextureName = "_MainTex";
-
-        // Properties that shaders commonly declare; others count once they have been set.
-        private static readonly string[] commonProperties = { MainTextureName, "_Color" };
 
         private readonly Dictionary<string, Color> colors;
         private readonly Dictionary<string, float> floats;
@@ -47,17 +47,10 @@ namespace UnityEngine
             set { SetTexture(MainTextureName, value); }
         }
 
+        // Like Unity, whether the material's shader declares the property.
         public bool HasProperty(string propertyName)
         {
-            if (propertyName == null)
-            {
-                return false;
-            }
-            return Array.IndexOf(commonProperties, propertyName) >= 0
-                || colors.ContainsKey(propertyName)
-                || floats.ContainsKey(propertyName)
-                || textures.ContainsKey(propertyName)
-                || vectors.ContainsKey(propertyName);
+            return shader != null && Array.IndexOf(shader.properties, propertyName) >= 0;
         }
 
         public void SetColor(string propertyName, Color value)
@@ -89,30 +82,70 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        private static readonly Dictionary<string, Shader> placeholders = new Dictionary<string, Shader>();
+        // Unity's built-in shaders that the code names, with the properties they declare.
+        private static readonly Dictionary<string, string[]> builtIn = new Dictionary<string, string[]>
+        {
+            { "Diffuse", new[] { "_Color", "_MainTex" } },
+            { "Unlit/Texture", new[] { "_MainTex" } },
+            { "Unlit/Transparent", new[] { "_MainTex" } }
+        };
+        private static Dictionary<string, Shader> table;
 
-        private Shader(string shaderName)
+        internal readonly string[] properties;
+        private readonly string file;
+
+        private Shader(string shaderName, string[] properties, string file)
         {
             name = shaderName;
+            this.properties = properties;
+            this.file = file;
         }
 
-        // The stand-in has no shaders: every name gives a placeholder of that name (the same one each time).
+        // The built-in shaders and the project's, in its Resources folder, by name.
+        private static Dictionary<string, Shader> Table
+        {
+            get
+            {
+                lock (builtIn)
+                {
+                    if (table == null)
+                    {
+                        table = builtIn.ToDictionary(b => b.Key, b => new Shader(b.Key, b.Value, null));
+                        string[] files = Directory.Exists(Resources.Folder)
+                            ? Directory.GetFiles(Resources.Folder, "*.shader", SearchOption.AllDirectories) : new string[0];
+                        foreach (string file in files)
+                        {
+                            Shader shader = Read(file);
+                            table[shader.name] = shader;
+                        }
+                    }
+                    return table;
+                }
+            }
+        }
+
+        // Like Unity, null for a name that is neither built in nor one of the project's shaders.
         public static Shader Find(string name)
         {
-            if (string.IsNullOrEmpty(name))
-            {
-                return null;
-            }
-            lock (placeholders)
-            {
-                Shader shader;
-                if (!placeholders.TryGetValue(name, out shader))
-                {
-                    shader = new Shader(name);
-                    placeholders[name] = shader;
-                }
-                return shader;
-            }
+            Shader shader;
+            return name != null && Table.TryGetValue(name, out shader) ? shader : null;
+        }
+
+        // The project's shader in a file of the Resources folder.
+        internal static Shader InFile(string file)
+        {
+            return Table.Values.FirstOrDefault(shader => shader.file == file);
+        }
+
+        // A ShaderLab file: its name (Shader "name") and the properties its Properties block declares,
+        // one a line (name ("Display name", Type) = default).
+        private static Shader Read(string file)
+        {
+            string text = File.ReadAllText(file);
+            int subShader = text.IndexOf("SubShader", StringComparison.Ordinal);
+            MatchCollection declared = Regex.Matches(subShader < 0 ? text : text.Substring(0, subShader), "(?m)^\\s*(\\w+)\\s*\\(\\s*\"");
+            return new Shader(Regex.Match(text, "Shader\\s+\"([^\"]+)\"").Groups[1].Value,
+                declared.Select(m => m.Groups[1].Value).ToArray(), file);
         }
     }
 

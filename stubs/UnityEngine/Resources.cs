@@ -4,7 +4,7 @@
 //     # comment
 //     Name: Namespace.Component, Namespace.OtherComponent
 //       Child: Namespace.Component        (two more spaces for each level down)
-// Any other asset, such as a shader (<name>.shader), is a blank placeholder of that name.
+// A shader (<name>.shader) is the one its ShaderLab text declares (Shader.Find finds it by that name).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
-        private static string Folder
+        internal static string Folder
         {
             get { return Path.Combine(AppContext.BaseDirectory, "Resources"); }
         }
@@ -69,13 +69,12 @@ namespace UnityEngine
 
         private static Object LoadFile(string file)
         {
-            string name = Path.GetFileNameWithoutExtension(file);
             switch (Path.GetExtension(file))
             {
                 case ".prefab":
                     return BuildPrefab(file);
                 case ".shader":
-                    return Shader.Find(name);
+                    return Shader.InFile(file);
                 default:
                     Debug.LogError("Resources: no asset type for '" + file + "'.");
                     return null;
