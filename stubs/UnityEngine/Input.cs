@@ -288,37 +288,22 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // The built-in layers; names not in the table get the next free index from 8 on.
+        // The built-in layers and the one the project defines for its AR background camera (SceneViewer_Vuforia)
+        // in its tag manager, which is not in the repository; -1 for any other name.
         private static readonly Dictionary<string, int> layers = new Dictionary<string, int>
         {
             { "Default", 0 },
             { "TransparentFX", 1 },
             { "Ignore Raycast", 2 },
             { "Water", 4 },
-            { "UI", 5 }
+            { "UI", 5 },
+            { "ReservedLayer_BG", 8 }
         };
-        private static int nextLayer = 8;
 
         public static int NameToLayer(string layerName)
         {
-            if (string.IsNullOrEmpty(layerName))
-            {
-                return -1;
-            }
-            lock (layers)
-            {
-                int layer;
-                if (!layers.TryGetValue(layerName, out layer))
-                {
-                    if (nextLayer > 31)
-                    {
-                        return -1;
-                    }
-                    layer = nextLayer++;
-                    layers[layerName] = layer;
-                }
-                return layer;
-            }
+            int layer;
+            return layerName != null && layers.TryGetValue(layerName, out layer) ? layer : -1;
         }
     }
 }
