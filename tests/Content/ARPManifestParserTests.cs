@@ -106,16 +106,23 @@ public class ARPManifestParserTests {
         video.SetName("Clip");
         video.SetUrl("http://example.com/clip.mp4");
         manifest.AddContentConfig(video);
+        ContentConfig_Audio audio = new ContentConfig_Audio();
+        audio.SetName("Chime");
+        audio.ThreeDSound = true;
+        audio.MaxDistance = 40f;
+        manifest.AddContentConfig(audio);
 
         IARPManifest readBack = ARPManifestParser.ManifestFromText(ARPManifestParser.TextFromManifest(manifest), App);
 
         Assert.AreEqual(ContentPlatform.iOS, readBack.VersionInfo.Platform);
         IContentConfig[] configs = readBack.GetAllContentConfigs();
-        Assert.AreEqual(2, configs.Length);
+        Assert.AreEqual(3, configs.Length);
         Assert.True(configs[0] is IContentConfig_Texture && configs[0].Name == "Poster");
         Assert.AreEqual("images/my poster.png", configs[0].RelativeFilePath, "a relative path is written relative");
         Assert.True(configs[1] is IContentConfig_Video && configs[1].Name == "Clip");
         Assert.AreEqual("http://example.com/clip.mp4", configs[1].Url, "a url is written as the url");
+        IContentConfig_Audio chime = configs[2] as IContentConfig_Audio;
+        Assert.True(chime.ThreeDSound && chime.MaxDistance == 40f && chime.MinDistance == 1f, "audio as a ContentConfig");
     }
 
     [QnDTest]
@@ -133,11 +140,14 @@ public class ARPManifestParserTests {
         Assert.False(OverrideApplies("ARPVersion=\"&gt;2.1\"", App), "ARP version");
         Assert.True(OverrideApplies("Build=\"&gt;=100\"", App), "build");
         Assert.False(OverrideApplies("UnityVersion=\"five\"", App), "not a version");
+        Assert.True(OverrideApplies("Platform=\"=android\"", App), "platform with an operator");
+        Assert.False(OverrideApplies("Platform=\"!=android\"", App), "not this platform");
+        Assert.True(OverrideApplies("Platform=\"!=ios\"", App), "not another platform");
+        Assert.False(OverrideApplies("Platform=\"&gt;ios\"", App), "platforms have no order");
     }
 
     [QnDTest]
     public void TestOverrideConditionsMustAllHold() {
-        Assert.True(OverrideApplies("Platform=\"=android\"", App), "platform with an operator");
         Assert.False(OverrideApplies("Platform=\"ios\"", App), "other platform");
         Assert.False(OverrideApplies("Platform=\"android\" UnityVersion=\"4\"", App), "one of two fails");
         Assert.False(OverrideApplies("Color=\"red\"", App), "unknown condition");
