@@ -174,7 +174,7 @@ namespace Coherent.UI.Mobile
         }
     }
 
-    // Touches that reach the page. Nothing touches this stand-in's page.
+    // Touches that reach the page. This stand-in's page renders nothing, so it lets every touch of the engine through.
     public static class InputManager
     {
         public struct CoherentTouch
@@ -185,12 +185,13 @@ namespace Coherent.UI.Mobile
 
         public static int TouchesCount
         {
-            get { return 0; }
+            get { return Input.touchCount; }
         }
 
         public static CoherentTouch GetTouch(int index)
         {
-            throw new ArgumentOutOfRangeException("index", "Index out of bounds.");
+            Touch touch = Input.GetTouch(index);
+            return new CoherentTouch { fingerId = touch.fingerId, phase = touch.phase };
         }
     }
 }
