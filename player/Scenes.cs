@@ -1,5 +1,6 @@
 using belmevel.Internal;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 using Zenvoro.Rendering;
@@ -8,7 +9,9 @@ namespace Zenvoro.Player
 {
     /// <summary>
     /// The app's two scenes as the editor holds them, built with the app's own classes: scene 0 with the
-    /// SetupController, and scene 1 with the app's sequence, its message handlers, its viewers and its photos.
+    /// SetupController and the push registration (scene 1 loads beside it, so it hears the analytics session
+    /// that the SetupController starts), and scene 1 with the app's sequence, its message handlers, its viewers,
+    /// its input (the event system with the app's 3D input module), the camera-denied overlay and its photos.
     /// A scene's objects are made inactive, joined, then woken up, as a scene load does.
     /// </summary>
     public static class Scenes
@@ -47,6 +50,7 @@ namespace Zenvoro.Player
             controller.CoherentPrefab = view;
             controller.CustomNextLevelName = MainSceneName;
             controller.RetryRefreshDuration = 1.0f;
+            setup.AddComponent<MixpanelPushBehaviour>();
 
             setup.SetActive(true);
         }
@@ -56,6 +60,8 @@ namespace Zenvoro.Player
             GameObject viewers = NewObject("SceneViewerManager");
             SceneViewerManager viewerManager = viewers.AddComponent<SceneViewerManager>();
             viewers.AddComponent<ARPSceneViewerEventHandlerBehaviour>().ViewerManager = viewerManager;
+            viewers.AddComponent<InputManager>().ViewerManager = viewerManager;
+            viewers.AddComponent<BelmevelCameraAccessDisplay>();
 
             GameObject sequence = NewObject("ChannelSequence");
             ChannelSequenceBehaviour channelSequence = sequence.AddComponent<ChannelSequenceBehaviour>();
@@ -75,6 +81,10 @@ namespace Zenvoro.Player
             handlers.AddComponent<BelmevelInputProviderBehaviour>();
             handlers.AddComponent<DeviceSleepBehaviour>().ViewManager = viewerManager;
 
+            GameObject eventSystem = NewObject("EventSystem");
+            eventSystem.AddComponent<EventSystem>();
+            eventSystem.AddComponent<ThreeDInputModule>();
+
             // The photos: the bridge to the page, and the shot with its shutter camera (off until a shot)
             // and shutter anims.
             GameObject photos = NewObject("ScreenShots");
@@ -93,6 +103,7 @@ namespace Zenvoro.Player
             sequence.SetActive(true);
             viewers.SetActive(true);
             app.SetActive(true);
+            eventSystem.SetActive(true);
             handlers.SetActive(true);
             photos.SetActive(true);
         }
