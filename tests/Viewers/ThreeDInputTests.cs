@@ -3,115 +3,87 @@ using System.Collections.Generic;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
-using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
+using Zenvoro.Player;
 
 namespace belmevel.Internal
 {
 	/// <summary>
-	/// A tap on the screen reaches the object under it, by its BoxCollider: the InputManager lets the current
-	/// viewer's camera raycast, and the tap goes through the event system's 3D input module, the
-	/// ThreeDInputWatcher and the InputWatcher messages.
+	/// The gaze and taps at a BoxCollider reach the page's input state: scene 1 as the player builds it (its
+	/// InputManager lets the viewer's camera raycast, its event system's 3D input module takes the touches of the
+	/// app's input provider), and the JSMessageBridgeBehaviour that the SetupController makes.
 	/// </summary>
 	[QnDTestFixture]
 	public class ThreeDInputTests
 	{
-		private readonly List<GameObject> created = new List<GameObject>();
-		private readonly List<object[]> messages = new List<object[]>();
+		private PageStandIn page;
+		private HashSet<GameObject> rootsBefore;
+		private string tapped;
 
 		[QnDSetup]
 		public void SetUp()
 		{
-			MessageManager.SharedInstance.ContentMessageReceivedEvent += OnContentMessage;
+			rootsBefore = new HashSet<GameObject>(Object.FindObjectsOfType<GameObject>());
+			page = new PageStandIn();
+			new GameObject("JSMessageBridgeBehaviour", typeof(JSMessageBridgeBehaviour));
+			Scenes.Register();
+			SceneManager.LoadScene(Scenes.MainSceneName, LoadSceneMode.Additive);
 		}
 
 		[QnDTearDown]
 		public void TearDown()
 		{
-			MessageManager.SharedInstance.ContentMessageReceivedEvent -= OnContentMessage;
 			EngineHost.SetTouches();
-			foreach (GameObject go in created)
+			page.Dispose();
+			foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
 			{
-				Object.DestroyImmediate(go);
+				if (go.transform.parent == null && !rootsBefore.Contains(go))
+				{
+					Object.Destroy(go);
+				}
 			}
 		}
 
-		private void OnContentMessage(object callingObject, string contentName, string categoryName, string methodName, object[] parameters)
+		// A finger down at the point and lifted a frame later; tapped holds the page's calls meanwhile.
+		private IEnumerator Tap(float x, float y)
 		{
-			if (contentName == "InputWatcher" && categoryName == "InternalInput")
-			{
-				ThreeDInputWatcher.TouchDownEventArgs downArgs = parameters[0] as ThreeDInputWatcher.TouchDownEventArgs;
-				messages.Add(new object[] { methodName, downArgs == null ? null : downArgs.Obj });
-			}
-		}
-
-		private GameObject Make(string name, params System.Type[] components)
-		{
-			GameObject go = new GameObject(name, components);
-			created.Add(go);
-			return go;
+			int from = page.Calls.Length;
+			EngineHost.SetTouches(new Touch { position = new Vector2(x, y), phase = TouchPhase.Began });
+			yield return false;
+			EngineHost.SetTouches(new Touch { position = new Vector2(x, y), phase = TouchPhase.Ended });
+			yield return false;
+			yield return false;
+			yield return false;
+			tapped = page.Calls.Substring(from);
 		}
 
 		[QnDTest]
-		public IEnumerator TapReachesBoxColliderObject()
+		public IEnumerator GazeAndTapNameTheObjectToThePage()
 		{
-			SceneViewerManager manager = Make("Viewers", typeof(SceneViewerManager)).GetComponent<SceneViewerManager>();
-			Make("InputManager", typeof(InputManager));
-			GameObject box = Make("Box", typeof(BoxCollider));
-			box.transform.position = new Vector3(0.5f, 0f, 5f);
-			box.transform.rotation = Quaternion.Euler(0f, 30f, 0f);
-			GameObject other = Make("Behind", typeof(BoxCollider));
-			other.transform.position = new Vector3(0f, 0f, 9f);
-			Make("EventSystem", typeof(EventSystem), typeof(ThreeDInputModule));
-			GameObject watcherGO = Make("Input", typeof(ThreeDInputWatcher), typeof(InputMessageBehaviour));
-			ThreeDInputWatcher watcher = watcherGO.GetComponent<ThreeDInputWatcher>();
-
-			bool down = false, up = false;
-			int downTouchID = -1;
-			GameObject downObj = null, upInitialObj = null;
-			Vector3 downPos = Vector3.zero, downNrm = Vector3.zero;
-			bool cancelled = true;
-			yield return false; // the watcher starts and finds the module; the input manager finds the viewer manager
-
+			IEnumerator wait = page.UntilReady();
+			while (wait.MoveNext()) yield return false;
+			SceneViewerManager manager = Object.FindObjectOfType<SceneViewerManager>();
 			ViewConfig_StandardCamera config = new ViewConfig_StandardCamera();
 			config.Name = "Stage";
 			config.ShouldGenerateCamera = true;
 			config.SupportsInput = true;
 			Assert.IsTrue(manager.SwitchAndLoadViewer(config));
-			for (int frame = 0; frame < 20 && manager.IsSwitchingViewer; frame++)
-			{
-				yield return false;
-			}
-			Assert.IsNotNull(manager.CurrentViewer, "the viewer didn't load");
-
-			watcher.TouchDownEvent += (sender, args) => { down = true; downTouchID = args.Touch.TouchID; downObj = args.Obj; downPos = args.WorldPos; downNrm = args.WorldNrm; };
-			watcher.TouchUpEvent += (sender, args) => { up = true; upInitialObj = args.InitialObj; cancelled = args.Cancelled; };
-
-			Vector2 centre = new Vector2(Screen.width / 2, Screen.height / 2);
-			EngineHost.SetTouches(new Touch { fingerId = 3, position = centre, phase = TouchPhase.Began });
-			yield return false;
-			EngineHost.SetTouches(new Touch { fingerId = 3, position = centre, phase = TouchPhase.Ended });
+			for (int frame = 0; frame < 20 && manager.IsSwitchingViewer; frame++) yield return false;
+			new GameObject("Box", typeof(BoxCollider)).transform.position = new Vector3(0f, 0f, 5f);
 			yield return false;
 			yield return false;
+			StringAssert.Contains("\"CurrentLookGO\":\"Box\"", page.Calls.Substring(page.Calls.LastIndexOf("NotifyInputState")));
 
-			Assert.IsTrue(down, "no touch down reached the watcher");
-			Assert.AreSame(box, downObj, "the touch went down on the wrong object");
-			Assert.AreEqual(3, downTouchID);
-			// The ray along the camera's forward meets the box's face turned 30 degrees, in front of its centre.
-			Vector3 faceNormal = Quaternion.Euler(0f, 30f, 0f) * new Vector3(0f, 0f, -1f);
-			Assert.AreEqual(0f, downPos.x, 1e-3f);
-			Assert.AreEqual(0f, downPos.y, 1e-3f);
-			Assert.AreEqual(0f, Vector3.Dot(downPos - box.transform.position, faceNormal) - 0.5f, 1e-3f, "the hit is not on the box's face");
-			Assert.AreEqual(1f, Vector3.Dot(downNrm, faceNormal), 1e-3f, "the hit normal is not the face's");
-			Assert.IsTrue(up, "no touch up reached the watcher");
-			Assert.AreSame(box, upInitialObj);
-			Assert.IsFalse(cancelled, "the tap was cancelled");
+			wait = Tap(Screen.width / 2, Screen.height / 2);
+			while (wait.MoveNext()) yield return false;
+			StringAssert.Contains("\"State\":1,\"InitialTouchGO\":\"Box\",\"CurrentTouchGO\":\"Box\"", tapped);
+			StringAssert.Contains("\"State\":3,\"InitialTouchGO\":\"Box\",\"CurrentTouchGO\":\"Box\"", tapped);
 
-			List<string> names = messages.ConvertAll(m => (string)m[0]);
-			Assert.Contains("TouchStarted", names);
-			Assert.Contains("TouchFinished", names);
-			Assert.AreSame(box, messages.Find(m => (string)m[0] == "TouchStarted")[1], "the page was told of another object");
+			wait = Tap(10f, 10f);
+			while (wait.MoveNext()) yield return false;
+			StringAssert.Contains("\"State\":3,\"InitialTouchGO\":\"\",\"CurrentTouchGO\":\"\"", tapped, "a tap on empty space names none");
 		}
 	}
 }
