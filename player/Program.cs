@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using belmevel.Internal;
@@ -35,6 +37,7 @@ namespace Zenvoro.Player
             double nextFrame = 0.0;
             while (!PageHost.InputEnded)
             {
+                DeviceInput.FeedTap();
                 EngineHost.RunFrame();
                 nextFrame += FrameSeconds;
                 double wait = nextFrame - clock.Elapsed.TotalSeconds;
@@ -51,10 +54,16 @@ namespace Zenvoro.Player
         }
 
         // The person at the device shares standard input with the page: a line "ClickButton <label>" clicks
-        // the on-screen button of that label (the off-device mock dialog's); every other line is the page's.
+        // the on-screen button of that label (the off-device mock dialog's), and a line "Tap <x> <y>" taps the
+        // screen at that point (the touch begins in one frame and ends in the next); every other line is the page's.
         private sealed class DeviceInput : TextReader
         {
             private const string Click = "ClickButton ";
+            private const string Tap = "Tap";
+
+            // Taps read, fed one at a time on the frame loop's thread; the one whose finger is down.
+            private static readonly ConcurrentQueue<Vector2> taps = new ConcurrentQueue<Vector2>();
+            private static Vector2? tapDown;
 
             private readonly TextReader input;
 
@@ -66,11 +75,41 @@ namespace Zenvoro.Player
             public override string ReadLine()
             {
                 string line;
-                while ((line = input.ReadLine()) != null && line.StartsWith(Click, StringComparison.Ordinal))
+                while ((line = input.ReadLine()) != null)
                 {
-                    EngineHost.ClickButton(line.Substring(Click.Length).Trim().Trim('"'));
+                    string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    float x, y;
+                    if (line.StartsWith(Click, StringComparison.Ordinal))
+                    {
+                        EngineHost.ClickButton(line.Substring(Click.Length).Trim().Trim('"'));
+                    }
+                    else if (words.Length == 3 && words[0] == Tap && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                        && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+                    {
+                        taps.Enqueue(new Vector2(x, y));
+                    }
+                    else
+                    {
+                        return line;
+                    }
                 }
-                return line;
+                return null;
+            }
+
+            // Before a frame: lifts the finger of the last tap, else puts one down for the next tap read.
+            public static void FeedTap()
+            {
+                Vector2 position;
+                if (tapDown != null)
+                {
+                    EngineHost.SetTouches(new Touch { position = tapDown.Value, phase = TouchPhase.Ended });
+                    tapDown = null;
+                }
+                else if (taps.TryDequeue(out position))
+                {
+                    EngineHost.SetTouches(new Touch { position = position, phase = TouchPhase.Began });
+                    tapDown = position;
+                }
             }
         }
     }
