@@ -1,12 +1,14 @@
 using UnityEngine;
 
 using eldalio.Operations;
+using belmevel.Internal;
 
 namespace Zenvoro.Content.ARP
 {
 	/// <summary>
-	/// A panorama (LoadOp_Pano): shows and hides its sphere with the content inside it and its video, and keeps
-	/// the view it is seen through (a standard camera moved by gyro or drag, in VR or not).
+	/// A panorama (LoadOp_Pano): shows and hides its sphere with the content inside it and its video, seen through
+	/// an independent viewer of the scene's SceneViewerManager made from PanoViewCfg (a standard camera moved by
+	/// gyro or drag, in VR or not), which the control and VR requests reach by its name.
 	/// </summary>
 	public class ScenePanoBehaviour : MonoBehaviour, ISceneContentInteraction, ISceneContentInteraction_Pano
 	{
@@ -14,9 +16,9 @@ namespace Zenvoro.Content.ARP
 		public SceneContentInteraction_Video VideoInteraction;
 		public bool ShowOnStart;
 		public ISceneContent[] PanoContent;
+		public SceneViewerManager ViewerManager;
 		
-		public CameraControlMode ControlMode = CameraControlMode.Gyro;
-		public bool VRModeState;
+		private ISceneViewer viewer;
 		
 		void Start()
 		{
@@ -29,6 +31,11 @@ namespace Zenvoro.Content.ARP
 			gameObject.SetActive(true);
 			SetContentActive(true);
 			
+			if (ViewerManager == null)
+				ViewerManager = FindObjectOfType<SceneViewerManager>();
+			if (viewer == null && ViewerManager != null)
+				viewer = ViewerManager.CreateIndependentViewer(PanoViewCfg);
+			
 			if (VideoInteraction != null)
 				VideoInteraction.PlayVideo(true);
 		}
@@ -40,21 +47,34 @@ namespace Zenvoro.Content.ARP
 			
 			SetContentActive(false);
 			gameObject.SetActive(false);
+			UnloadViewer();
 		}
 		
 		public void SetGyroMode()
 		{
-			ControlMode = CameraControlMode.Gyro;
+			SendViewerRequest("Viewer", "SetControlMode", CameraControlMode.Gyro);
 		}
 		
 		public void SetDragMode()
 		{
-			ControlMode = CameraControlMode.ManualRotation;
+			SendViewerRequest("Viewer", "SetControlMode", CameraControlMode.ManualRotation);
 		}
 		
 		public void SetVRModeState(bool toState)
 		{
-			VRModeState = toState;
+			SendViewerRequest("VRController", "SetVREnabled", toState);
+		}
+		
+		private void SendViewerRequest(string category, string method, object parameter)
+		{
+			MessageManager.SharedInstance.SendInteractionRequest(this, PanoViewCfg.Name, category, method, parameter);
+		}
+		
+		private void UnloadViewer()
+		{
+			if (viewer != null)
+				ViewerManager.UnloadIndependentViewer(viewer);
+			viewer = null;
 		}
 		
 		private void SetContentActive(bool toState)
@@ -68,6 +88,7 @@ namespace Zenvoro.Content.ARP
 		
 		public ISimpleOp GetUnloadOp()
 		{
+			UnloadViewer();
 			VideoInteraction = null;
 			PanoContent = null;
 			return null;
