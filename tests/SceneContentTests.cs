@@ -9,7 +9,8 @@ using eldalio.Tests;
 
 /// <summary>
 /// Loaded content is driven by interaction requests that reach it by path, animation sequences play through
-/// their interaction, and unloading a scene leaves nothing of it behind.
+/// their interaction, a video plays for its length and shows on the materials it names, and unloading a scene
+/// leaves nothing of it behind.
 /// </summary>
 [QnDTestFixture]
 public class SceneContentTests
@@ -235,6 +236,36 @@ public class SceneContentTests
         Assert.That(Time.time - started, Is.GreaterThan(0.6f));
         Assert.That(events, Is.EqualTo(new[] { "clip/Video/Started", "clip/Video/Finished" }));
         Assert.False(video.IsPlaying);
+
+        IEnumerator unload = arp.Unload();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator VideoPanoShowsTheVideoOnItsSphere()
+    {
+        ArpTestFolder arp = new ArpTestFolder("videopano").Png("key.png", 2, 2, Color.red);
+        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(1000, 64, 32));
+        IEnumerator load = arp.Load(arp.Manifest("<ContentConfig Name=\"vidpano\" ContentType=\"pano\">" +
+            "<ContentConfig Name=\"clip\" Path=\"clip.mp4\" ContentType=\"video\" ThreeD=\"1\" KeyFrameTex=\"key.png\"/></ContentConfig>"));
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.LoadError);
+        ISceneContent pano = arp.Content("vidpano");
+        Material sphere = ArpTestFolder.GameObjectOf(pano).GetComponentInChildren<MeshRenderer>(true).sharedMaterial;
+        Texture videoTex = ArpTestFolder.GameObjectOf(pano.FindChild("clip")).GetComponent<Zenvoro.Content.Video.VideoTexturePlayerBehaviour>().VideoTexture;
+
+        // the video's material config names the sphere's material, which takes the video's texture as the video starts
+        Assert.That(sphere.name, Is.EqualTo("PanoMaterial_vidpano"));
+        Assert.Null(sphere.mainTexture);
+        Assert.True(((ARPScenePlayer)arp.Controller).InteractionRequest("vidpano", "Pano", "Show"));
+        Assert.NotNull(videoTex);
+        Assert.AreSame(videoTex, sphere.mainTexture);
 
         IEnumerator unload = arp.Unload();
         while (unload.MoveNext())

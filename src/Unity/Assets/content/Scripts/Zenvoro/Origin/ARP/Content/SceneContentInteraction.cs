@@ -168,7 +168,7 @@ namespace Zenvoro.Content
 		private VideoTexturePlayerBehaviour player;
 		private Action fullScreenShownCB;
 		private Action fullScreenHiddenCB;
-		private List<Material> materials = new List<Material>();
+		private List<IMaterialConfig> materialConfigs = new List<IMaterialConfig>();
 		
 		//a video on a texture in the scene
 		public SceneContentInteraction_Video(VideoTexturePlayerBehaviour player)
@@ -216,24 +216,10 @@ namespace Zenvoro.Content
 			}
 		}
 		
-		//a material that shows the video texture in its texture properties
+		//the scene's materials of the config's name show the video texture in the config's texture properties once it starts
 		public void AddMaterial(IMaterialConfig config)
 		{
-			if (config == null)
-				return;
-			
-			Material mat = new Material(Shader.Find(string.IsNullOrEmpty(config.ShaderName) ? "Unlit/Texture" : config.ShaderName));
-			mat.name = config.Name;
-			config.ApplyProperties(mat);
-			
-			IMaterialProperty[] props = config.Properties;
-			for (int i = 0; props != null && i < props.Length; i++)
-			{
-				if (props[i].Type == MaterialPropertyType.Texture2D && player != null)
-					mat.SetTexture(props[i].Name, player.VideoTexture);
-			}
-			
-			materials.Add(mat);
+			materialConfigs.Add(config);
 		}
 		
 		public void PlayVideo(bool canResume=true)
@@ -259,6 +245,17 @@ namespace Zenvoro.Content
 			if (IsFullScreenVideo && fullScreenShownCB != null)
 				fullScreenShownCB();
 			
+			foreach (Material mat in UnityEngine.Object.FindObjectsOfType<Material>())
+			{
+				foreach (IMaterialConfig config in materialConfigs)
+				{
+					foreach (IMaterialProperty prop in config.Properties)
+					{
+						if (mat.name == config.Name && prop.Type == MaterialPropertyType.Texture2D)
+							mat.SetTexture(prop.Name, player.VideoTexture);
+					}
+				}
+			}
 			VidStartedEvent();
 			RaiseInteractionEvent(this, "Video", "Started");
 		}
@@ -292,7 +289,7 @@ namespace Zenvoro.Content
 				player.UnloadVideo();
 			
 			Player = null;
-			materials.Clear();
+			materialConfigs.Clear();
 			return null;
 		}
 	}
