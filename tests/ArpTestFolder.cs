@@ -54,6 +54,23 @@ internal class ArpTestFolder
         return this;
     }
 
+    // A silent WAV file: PCM, 8-bit mono, 1000 samples a second.
+    public ArpTestFolder Wav(string name, float seconds)
+    {
+        int size = (int)(1000 * seconds);
+        using (BinaryWriter w = new BinaryWriter(System.IO.File.Create(Path.Combine(Dir, name))))
+        {
+            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + size);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(new byte[] { 16, 0, 0, 0, 1, 0, 1, 0, 0xE8, 3, 0, 0, 0xE8, 3, 0, 0, 1, 0, 8, 0 });
+            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            w.Write(size);
+            w.Write(new byte[size]);
+        }
+        return this;
+    }
+
     // The manifest's content configs, inside a V0 document.
     public IARPManifest Manifest(string contentConfigs)
     {

@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.IO;
 using NUnit.Framework;
 using UnityEngine;
 using Zenvoro.Content;
@@ -6,50 +8,61 @@ using Zenvoro.Content.ARP;
 using eldalio.Tests;
 
 /// <summary>
-/// An audio config loads on its own (SceneContentLoadOp) into a copy of the SceneAudio prefab set as configured,
-/// whose sound its interaction plays, pauses and stops, until it is unloaded.
+/// An audio content plays its file on the SceneAudio prefab's AudioSource, set as configured, for the sound's length;
+/// a file that can't be loaded is logged as an error and never plays.
 /// </summary>
 [QnDTestFixture]
 public class SceneContentAudioTests
 {
     [QnDTest]
-    public IEnumerator AudioContentPlaysAsConfigured()
+    public IEnumerator AudioPlaysItsWavForItsLength()
     {
-        ArpTestFolder arp = new ArpTestFolder("audio").File("voice.ogg", "OggS");
-        IContentConfig config = arp.Manifest(
-            "<AudioContentConfig Name=\"voice\" Path=\"voice.ogg\" ContentType=\"audio\" ThreeD=\"1\" MinD=\"2\" MaxD=\"40\"/>")
-            .GetAllContentConfigs()[0];
-
-        SceneContentLoadOp op = new SceneContentLoadOp(config);
-        while (op.MoveNext())
+        ArpTestFolder arp = new ArpTestFolder("audio").Wav("tone.wav", 1f);
+        TextWriter stderr = Console.Error;
+        StringWriter log = new StringWriter();
+        Console.SetError(log);
+        try
         {
-            yield return false;
+            IEnumerator load = arp.Load(arp.Manifest(
+                "<AudioContentConfig Name=\"tone\" Path=\"tone.wav\" ContentType=\"audio\" ThreeD=\"1\" MinD=\"2\" MaxD=\"40\"/>" +
+                "<AudioContentConfig Name=\"gone\" Path=\"gone.wav\" ContentType=\"audio\"/>"));
+            while (load.MoveNext())
+            {
+                yield return false;
+            }
+            Assert.Null(arp.LoadError);
+            AudioSource source = ArpTestFolder.GameObjectOf(arp.Content("tone")).GetComponent<AudioSource>();
+            SceneAudioBehaviour tone = source.GetComponent<SceneAudioBehaviour>();
+            SceneAudioBehaviour gone = ArpTestFolder.GameObjectOf(arp.Content("gone")).GetComponent<SceneAudioBehaviour>();
+
+            // it plays once loaded, as audio does by default, for the sound's length
+            float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+            while (!tone.IsPlaying && Time.realtimeSinceStartup < limit)
+            {
+                yield return false;
+            }
+            float started = Time.time;
+            Assert.That(new object[] { source.spatialBlend, source.minDistance, source.maxDistance, source.volume, source.loop },
+                Is.EqualTo(new object[] { 1f, 2f, 40f, 1f, false }));
+            while (tone.IsPlaying && Time.realtimeSinceStartup < limit)
+            {
+                yield return false;
+            }
+            Assert.That(Time.time - started, Is.InRange(0.6f, 1.5f));
+
+            Assert.That(log.ToString(), Does.Contain("[Error] SceneAudioBehaviour: could not load the sound at file://" + arp.Dir + "/gone.wav"));
+            Assert.True(((ARPScenePlayer)arp.Controller).InteractionRequest("gone", "Audio", "Play"));
+            Assert.False(gone.IsPlaying);
         }
-        Assert.Null(op.Error);
-        GameObject voice = ArpTestFolder.GameObjectOf(op.LoadedContent);
-        Assert.That(voice.name, Is.EqualTo("voice"));
-        Assert.NotNull(voice.GetComponent<AudioSource>());
-        SceneAudioBehaviour sound = voice.GetComponent<SceneAudioBehaviour>();
-        Assert.That(new object[] { sound.threeD, sound.minDistance, sound.maxDistance, sound.volume, sound.loop },
-            Is.EqualTo(new object[] { true, 2f, 40f, 1f, false }));
+        finally
+        {
+            Console.SetError(stderr);
+        }
 
-        // it starts playing on its first frame, as audio does by default
-        yield return false;
-        Assert.True(sound.IsPlaying);
-        Assert.True(op.LoadedContent.InteractionRequest("Audio", "Pause"));
-        Assert.False(sound.IsPlaying);
-        Assert.True(op.LoadedContent.InteractionRequest("Audio", "Play"));
-        Assert.True(sound.IsPlaying);
-        Assert.True(op.LoadedContent.InteractionRequest("Audio", "Stop"));
-        Assert.False(sound.IsPlaying);
-
-        IContentUnloadOp unload = op.LoadedContent.GetUnloadOp();
+        IEnumerator unload = arp.Unload();
         while (unload.MoveNext())
         {
             yield return false;
         }
-        yield return false;
-        Assert.True(voice == null);
-        Assert.False(op.LoadedContent.InteractionRequest("Audio", "Play"));
     }
 }

@@ -17,9 +17,9 @@ public class SceneContentTests
 {
     private const string PanoScene =
         "<ContentConfig Name=\"pano\" ContentType=\"pano\" PrimaryTex=\"pano.png\">" +
-        "<AudioContentConfig Name=\"ambience\" Path=\"ambience.ogg\" ContentType=\"audio\"/>" +
+        "<AudioContentConfig Name=\"ambience\" Path=\"ambience.wav\" ContentType=\"audio\"/>" +
         "<PanoHotspotConfig Name=\"spot\" Path=\"spot.png\"/></ContentConfig>" +
-        "<AudioContentConfig Name=\"music\" Path=\"music.ogg\" ContentType=\"audio\"/>" +
+        "<AudioContentConfig Name=\"music\" Path=\"music.wav\" ContentType=\"audio\"/>" +
         "<ContentConfig Name=\"site\" Path=\"http://example.com/page\" ContentType=\"webpage\"/>";
 
     private ArpTestFolder PanoFolder(string name)
@@ -27,8 +27,8 @@ public class SceneContentTests
         return new ArpTestFolder(name)
             .Png("pano.png", 8, 4, Color.blue)
             .Png("spot.png", 2, 2, Color.green)
-            .File("ambience.ogg", "OggS")
-            .File("music.ogg", "OggS");
+            .Wav("ambience.wav", 10f)
+            .Wav("music.wav", 10f);
     }
 
     [QnDTest]
@@ -50,9 +50,13 @@ public class SceneContentTests
         Assert.True(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
         Assert.True(pano.FindChild("ambience").IsActive);
         Assert.True(pano.FindChild("spot").IsActive);
-        yield return false;
 
-        // both sounds play once started; then each is reached by its own path
+        // both sounds play once loaded; then each is reached by its own path
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (!(music.IsPlaying && ambience.IsPlaying) && Time.realtimeSinceStartup < limit)
+        {
+            yield return false;
+        }
         Assert.True(music.IsPlaying && ambience.IsPlaying);
         Assert.True(player.InteractionRequest("**", "Audio", "Stop"));
         Assert.False(music.IsPlaying || ambience.IsPlaying);

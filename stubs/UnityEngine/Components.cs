@@ -1,7 +1,10 @@
 // Part of the stand-in for the Unity engine: the built-in components that only hold data here
-// (Camera, renderers, mesh filter, colliders, audio, GUI texture/layer, animation).
+// (Camera, renderers, mesh filter, colliders, audio, GUI texture/layer, animation); an audio source
+// plays its clip by the clock.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -160,16 +163,83 @@ namespace UnityEngine
     {
     }
 
+    // There is no audio device: a clip plays by the game clock, for its length unless it loops.
     public sealed class AudioSource : Behaviour
     {
-        // There is no audio device: the clip is not played.
+        private float playedBefore;
+        private float startedAt = -1f;
+
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; }
+        public float minDistance { get; set; }
+        public float maxDistance { get; set; }
+        public float spatialBlend { get; set; }
+
+        public bool isPlaying
+        {
+            get { return startedAt >= 0f && clip != null && (loop || playedBefore + Time.time - startedAt < clip.Length); }
+        }
+
+        // Resumes a paused clip, else plays it from the start.
+        public void Play()
+        {
+            if (startedAt >= 0f)
+            {
+                playedBefore = 0f;
+            }
+            startedAt = Time.time;
+        }
+
+        public void Pause()
+        {
+            if (isPlaying)
+            {
+                playedBefore += Time.time - startedAt;
+                startedAt = -1f;
+            }
+        }
+
+        public void Stop()
+        {
+            playedBefore = 0f;
+            startedAt = -1f;
+        }
+
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
         }
     }
 
+    // A sound; the stand-in reads WAV files only, for their length.
     public sealed class AudioClip : Object
     {
+        internal float Length { get; private set; }
+
+        // The clip of a WAV file (its data's size over the byte rate of its format), null for anything else.
+        internal static AudioClip FromWav(byte[] data)
+        {
+            if (data.Length < 12 || Encoding.ASCII.GetString(data, 0, 4) != "RIFF" || Encoding.ASCII.GetString(data, 8, 4) != "WAVE")
+            {
+                return null;
+            }
+            uint byteRate = 0;
+            for (long at = 12; at + 8 <= data.Length;)
+            {
+                string chunk = Encoding.ASCII.GetString(data, (int)at, 4);
+                uint size = BinaryPrimitives.ReadUInt32LittleEndian(data.AsSpan((int)at + 4));
+                if (chunk == "fmt " && at + 20 <= data.Length)
+                {
+                    byteRate = BinaryPrimitives.ReadUInt32LittleEndian(data.AsSpan((int)at + 16));
+                }
+                else if (chunk == "data" && byteRate > 0)
+                {
+                    return new AudioClip { Length = (float)size / byteRate };
+                }
+                at += 8 + size + (size & 1);
+            }
+            return null;
+        }
     }
 
     public sealed class GUITexture : Behaviour

@@ -84,6 +84,12 @@ namespace UnityEngine
             }
         }
 
+        // The sound in the downloaded WAV file; null for anything else (the stand-in reads no other format).
+        public AudioClip GetAudioClip()
+        {
+            return AudioClip.FromWav(bytes);
+        }
+
         // Unity's asset bundle format cannot be read by the stand-in.
         public AssetBundle assetBundle
         {

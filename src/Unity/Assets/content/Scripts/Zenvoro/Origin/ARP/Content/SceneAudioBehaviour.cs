@@ -4,7 +4,8 @@ namespace Zenvoro.Content
 {
 	/// <summary>
 	/// The sound of an audio content, on the object made from the SceneAudio prefab: LoadOp_Audio sets its fields,
-	/// SceneContentInteraction_Audio plays, pauses and stops it.
+	/// SceneContentInteraction_Audio plays, pauses and stops it. On start the prefab's AudioSource is set up as
+	/// configured and its clip loaded from the url; a play asked for before the clip is there waits for it.
 	/// </summary>
 	public class SceneAudioBehaviour : MonoBehaviour
 	{
@@ -16,29 +17,69 @@ namespace Zenvoro.Content
 		public bool loop;
 		public float volume;
 
-		public bool IsPlaying { get; private set; }
+		private AudioSource source;
+		private WWW clipLoad;
+		private bool playWhenLoaded;
+
+		public bool IsPlaying { get { return source.isPlaying; } }
+
+		void Awake()
+		{
+			source = GetComponent<AudioSource>();
+		}
 
 		void Start()
 		{
+			source.spatialBlend = threeD ? 1f : 0f;
+			source.minDistance = minDistance;
+			source.maxDistance = maxDistance;
+			source.loop = loop;
+			source.volume = volume;
+			clipLoad = new WWW(url);
+
 			if (autoPlay)
 			{
 				PlayRequest();
 			}
 		}
 
+		void Update()
+		{
+			if (clipLoad == null || !clipLoad.isDone)
+			{
+				return;
+			}
+			source.clip = string.IsNullOrEmpty(clipLoad.error) ? clipLoad.GetAudioClip() : null;
+			if (source.clip == null)
+			{
+				Debug.LogError("SceneAudioBehaviour: could not load the sound at " + url + ": " + (clipLoad.error ?? "not a sound file"));
+			}
+			else if (playWhenLoaded)
+			{
+				source.Play();
+			}
+			clipLoad = null;
+		}
+
 		public void PlayRequest()
 		{
-			IsPlaying = true;
+			playWhenLoaded = true;
+			if (clipLoad == null)
+			{
+				source.Play();
+			}
 		}
 
 		public void PauseRequest()
 		{
-			IsPlaying = false;
+			playWhenLoaded = false;
+			source.Pause();
 		}
 
 		public void StopRequest()
 		{
-			IsPlaying = false;
+			playWhenLoaded = false;
+			source.Stop();
 		}
 	}
 }
