@@ -9,16 +9,17 @@ using eldalio.Tests;
 
 /// <summary>
 /// Loaded content is driven by interaction requests that reach it by path, animation sequences play through
-/// their interaction, and unloading a scene leaves nothing of it behind.
+/// their interaction, a video plays for its length and shows on the materials it names, and unloading a scene
+/// leaves nothing of it behind.
 /// </summary>
 [QnDTestFixture]
 public class SceneContentTests
 {
     private const string PanoScene =
         "<ContentConfig Name=\"pano\" ContentType=\"pano\" PrimaryTex=\"pano.png\">" +
-        "<AudioContentConfig Name=\"ambience\" Path=\"ambience.ogg\" ContentType=\"audio\"/>" +
+        "<AudioContentConfig Name=\"ambience\" Path=\"ambience.wav\" ContentType=\"audio\"/>" +
         "<PanoHotspotConfig Name=\"spot\" Path=\"spot.png\"/></ContentConfig>" +
-        "<AudioContentConfig Name=\"music\" Path=\"music.ogg\" ContentType=\"audio\"/>" +
+        "<AudioContentConfig Name=\"music\" Path=\"music.wav\" ContentType=\"audio\"/>" +
         "<ContentConfig Name=\"site\" Path=\"http://example.com/page\" ContentType=\"webpage\"/>";
 
     private ArpTestFolder PanoFolder(string name)
@@ -26,8 +27,8 @@ public class SceneContentTests
         return new ArpTestFolder(name)
             .Png("pano.png", 8, 4, Color.blue)
             .Png("spot.png", 2, 2, Color.green)
-            .File("ambience.ogg", "OggS")
-            .File("music.ogg", "OggS");
+            .Wav("ambience.wav", 10f)
+            .Wav("music.wav", 10f);
     }
 
     [QnDTest]
@@ -49,9 +50,13 @@ public class SceneContentTests
         Assert.True(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
         Assert.True(pano.FindChild("ambience").IsActive);
         Assert.True(pano.FindChild("spot").IsActive);
-        yield return false;
 
-        // both sounds play once started; then each is reached by its own path
+        // both sounds play once loaded; then each is reached by its own path
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (!(music.IsPlaying && ambience.IsPlaying) && Time.realtimeSinceStartup < limit)
+        {
+            yield return false;
+        }
         Assert.True(music.IsPlaying && ambience.IsPlaying);
         Assert.True(player.InteractionRequest("**", "Audio", "Stop"));
         Assert.False(music.IsPlaying || ambience.IsPlaying);
@@ -235,6 +240,36 @@ public class SceneContentTests
         Assert.That(Time.time - started, Is.GreaterThan(0.6f));
         Assert.That(events, Is.EqualTo(new[] { "clip/Video/Started", "clip/Video/Finished" }));
         Assert.False(video.IsPlaying);
+
+        IEnumerator unload = arp.Unload();
+        while (unload.MoveNext())
+        {
+            yield return false;
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator VideoPanoShowsTheVideoOnItsSphere()
+    {
+        ArpTestFolder arp = new ArpTestFolder("videopano").Png("key.png", 2, 2, Color.red);
+        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(1000, 64, 32));
+        IEnumerator load = arp.Load(arp.Manifest("<ContentConfig Name=\"vidpano\" ContentType=\"pano\">" +
+            "<ContentConfig Name=\"clip\" Path=\"clip.mp4\" ContentType=\"video\" ThreeD=\"1\" KeyFrameTex=\"key.png\"/></ContentConfig>"));
+        while (load.MoveNext())
+        {
+            yield return false;
+        }
+        Assert.Null(arp.LoadError);
+        ISceneContent pano = arp.Content("vidpano");
+        Material sphere = ArpTestFolder.GameObjectOf(pano).GetComponentInChildren<MeshRenderer>(true).sharedMaterial;
+        Texture videoTex = ArpTestFolder.GameObjectOf(pano.FindChild("clip")).GetComponent<Zenvoro.Content.Video.VideoTexturePlayerBehaviour>().VideoTexture;
+
+        // the video's material config names the sphere's material, which takes the video's texture as the video starts
+        Assert.That(sphere.name, Is.EqualTo("PanoMaterial_vidpano"));
+        Assert.Null(sphere.mainTexture);
+        Assert.True(((ARPScenePlayer)arp.Controller).InteractionRequest("vidpano", "Pano", "Show"));
+        Assert.NotNull(videoTex);
+        Assert.AreSame(videoTex, sphere.mainTexture);
 
         IEnumerator unload = arp.Unload();
         while (unload.MoveNext())
