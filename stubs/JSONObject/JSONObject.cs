@@ -9,7 +9,7 @@ using System.Text;
 
 public class JSONObject
 {
-    public enum Type { NULL, STRING, NUMBER, OBJECT, ARRAY, BOOL, BAKED }
+    public enum Type { NULL, STRING, NUMBER, OBJECT, ARRAY, BOOL }
 
     public Type type = Type.NULL;
     public string str;
@@ -49,9 +49,8 @@ public class JSONObject
     }
 
     /// <summary>
-    /// Parses the text. A maxDepth below -1 (the default -2) means no limit; an object or array
-    /// nested deeper than maxDepth is kept as its raw text (BAKED) when storeExcessLevels is set
-    /// and left out otherwise. In strict mode the text must be an object or an array. Text that
+    /// Parses the text; every caller asks for no depth limit (maxDepth -2, storeExcessLevels false).
+    /// In strict mode the text must be an object or an array. Text that
     /// isn't JSON gives a NULL object.
     /// </summary>
     public JSONObject(string str, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false)
@@ -66,7 +65,7 @@ public class JSONObject
             UnityEngine.Debug.LogWarning("Improper (strict) JSON formatting. First character must be [ or {");
             return;
         }
-        Parser parser = new Parser(text, maxDepth, storeExcessLevels);
+        Parser parser = new Parser(text);
         JSONObject parsed;
         if (parser.TryParseDocument(out parsed))
         {
@@ -224,9 +223,6 @@ public class JSONObject
             case Type.BOOL:
                 builder.Append(b ? "true" : "false");
                 break;
-            case Type.BAKED:
-                builder.Append(str);
-                break;
             case Type.OBJECT:
             case Type.ARRAY:
                 bool isObject = type == Type.OBJECT;
@@ -301,15 +297,11 @@ public class JSONObject
     private sealed class Parser
     {
         private readonly string text;
-        private readonly int maxDepth;
-        private readonly bool storeExcessLevels;
         private int pos;
 
-        public Parser(string text, int maxDepth, bool storeExcessLevels)
+        public Parser(string text)
         {
             this.text = text;
-            this.maxDepth = maxDepth;
-            this.storeExcessLevels = storeExcessLevels;
         }
 
         public bool TryParseDocument(out JSONObject result)
@@ -317,9 +309,9 @@ public class JSONObject
             result = null;
             try
             {
-                result = ParseValue(0);
+                result = ParseValue();
                 SkipWhitespace();
-                return pos == text.Length && result != null;
+                return pos == text.Length;
             }
             catch (FormatException)
             {
@@ -327,8 +319,7 @@ public class JSONObject
             }
         }
 
-        // Returns null for a value left out because it lies below maxDepth.
-        private JSONObject ParseValue(int depth)
+        private JSONObject ParseValue()
         {
             SkipWhitespace();
             if (pos >= text.Length)
@@ -336,24 +327,12 @@ public class JSONObject
                 throw new FormatException("Unexpected end of JSON text.");
             }
             char c = text[pos];
-            if ((c == '{' || c == '[') && maxDepth >= -1 && depth > maxDepth)
-            {
-                int start = pos;
-                SkipContainer();
-                if (!storeExcessLevels)
-                {
-                    return null;
-                }
-                JSONObject baked = new JSONObject(Type.BAKED);
-                baked.str = text.Substring(start, pos - start);
-                return baked;
-            }
             switch (c)
             {
                 case '{':
-                    return ParseObject(depth);
+                    return ParseObject();
                 case '[':
-                    return ParseArray(depth);
+                    return ParseArray();
                 case '"':
                     return CreateStringObject(ParseString());
                 case 't':
@@ -370,7 +349,7 @@ public class JSONObject
             }
         }
 
-        private JSONObject ParseObject(int depth)
+        private JSONObject ParseObject()
         {
             JSONObject obj = new JSONObject(Type.OBJECT);
             pos++;
@@ -394,12 +373,9 @@ public class JSONObject
                     throw new FormatException("Expected ':'.");
                 }
                 pos++;
-                JSONObject value = ParseValue(depth + 1);
-                if (value != null)
-                {
-                    obj.keys.Add(name);
-                    obj.list.Add(value);
-                }
+                JSONObject value = ParseValue();
+                obj.keys.Add(name);
+                obj.list.Add(value);
                 SkipWhitespace();
                 char c = Peek();
                 pos++;
@@ -414,7 +390,7 @@ public class JSONObject
             }
         }
 
-        private JSONObject ParseArray(int depth)
+        private JSONObject ParseArray()
         {
             JSONObject arr = new JSONObject(Type.ARRAY);
             pos++;
@@ -426,11 +402,8 @@ public class JSONObject
             }
             while (true)
             {
-                JSONObject value = ParseValue(depth + 1);
-                if (value != null)
-                {
-                    arr.list.Add(value);
-                }
+                JSONObject value = ParseValue();
+                arr.list.Add(value);
                 SkipWhitespace();
                 char c = Peek();
                 pos++;
@@ -510,30 +483,6 @@ public class JSONObject
                 throw new FormatException("Bad number.");
             }
             return value;
-        }
-
-        private void SkipContainer()
-        {
-            int level = 0;
-            do
-            {
-                char c = Peek();
-                if (c == '"')
-                {
-                    ParseString();
-                    continue;
-                }
-                if (c == '{' || c == '[')
-                {
-                    level++;
-                }
-                else if (c == '}' || c == ']')
-                {
-                    level--;
-                }
-                pos++;
-            }
-            while (level > 0);
         }
 
         private void Expect(string word)

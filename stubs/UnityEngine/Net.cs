@@ -282,11 +282,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Object[] LoadAllAssets(Type type)
-        {
-            return new Object[0];
-        }
-
         public void Unload(bool unloadAllLoadedObjects)
         {
         }

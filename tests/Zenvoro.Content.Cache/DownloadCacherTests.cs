@@ -27,8 +27,12 @@ public class DownloadCacherTests {
         return ServerAuthManager.AuthPrefs.ServerURL.TrimEnd('/') + "/" + path;
     }
 
+    // The file cache of the manager that NewManager made last.
+    private FileCacheManager fileCache;
+
     private DownloadCacheManager NewManager() {
-        return new DownloadCacheManager(new FileCacheManager(RootDir + "/cache"));
+        fileCache = new FileCacheManager(RootDir + "/cache");
+        return new DownloadCacheManager(fileCache);
     }
 
     // True while the download runs; fails past half a minute.
@@ -67,10 +71,10 @@ public class DownloadCacherTests {
         Assert.True(entry.UpdatedCache, "A 200 updates the cache");
         Assert.That(postEntry, Is.SameAs(entry), "The post-download logic gets the entry");
         Assert.That(File.ReadAllText(entry.FullFilePath), Does.StartWith("# One triangle."));
-        Assert.That(manager.FileCache.GetElementFilePath(url), Is.EqualTo(entry.FullFilePath));
+        Assert.That(fileCache.GetElementFilePath(url), Is.EqualTo(entry.FullFilePath));
         Assert.NotNull(entry.CacheTime, "The cache time is the server's Last-Modified");
         Assert.That(entry.CacheTime.Value.Ticks % System.TimeSpan.TicksPerSecond, Is.EqualTo(0), "Last-Modified is in whole seconds");
-        Assert.That(manager.FileCache.GetEntryCacheTime(url), Is.EqualTo(entry.CacheTime));
+        Assert.That(fileCache.GetEntryCacheTime(url), Is.EqualTo(entry.CacheTime));
         Assert.That(manager.LookupUrl(url).FullFilePath, Is.EqualTo(entry.FullFilePath), "The cached file is looked up by its URL");
     }
 
@@ -105,7 +109,7 @@ public class DownloadCacherTests {
         Assert.False(virtualHit.UpdatedCache, "The virtual entry's time gives a 304");
         Assert.That(virtualHit.FullFilePath, Is.EqualTo("VirtualEntryPath"));
         Assert.That(virtualHit.CacheTime, Is.EqualTo(map.VirtualEntry.CacheTime));
-        Assert.False(manager.FileCache.HasEntry(map.URL), "Nothing was downloaded");
+        Assert.False(fileCache.HasEntry(map.URL), "Nothing was downloaded");
     }
 
     [QnDTest]
@@ -115,7 +119,7 @@ public class DownloadCacherTests {
         IDownloadCacheEntry missing = manager.DownloadUrl(ServerFile("app/nothing.zip"));
         for (float start = Time.realtimeSinceStartup; Waiting(missing, start); ) { yield return false; }
         Assert.That(missing.Error, Does.Contain("404"));
-        Assert.False(manager.FileCache.HasEntry(missing.Url), "A failed download caches nothing");
+        Assert.False(fileCache.HasEntry(missing.Url), "A failed download caches nothing");
 
         DownloadCacheInstructionMap failing = new DownloadCacheInstructionMap();
         failing.URL = ServerFile("app/scenes/two/model.obj");
@@ -124,7 +128,7 @@ public class DownloadCacherTests {
         IDownloadCacheEntry failed = manager.DownloadUrl(failing);
         for (float start = Time.realtimeSinceStartup; Waiting(failed, start); ) { yield return false; }
         Assert.That(failed.Exception.InnerException.Message, Is.EqualTo("post-download failure"));
-        Assert.False(manager.FileCache.HasEntry(failing.URL), "RemoveFromCacheIfFail drops the file");
+        Assert.False(fileCache.HasEntry(failing.URL), "RemoveFromCacheIfFail drops the file");
 
         DownloadCacheInstructionMap prepared = new DownloadCacheInstructionMap();
         prepared.URL = "http://content.example/unreachable";
@@ -136,7 +140,7 @@ public class DownloadCacherTests {
         for (float start = Time.realtimeSinceStartup; Waiting(completed, start); ) { yield return false; }
         Assert.Null(completed.Error, "The prepared URL is the one asked for");
         Assert.True(completed.UpdatedCache);
-        Assert.False(manager.FileCache.HasEntry(prepared.URL), "RemoveFromCacheAfterComplete drops the file");
+        Assert.False(fileCache.HasEntry(prepared.URL), "RemoveFromCacheAfterComplete drops the file");
     }
 
     private IEnumerator Fail() {

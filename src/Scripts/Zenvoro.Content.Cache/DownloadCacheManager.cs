@@ -12,10 +12,11 @@ namespace Zenvoro.Content.Cache
 		private static DownloadCacheManager sharedInstance;
 
 		private readonly List<DownloadCacheEntry> downloads = new List<DownloadCacheEntry>();
+		private readonly IFileCacheManager fileCache;
 
 		public DownloadCacheManager(IFileCacheManager fileCache)
 		{
-			FileCache = fileCache;
+			this.fileCache = fileCache;
 		}
 
 		public static DownloadCacheManager SharedInstance
@@ -30,16 +31,14 @@ namespace Zenvoro.Content.Cache
 			}
 		}
 
-		public IFileCacheManager FileCache { get; private set; }
-
 		public bool DeleteCachedUrl(string url)
 		{
-			return FileCache.RemoveEntry(url);
+			return fileCache.RemoveEntry(url);
 		}
 
 		public bool DeleteAllCachedUrls()
 		{
-			return FileCache.RemoveAllEntries();
+			return fileCache.RemoveAllEntries();
 		}
 
 		// The download under way for the URL, else a finished entry for its cached file, else null.
@@ -51,7 +50,7 @@ namespace Zenvoro.Content.Cache
 			{
 				return running;
 			}
-			return FileCache.HasCachedEntry(url) ? new DownloadCacheEntry(new DownloadCacheInstructionMap() { URL = url }, FileCache.GetEntry(url)) : null;
+			return fileCache.HasCachedEntry(url) ? new DownloadCacheEntry(new DownloadCacheInstructionMap() { URL = url }, fileCache.GetEntry(url)) : null;
 		}
 
 		public IDownloadCacheEntry DownloadUrl(string url)
@@ -67,7 +66,7 @@ namespace Zenvoro.Content.Cache
 		// Starts the request at once.
 		public IDownloadCacheEntry DownloadUrl(IDownloadCacheInstructionMap map)
 		{
-			DownloadCacheEntry entry = new DownloadCacheEntry(map, FileCache);
+			DownloadCacheEntry entry = new DownloadCacheEntry(map, fileCache);
 			downloads.RemoveAll(d => d.Finished);
 			downloads.Add(entry);
 			entry.Step();

@@ -112,7 +112,7 @@ namespace Zenvoro.Content
 
             public T[] LoadAllObjects<T>() where T : UnityEngine.Object
             {
-                return Bundle.LoadAllAssets(typeof(T)).OfType<T>().ToArray();
+                return GetAllObjectNames<T>().Select(n => LoadObject<T>(n)).ToArray();
             }
 
             public UnityEngine.Object[] LoadAllObjects()

@@ -256,8 +256,6 @@ namespace belmevel.Internal
 				// No manifest: add our own using legacy field to do so.
 				if (legacy)
 				{
-					if (json.GetField("url") == null)
-						return null;
 					var ManifestProxy = new ManifestCacheInfo();
 					ManifestProxy.ID = "override.g." + channelInfo.ID;
 					ManifestProxy.IsOverride = true;
@@ -329,8 +327,6 @@ namespace belmevel.Internal
 				// No manifest: add our own using legacy field to do so.
 				if (legacy)
 				{
-					if (json.GetField("url") == null)
-						return null;
 					var ManifestProxy = new ManifestCacheInfo();
 					ManifestProxy.ID = "override.s." + sceneInfo.ID;
 					ManifestProxy.IsOverride = true;
