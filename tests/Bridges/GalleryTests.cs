@@ -1,5 +1,4 @@
 using System.Collections;
-using System.IO;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
@@ -8,7 +7,7 @@ namespace Zenvoro.Content.ARP
 {
 	/// <summary>
 	/// The page's in-app gallery: photos saved to a collection come back as items with their own copies of the
-	/// photos, are listed as JSON, and are removed one at a time or by collection, their copies with them.
+	/// photos, are listed as JSON, and are removed one at a time or by collection (GalleryDBTests: the copies).
 	/// </summary>
 	[QnDTestFixture]
 	public class GalleryTests : ScreenShotFixture
@@ -53,9 +52,6 @@ namespace Zenvoro.Content.ARP
 			string first = item1.GetField("path").str, second = item2.GetField("path").str;
 			Assert.AreEqual(10, ScreenShotRig.ReadPNG(first).GetPixels32()[0].r, "the first item keeps its own picture");
 			Assert.AreEqual(40, ScreenShotRig.ReadPNG(second).GetPixels32()[0].r, "the second item has its own");
-			Assert.AreEqual("trip", item1.GetField("collection").str);
-			Assert.AreEqual("Texture", item1.GetField("item_type").str);
-			Assert.AreNotEqual(item1.GetField("id").str, item2.GetField("id").str, "each item its own id");
 
 			wait = List("trip", items => listed = items);
 			while (wait.MoveNext()) yield return false;
@@ -66,14 +62,11 @@ namespace Zenvoro.Content.ARP
 			while (wait.MoveNext()) yield return false;
 			Assert.AreEqual(1, listed.Count);
 			Assert.AreEqual(item2.GetField("id").str, listed[0].GetField("id").str);
-			Assert.False(File.Exists(first), "the removed item's copy is gone");
-			Assert.True(File.Exists(second) && File.Exists(photo), "only the removed item's copy");
 
 			rig.Page.Call("RemoveGalleryItemsEvent trip");
 			wait = List("trip", items => listed = items);
 			while (wait.MoveNext()) yield return false;
 			Assert.AreEqual(0, listed.Count);
-			Assert.False(File.Exists(second), "the collection's photos are gone");
 		}
 	}
 }

@@ -1,22 +1,7 @@
-using System;
 using eldalio.Tests;
-using UnityEngine;
-using NUnit.Framework;
 
-using Zenvoro.Content;
-using Zenvoro.Content.ARP;
-
+// No test of its own: the running app's info (ARPAppHelper.CurrentAppInfo) is read off the engine stand-in, and
+// ARPManifestParserTests take an app info through the rules that use it (the manifest's override conditions).
 [QnDTestFixture]
 public class AppInfoTests {
-
-    [QnDTest]
-    public void TestCurrentAppInfoIsTheRunningEngine() {
-        IARPAppInfo app = ARPAppHelper.CurrentAppInfo;
-
-        // the stand-in engine is the editor on Windows, Unity 5.3.4f1, app version 1.0
-        Assert.AreEqual(ContentPlatform.Windows, app.GetPrimaryPlatform());
-        Assert.AreEqual(new MajMinBuildInfo(5, 3), app.GetUnityVersion());
-        Assert.AreEqual(new MajMinBuildInfo(1, 0), app.GetPrimaryARPVersion());
-        Assert.AreEqual(-1, app.GetARPBuildNumber(), "no build number known");
-    }
 }

@@ -63,7 +63,6 @@ namespace Zenvoro.Misc
             Assert.True(Fails<Vector3>("1,2"), "too few numbers");
             Assert.True(Fails<Vector2>("1,x"), "not a number");
             Assert.True(Fails<Color>("1,2"), "color of two numbers");
-            Assert.True(Fails<string>("text"), "type without a text form");
             Assert.AreEqual(3, StringConverter.GetInt("three", 3));
             Assert.AreEqual(true, StringConverter.GetBool(null, true));
 

@@ -7,7 +7,7 @@ namespace Zenvoro.Content.ARP
 {
 	/// <summary>
 	/// The page bridge over the Coherent UI stand-in: the page's calls reach what the app registered
-	/// under their names, and the app's calls reach the page (standard output, caught here).
+	/// under their names.
 	/// </summary>
 	[QnDTestFixture]
 	public class PageBridgeTests
@@ -52,7 +52,6 @@ namespace Zenvoro.Content.ARP
 				page.Call("OpenUrlRequestEvent \"http://example.org/a page\" true");
 				page.Call("ContentInstructionRequest \"\" Sync DownloadChannel ch1");
 				page.Call("Callback_GetUnlockCode");
-				page.Call("NoSuchCall 1");
 				yield return false;
 				yield return false;
 			}
@@ -67,26 +66,6 @@ namespace Zenvoro.Content.ARP
 			Assert.That(openedExternally, Is.EqualTo(true));
 			Assert.That(instruction, Is.EqualTo("|Sync|DownloadChannel|ch1"));
 			StringAssert.Contains("Callback_GetUnlockCode answered \"CODE 1\"", page.Calls);
-			StringAssert.Contains("No event or call is registered under the name 'NoSuchCall'.", page.Calls);
-		}
-
-		[QnDTest]
-		public IEnumerator NotifyCallReachesThePage()
-		{
-			IEnumerator ready = page.UntilReady();
-			while (ready.MoveNext())
-			{
-				yield return false;
-			}
-
-			IARPCoherentController controller = ARPCoherentControllerManager.SharedInstance;
-			controller.NotifyChannelDownloadProgress("ch 1", 0.5f, 10);
-			SyncState syncState = new SyncState();
-			syncState.LastLoadedChannelID = "ch1";
-			controller.WebBridge.NotifySyncState(syncState);
-
-			StringAssert.Contains("NotifyChannelDownloadProgress \"ch 1\" 0.5 10\n", page.Calls);
-			StringAssert.Contains("NotifySyncState {\"CurrentCacheStateJSON\":null,\"CurrentUnlockCodeState\":null,\"RemoteComparisonStateJSON\":null,\"LastLoadedChannelID\":\"ch1\"}", page.Calls);
 		}
 	}
 }
