@@ -163,6 +163,40 @@ namespace Zenvoro.Content
 		}
 	}
 	
+	public class SceneContentInteraction_Transform : ISceneContentInteraction, ISceneContentInteraction_Transform
+	{
+		private GameObject primaryGO;
+		
+		public SceneContentInteraction_Transform(GameObject primaryGO)
+		{
+			this.primaryGO = primaryGO;
+		}
+		
+		public void SetParent(Transform toParent)
+		{
+			primaryGO.transform.parent = toParent;
+		}
+		
+		public void SetActive(bool state)
+		{
+			primaryGO.SetActive(state);
+		}
+		
+		//the object at that path under this one ("child" or "child/grandchild")
+		public void SetActive(string childPath, bool state)
+		{
+			Transform child = primaryGO.transform.Find(childPath);
+			if (child != null)
+				child.gameObject.SetActive(state);
+		}
+		
+		public ISimpleOp GetUnloadOp()
+		{
+			primaryGO = null;
+			return null;
+		}
+	}
+	
 	public class SceneContentInteraction_Video : ISceneContentInteraction, ISceneContentInteraction_EventBroadcaster, ISceneContentInteraction_Video
 	{
 		private VideoTexturePlayerBehaviour player;

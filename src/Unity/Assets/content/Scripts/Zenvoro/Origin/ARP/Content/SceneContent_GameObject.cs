@@ -5,7 +5,8 @@ using UnityEngine;
 namespace Zenvoro.Content
 {
 	/// <summary>
-	/// Scene content shown by a GameObject (which may be null): active while it is active, destroyed on unload if asked.
+	/// Scene content shown by a GameObject (which may be null): active while it is active, moved and shown by Transform
+	/// requests, destroyed on unload if asked.
 	/// </summary>
 	public class SceneContent_GameObject : SceneContent, ISceneContent_GameObject
 	{
@@ -16,6 +17,8 @@ namespace Zenvoro.Content
 		{
 			this.gameObject = gameObject;
 			this.destroyOnUnload = destroyOnUnload;
+			if (gameObject != null)
+				AddSceneContentInteraction(new SceneContentInteraction_Transform(gameObject));
 		}
 		
 		public GameObject GameObject
