@@ -793,7 +793,7 @@ namespace Zenvoro.Content
 			return anyMatches;
 		}
 		
-		public IContentUnloadOp GetUnloadOp()
+		public virtual IContentUnloadOp GetUnloadOp()
 		{
 			return new Zenvoro.Content.ARP.BasicContentUnloadOp(this, UnloadSceneContentEnumerator());
 		}

@@ -1,7 +1,8 @@
 namespace Zenvoro.Content.ARP
 {
 	/// <summary>
-	/// A scene UI page shown in the page view (LoadOp_SceneUI) and the bridge it talks through.
+	/// A scene UI page shown in the page view (LoadOp_SceneUI) and the bridge it talks through; the page unloads it
+	/// (UnloadOp_SceneUI).
 	/// </summary>
 	public class SceneContent_SceneUI : SceneContent, ISceneContent_SceneUI
 	{
@@ -13,6 +14,12 @@ namespace Zenvoro.Content.ARP
 		
 		public string Url {get; private set;}
 		public IARPCoherentBridge WebBridge {get; private set;}
+		
+		//the page is told to unload the scene UI
+		public override IContentUnloadOp GetUnloadOp()
+		{
+			return new UnloadOp_SceneUI(this);
+		}
 	}
 	
 	/// <summary>
