@@ -2,7 +2,9 @@
 // nothing. It loads its Page when it starts and any page it is asked to load a frame later, and then
 // says so as a view does: FinishLoad (or FailLoad for a file that isn't there), then ReadyForBindings.
 // While its page is ready for bindings, it hands the page's calls (PageHost) to what the app bound.
+// A disabled view is hidden, not gone: its page still loads and calls the app (a coroutine goes on).
 using System;
+using System.Collections;
 using System.IO;
 using Coherent.UI.Mobile;
 using UnityEngine;
@@ -67,21 +69,26 @@ public class CoherentUIView : MonoBehaviour
         Listener.RaiseViewCreated(View);
         PageHost.StartReadingStandardInput();
         Load(m_Page);
+        StartCoroutine(RunPage());
     }
 
-    void Update()
+    private IEnumerator RunPage()
     {
-        if (pendingPage != null)
+        while (true)
         {
-            FinishPendingLoad();
-        }
-        else if (IsReadyForBindings)
-        {
-            string line;
-            while (IsReadyForBindings && pendingPage == null && PageHost.TryTakeCall(out line))
+            if (pendingPage != null)
             {
-                View.ReceiveCall(line);
+                FinishPendingLoad();
             }
+            else if (IsReadyForBindings)
+            {
+                string line;
+                while (IsReadyForBindings && pendingPage == null && PageHost.TryTakeCall(out line))
+                {
+                    View.ReceiveCall(line);
+                }
+            }
+            yield return null;
         }
     }
 
