@@ -13,7 +13,7 @@ internal class ArpTestFolder
 {
     // A quad (one material) and a triangle, right-handed as exported, with their MTL library.
     public const string Obj = "mtllib model.mtl\no Quad\nv 0 0 0\nv 2 0 0\nv 2 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\nusemtl red\nf 1/1 2/2 3/3 4/4\no Tri\nf 1 2 3\n";
-    public const string Mtl = "newmtl red\nKd 1 0 0\nillum 1\n";
+    public const string Mtl = "newmtl red\nKd 1 0 0\nmap_Kd poster.png\nillum 1\n";
 
     // how long a load, an unload or anything else a test waits for may take
     public const float TimeLimit = 30f;
@@ -51,6 +51,23 @@ internal class ArpTestFolder
             }
         }
         System.IO.File.WriteAllBytes(Path.Combine(Dir, name), tex.EncodeToPNG());
+        return this;
+    }
+
+    // A silent WAV file: PCM, 8-bit mono, 1000 samples a second.
+    public ArpTestFolder Wav(string name, float seconds)
+    {
+        int size = (int)(1000 * seconds);
+        using (BinaryWriter w = new BinaryWriter(System.IO.File.Create(Path.Combine(Dir, name))))
+        {
+            w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + size);
+            w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(new byte[] { 16, 0, 0, 0, 1, 0, 1, 0, 0xE8, 3, 0, 0, 0xE8, 3, 0, 0, 1, 0, 8, 0 });
+            w.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            w.Write(size);
+            w.Write(new byte[size]);
+        }
         return this;
     }
 
