@@ -81,10 +81,11 @@ internal class ArpTestFolder
         return manifest;
     }
 
-    public IEnumerator Load(IContentManifest manifest)
+    // Through the given scene loader (the app's), else a new one.
+    public IEnumerator Load(IContentManifest manifest, SceneContentLoaderBehaviour through = null)
     {
         bool done = false;
-        loader = new GameObject("SceneContentLoader").AddComponent<SceneContentLoaderBehaviour>();
+        loader = through ?? new GameObject("SceneContentLoader").AddComponent<SceneContentLoaderBehaviour>();
         loader.ARPLoadedEvent += (id, controller) => { Controller = controller; done = true; };
         loader.ARPLoadFailedEvent += (id, cancelled, error) => { LoadError = error; done = true; };
         loader.StartLoadingARPContentsRequest(manifest);

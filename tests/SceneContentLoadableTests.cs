@@ -280,6 +280,7 @@ public class SceneContentLoadableTests
                     {
                         yield return false;
                     }
+                    Assert.That(page.Calls.Substring(from), Does.Contain("\nUnloadARPUI\n"), "the page unloads it");
                     from = page.Calls.Length;
                 }
                 else

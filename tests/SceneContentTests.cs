@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using NUnit.Framework;
 using UnityEngine;
 using Zenvoro.Content;
@@ -8,9 +10,9 @@ using Zenvoro.Content.ARP;
 using eldalio.Tests;
 
 /// <summary>
-/// Loaded content is driven by interaction requests that reach it by path, animation sequences play through
-/// their interaction, a video plays for its length and shows on the materials it names, and unloading a scene
-/// leaves nothing of it behind.
+/// The page drives loaded content by path and hears its events (a video plays for its length), content made from an
+/// object is moved and shown, animation sequences play through their interaction, a video shows on the materials it
+/// names, and unloading a scene leaves nothing of it behind.
 /// </summary>
 [QnDTestFixture]
 public class SceneContentTests
@@ -31,60 +33,100 @@ public class SceneContentTests
             .Wav("music.wav", 10f);
     }
 
-    [QnDTest]
-    public IEnumerator InteractionsReachLoadedContentByPath()
+    // The page's content instructions, which the page view takes in the next frame.
+    private static IEnumerator PageCalls(PageStandIn page, params string[] instructions)
     {
+        foreach (string instruction in instructions)
+        {
+            page.Call("ContentInstructionRequest " + instruction);
+        }
+        yield return false;
+        yield return false;
+    }
+
+    [QnDTest]
+    public IEnumerator PageDrivesLoadedContentByPath()
+    {
+        // the app's join: the page view, the message bridge, and the channel sequence (its scene loader loads the
+        // folder) with its monitor, which forwards the content's events to the page
         ArpTestFolder arp = PanoFolder("interactions");
-        IEnumerator load = arp.Load(arp.Manifest(PanoScene));
-        while (load.MoveNext())
+        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(1000, 64, 32));
+        PageStandIn page = new PageStandIn();
+        GameObject app = new GameObject("App", typeof(belmevel.Internal.JSMessageBridgeBehaviour), typeof(ChannelSequenceBehaviour), typeof(ChannelSequenceMonitorBehaviour));
+        try
         {
-            yield return false;
+            IEnumerator step = page.UntilReady();
+            while (step.MoveNext()) yield return false;
+            step = arp.Load(arp.Manifest(PanoScene + "<ContentConfig Name=\"clip\" Path=\"clip.mp4\" ContentType=\"video\" ThreeD=\"1\"/>"),
+                app.GetComponent<ChannelSequenceBehaviour>().SceneLoader);
+            while (step.MoveNext()) yield return false;
+            Assert.Null(arp.LoadError);
+            ISceneContent pano = arp.Content("pano");
+            SceneAudioBehaviour music = ArpTestFolder.GameObjectOf(arp.Content("music")).GetComponent<SceneAudioBehaviour>();
+            SceneAudioBehaviour ambience = ArpTestFolder.GameObjectOf(pano.FindChild("ambience")).GetComponent<SceneAudioBehaviour>();
+            Zenvoro.Content.Video.VideoTexturePlayerBehaviour video =
+                ArpTestFolder.GameObjectOf(arp.Content("clip")).GetComponent<Zenvoro.Content.Video.VideoTexturePlayerBehaviour>();
+            Assert.That(new object[] { video.VideoDuration, video.VideoWidth, video.VideoHeight, video.IsPlaying }, Is.EqualTo(new object[] { 1f, 64, 32, false }));
+
+            step = PageCalls(page, "pano Pano Show");
+            while (step.MoveNext()) yield return false;
+            Assert.True(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
+            Assert.True(pano.FindChild("ambience").IsActive && pano.FindChild("spot").IsActive);
+
+            // both sounds play once loaded; then each is reached by its own path
+            float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+            while (!(music.IsPlaying && ambience.IsPlaying) && Time.realtimeSinceStartup < limit) yield return false;
+            Assert.True(music.IsPlaying && ambience.IsPlaying);
+            step = PageCalls(page, "** Audio Stop", "pano/ambience Audio Play");
+            while (step.MoveNext()) yield return false;
+            Assert.True(ambience.IsPlaying && !music.IsPlaying);
+            step = PageCalls(page, "music Audio Play");
+            while (step.MoveNext()) yield return false;
+            Assert.True(music.IsPlaying);
+            step = PageCalls(page, "** Audio Pause", "nothing Audio Play", "site Web OpenWebPage", "pano Pano Hide");
+            while (step.MoveNext()) yield return false;
+            Assert.False(music.IsPlaying || ambience.IsPlaying);
+            Assert.That(page.Calls, Does.Contain("Application.OpenURL: http://example.com/page\n"));
+            Assert.False(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
+
+            // the video's events come back to the page under its path, Finished at its length
+            int from = page.Calls.Length;
+            step = PageCalls(page, "clip Video Play");
+            while (step.MoveNext()) yield return false;
+            float started = Time.time;
+            while (!page.Calls.Substring(from).Contains("\"Finished\"") && Time.realtimeSinceStartup < limit) yield return false;
+            // its length, less the frames it started in (the engine stand-in caps a frame at a third of a second)
+            Assert.That(Time.time - started, Is.GreaterThan(0.6f));
+            Assert.That(Regex.Matches(page.Calls.Substring(from), "NotifyContentEvent .*").Select(m => m.Value).ToArray(),
+                Is.EqualTo(new[] { "NotifyContentEvent \"clip\" \"Video\" \"Started\" []", "NotifyContentEvent \"clip\" \"Video\" \"Finished\" []" }));
+
+            step = arp.Unload();
+            while (step.MoveNext()) yield return false;
         }
-        Assert.Null(arp.LoadError);
-        ARPScenePlayer player = (ARPScenePlayer)arp.Controller;
-        ISceneContent pano = arp.Content("pano");
-        SceneAudioBehaviour music = ArpTestFolder.GameObjectOf(arp.Content("music")).GetComponent<SceneAudioBehaviour>();
-        SceneAudioBehaviour ambience = ArpTestFolder.GameObjectOf(pano.FindChild("ambience")).GetComponent<SceneAudioBehaviour>();
-
-        Assert.True(player.InteractionRequest("pano", "Pano", "Show"));
-        Assert.True(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
-        Assert.True(pano.FindChild("ambience").IsActive);
-        Assert.True(pano.FindChild("spot").IsActive);
-
-        // both sounds play once loaded; then each is reached by its own path
-        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
-        while (!(music.IsPlaying && ambience.IsPlaying) && Time.realtimeSinceStartup < limit)
+        finally
         {
-            yield return false;
+            page.Dispose();
+            Object.Destroy(app);
         }
-        Assert.True(music.IsPlaying && ambience.IsPlaying);
-        Assert.True(player.InteractionRequest("**", "Audio", "Stop"));
-        Assert.False(music.IsPlaying || ambience.IsPlaying);
-        Assert.True(player.InteractionRequest("pano/ambience", "Audio", "Play"));
-        Assert.True(ambience.IsPlaying);
-        Assert.False(music.IsPlaying);
-        Assert.True(player.InteractionRequest("music", "Audio", "Play"));
-        Assert.True(music.IsPlaying);
-        Assert.True(player.InteractionRequest("**", "Audio", "Pause"));
-        Assert.False(music.IsPlaying || ambience.IsPlaying);
+    }
 
-        StringWriter printed = new StringWriter();
-        TextWriter stdout = System.Console.Out;
-        System.Console.SetOut(printed);
-        bool opened = player.InteractionRequest("site", "Web", "OpenWebPage");
-        System.Console.SetOut(stdout);
-        Assert.True(opened);
-        Assert.That(printed.ToString(), Does.Contain("Application.OpenURL: http://example.com/page"));
+    [QnDTest]
+    public void TransformMovesAndShowsTheContentsObject()
+    {
+        GameObject board = new GameObject("board");
+        GameObject face = new GameObject("face");
+        face.transform.parent = board.transform;
+        Transform stage = new GameObject("stage").transform;
+        SceneContent_GameObject content = new SceneContent_GameObject(board, true);
 
-        Assert.True(player.InteractionRequest("pano", "Pano", "Hide"));
-        Assert.False(ArpTestFolder.GameObjectOf(pano).activeInHierarchy);
-        Assert.False(player.InteractionRequest("nothing", "Audio", "Play"));
-
-        IEnumerator unload = arp.Unload();
-        while (unload.MoveNext())
-        {
-            yield return false;
-        }
+        Assert.True(content.InteractionRequest("Transform", "SetParent", stage));
+        Assert.AreSame(stage, board.transform.parent);
+        Assert.True(content.InteractionRequest("Transform", "SetActive", "face", "false"));
+        Assert.True(board.activeSelf && !face.activeSelf);
+        Assert.True(content.InteractionRequest("Transform", "SetActive", false));
+        Assert.False(board.activeSelf);
+        Assert.False(new SceneContent_GameObject(null, true).InteractionRequest("Transform", "SetActive", true), "no object to move or show");
+        Object.Destroy(stage.gameObject);
     }
 
     [QnDTest]
@@ -208,44 +250,6 @@ public class SceneContentTests
         data[at + 1] = (byte)(value >> 16);
         data[at + 2] = (byte)(value >> 8);
         data[at + 3] = (byte)value;
-    }
-
-    [QnDTest]
-    public IEnumerator VideoPlaysForItsLengthThroughTheVideoInteraction()
-    {
-        ArpTestFolder arp = new ArpTestFolder("video");
-        File.WriteAllBytes(Path.Combine(arp.Dir, "clip.mp4"), Mp4(1000, 64, 32));
-        IEnumerator load = arp.Load(arp.Manifest("<ContentConfig Name=\"clip\" Path=\"clip.mp4\" ContentType=\"video\" ThreeD=\"1\"/>"));
-        while (load.MoveNext())
-        {
-            yield return false;
-        }
-        Assert.Null(arp.LoadError);
-        ARPScenePlayer player = (ARPScenePlayer)arp.Controller;
-        Zenvoro.Content.Video.VideoTexturePlayerBehaviour video =
-            ArpTestFolder.GameObjectOf(arp.Content("clip")).GetComponent<Zenvoro.Content.Video.VideoTexturePlayerBehaviour>();
-        Assert.That(new object[] { video.VideoDuration, video.VideoWidth, video.VideoHeight, video.IsPlaying }, Is.EqualTo(new object[] { 1f, 64, 32, false }));
-
-        List<string> events = new List<string>();
-        player.SceneContentInteractionEvent += (content, category, eventName, parameters) => events.Add(content.Name + "/" + category + "/" + eventName);
-        Assert.True(player.InteractionRequest("clip", "Video", "Play"));
-        Assert.True(video.IsPlaying);
-        float started = Time.time;
-        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
-        while (!events.Contains("clip/Video/Finished") && Time.realtimeSinceStartup < limit)
-        {
-            yield return false;
-        }
-        // its length, less the frame it started in (the engine stand-in caps a frame at a third of a second)
-        Assert.That(Time.time - started, Is.GreaterThan(0.6f));
-        Assert.That(events, Is.EqualTo(new[] { "clip/Video/Started", "clip/Video/Finished" }));
-        Assert.False(video.IsPlaying);
-
-        IEnumerator unload = arp.Unload();
-        while (unload.MoveNext())
-        {
-            yield return false;
-        }
     }
 
     [QnDTest]
