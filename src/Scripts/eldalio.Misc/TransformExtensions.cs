@@ -1,17 +1,13 @@
 using UnityEngine;
 
-namespace eldalio.Misc
-{
-	public static class TransformExtensions
-	{
+namespace eldalio.Misc {
+	public static class TransformExtensions {
 		/// <summary>
 		/// The names of the transform's hierarchy, from its root down to it, joined by '/'.
 		/// </summary>
-		public static string GetFullHierachyName(this Transform transform)
-		{
+		public static string GetFullHierachyName(this Transform transform) {
 			string name = transform.name;
-			for (Transform parent = transform.parent; parent != null; parent = parent.parent)
-			{
+			for (Transform parent = transform.parent; parent != null; parent = parent.parent) {
 				name = parent.name + "/" + name;
 			}
 			return name;
