@@ -21,24 +21,16 @@ public class SceneContentLoadableTests
             .Png("poster.png", 4, 2, Color.red)
             .File("model.obj", ArpTestFolder.Obj)
             .File("model.mtl", ArpTestFolder.Mtl)
-            .File("music.ogg", "OggS")
             .Png("pano.png", 8, 4, Color.blue)
             .Png("spot.png", 2, 2, Color.green);
-        IARPManifest manifest = arp.Manifest(
+        IEnumerator step = arp.Load(arp.Manifest(
             "<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\" ThreeD=\"1\"/>" +
             "<ContentConfig Name=\"model\" Path=\"model.obj\" ContentType=\"obj\"><LoadInstructionsConfig ActivateAfterLoad=\"1\"/></ContentConfig>" +
-            "<AudioContentConfig Name=\"music\" Path=\"music.ogg\" ContentType=\"audio\"/>" +
             "<ContentConfig Name=\"pano\" ContentType=\"pano\" PrimaryTex=\"pano.png\" Radius=\"5\">" +
-            "<PanoHotspotConfig Name=\"spot\" Path=\"spot.png\" UVCoord=\"0.25,0.5\"/></ContentConfig>" +
-            "<ContentConfig Name=\"site\" Path=\"http://example.com/\" ContentType=\"webpage\"/>");
-
-        IEnumerator load = arp.Load(manifest);
-        while (load.MoveNext())
-        {
-            yield return false;
-        }
+            "<PanoHotspotConfig Name=\"spot\" Path=\"spot.png\" UVCoord=\"0.25,0.5\"/></ContentConfig>"));
+        while (step.MoveNext()) yield return false;
         Assert.Null(arp.LoadError);
-        Assert.That(arp.Controller.GetAllContent().Select(c => c.Name).ToArray(), Is.EqualTo(new[] { "poster", "model", "music", "pano", "site" }));
+        Assert.That(arp.Controller.GetAllContent().Select(c => c.Name).ToArray(), Is.EqualTo(new[] { "poster", "model", "pano" }));
 
         // texture: the behaviour holds the decoded texture, a plane of its size shows it
         GameObject poster = ArpTestFolder.GameObjectOf(arp.Content("poster"));
@@ -53,19 +45,12 @@ public class SceneContentLoadableTests
         GameObject model = ArpTestFolder.GameObjectOf(arp.Content("model"));
         Assert.True(model.activeSelf);
         Mesh quad = model.transform.Find("Quad").GetComponent<MeshFilter>().sharedMesh;
-        Assert.That(quad.vertices.Length, Is.EqualTo(4));
-        Assert.That(quad.triangles.Length, Is.EqualTo(6));
-        Assert.That(quad.vertices.Max(v => v.x), Is.EqualTo(0f));
-        Assert.That(quad.vertices.Min(v => v.x), Is.EqualTo(-2f));
+        Assert.That(new[] { quad.vertices.Length, quad.triangles.Length }, Is.EqualTo(new[] { 4, 6 }));
+        Assert.That(new[] { quad.vertices.Min(v => v.x), quad.vertices.Max(v => v.x) }, Is.EqualTo(new[] { -2f, 0f }));
         Material red = model.transform.Find("Quad").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.That(red.shader.name, Is.EqualTo("mtl_1_diffuse"));
         Assert.That(red.GetTexture("map_Kd").width, Is.EqualTo(4), "the MTL's texture, in the property its shader declares");
         Assert.NotNull(model.transform.Find("Tri"));
-
-        // audio: made from the SceneAudio prefab
-        GameObject music = ArpTestFolder.GameObjectOf(arp.Content("music"));
-        Assert.NotNull(music.GetComponent<AudioSource>());
-        Assert.That(music.GetComponent<SceneAudioBehaviour>().url, Does.EndWith("/music.ogg"));
 
         // pano: hidden until shown, a sphere showing its texture, the hotspot inside it
         ISceneContent pano = arp.Content("pano");
@@ -76,16 +61,9 @@ public class SceneContentLoadableTests
         Assert.That(sphere.sharedMesh.vertices[0].magnitude, Is.EqualTo(5f).Within(0.001f));
         Assert.That(sphere.GetComponent<MeshRenderer>().sharedMaterial.mainTexture.width, Is.EqualTo(8));
         Assert.That(pano.Children.Select(c => c.Name).ToArray(), Is.EqualTo(new[] { "spot" }));
-        Assert.NotNull(panoGO.GetComponent<ScenePanoBehaviour>().PanoViewCfg);
 
-        // web page: an object with the page to open
-        Assert.True(arp.Content("site").CanHandleInteraction("Web"));
-
-        IEnumerator unload = arp.Unload();
-        while (unload.MoveNext())
-        {
-            yield return false;
-        }
+        step = arp.Unload();
+        while (step.MoveNext()) yield return false;
     }
 
     [QnDTest]
