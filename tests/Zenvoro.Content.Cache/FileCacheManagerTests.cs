@@ -42,16 +42,21 @@ public class FileCacheManagerTests {
         Assert.That(File.ReadAllText(moved.FullFilePath), Is.EqualTo("moved"));
 
         File.WriteAllText(source, "copied");
-        IFileCacheEntry copied = manager.Cache("copied", time, source, true);
+        IFileCacheEntry copied = manager.Cache("http://host/copied/", time, source, true);
         Assert.True(File.Exists(source), "Caching with copy keeps the file");
         Assert.That(File.ReadAllText(copied.FullFilePath), Is.EqualTo("copied"));
+        Assert.That(Path.GetFileName(copied.FullFilePath), Is.EqualTo("data"), "A key without a file name keeps its file as 'data'");
 
         IFileCacheEntry missing = manager.Cache("missing", time, RootDir + "/none.txt", true);
         Assert.NotNull(missing.Error, "A missing file can't be cached");
         Assert.False(manager.HasEntry("missing"), "A failed cache leaves no entry");
 
-        Assert.That(manager.GetAllKeys(), Is.EquivalentTo(new string[] { "http://host/a/picture.png?x=1", "moved", "copied" }));
-        Assert.That(completed, Is.EqualTo(3), "One complete event for each cached file");
+        manager.Cache("moved", time.AddTicks(3), new byte[] { 4 });
+        FileCacheManager other = new FileCacheManager(RootDir + "/cache");
+        Assert.That(other.GetAllKeys(), Is.EquivalentTo(new string[] { "http://host/a/picture.png?x=1", "moved", "http://host/copied/" }), "Another manager on the folder finds them");
+        Assert.That(other.GetEntryCacheTime("moved"), Is.EqualTo(time.AddTicks(3)), "The later cache replaces the earlier, its time to the tick");
+        Assert.That(File.ReadAllBytes(other.GetElementFilePath("moved")), Is.EqualTo(new byte[] { 4 }));
+        Assert.That(completed, Is.EqualTo(4), "One complete event for each cached file");
         yield break;
     }
 
@@ -65,7 +70,7 @@ public class FileCacheManagerTests {
 
         Assert.True(manager.RemoveEntry("first"), "A cached entry is removed");
         Assert.False(File.Exists(first.FullFilePath), "Its file is gone");
-        Assert.False(manager.HasEntry("first"));
+        Assert.False(new FileCacheManager(RootDir + "/cache").HasEntry("first"), "A removal lasts");
         Assert.Null(manager.GetEntry("first"));
         Assert.False(manager.RemoveEntry("first"), "Nothing left to remove");
         Assert.True(manager.HasCachedEntry("second"), "The others stay");
