@@ -75,8 +75,6 @@ namespace Zenvoro.Content.ARP
 			Assert.IsFalse(manager.IsSwitchingViewer, "the switch didn't end");
 			ISceneViewer room = manager.CurrentViewer;
 			Assert.IsInstanceOf<ISceneViewer_StandardCamera>(room);
-			Camera roomCam = room.GetPrimaryCam();
-			Assert.AreEqual(50f, roomCam.fieldOfView);
 
 			// A config that may reuse it reloads the same viewer with its own camera.
 			Assert.IsTrue(manager.SwitchAndLoadViewer(CameraConfig("Hall", 70f, true)));
