@@ -5,12 +5,11 @@ using System.Linq;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
-using Zenvoro.Content.ARP;
 
 namespace Zenvoro.Content
 {
     /// <summary>
-    /// The archive jobs: unpacking a zip, packing a folder, and unpacking an ARP.
+    /// The archive jobs: unpacking a zip and packing a folder (SceneContentLoadableTests open an unpacked ARP).
     /// </summary>
     [QnDTestFixture]
     public class ArchiveOpTests
@@ -115,71 +114,6 @@ namespace Zenvoro.Content
             ZipPackOp missing = new ZipPackOp(new[] { workDir + "/missing.txt" }, workDir + "/missing.zip");
             Run(missing);
             Assert.False(string.IsNullOrEmpty(missing.Error), "a missing file is an error");
-        }
-
-        [QnDTest]
-        public void ArchiveOpTests_UnpackARP()
-        {
-            string zip = MakeARPZip("scene.zip", true);
-            string unpacked = Path.GetFullPath(workDir + "/scene");
-
-            ARPUnpackOp op = new ARPUnpackOp(ARPAppHelper.CurrentAppInfo, zip, unpacked);
-            Run(op);
-
-            Assert.Null(op.Exception, "should unpack the ARP: " + op.Error);
-            IARPManifest manifest = op.UnpackedManifest;
-            Assert.NotNull(manifest, "the manifest.xml is parsed");
-            Assert.That(manifest.VersionInfo.Name, Is.EqualTo("TestARP"), "the manifest's name");
-            IContentConfig[] configs = manifest.GetAllContentConfigs();
-            Assert.That(configs.Length, Is.EqualTo(1), "the manifest's content");
-            Assert.That(configs[0].FullFilePath, Is.EqualTo(unpacked + "/tex.png"), "the content's files are in the unpacked folder");
-
-            IARPManifest opened = ARPUnpackOp.OpenUnpackedARP(ARPAppHelper.CurrentAppInfo, unpacked);
-            Assert.NotNull(opened, "OpenUnpackedARP parses a folder that is already unpacked");
-            Assert.That(opened.GetAllContentConfigs()[0].FullFilePath, Is.EqualTo(unpacked + "/tex.png"), "with the folder as its base");
-        }
-
-        [QnDTest]
-        public void ArchiveOpTests_UnpackARPErrors()
-        {
-            ARPUnpackOp noManifest = new ARPUnpackOp(ARPAppHelper.CurrentAppInfo, MakeARPZip("nomanifest.zip", false), workDir + "/nomanifest");
-            Run(noManifest);
-            Assert.False(string.IsNullOrEmpty(noManifest.Error), "an ARP without manifest.xml is an error");
-            Assert.Null(noManifest.UnpackedManifest, "and gives no manifest");
-
-            File.WriteAllText(workDir + "/notazip.zip", "not a zip");
-            ARPUnpackOp notAZip = new ARPUnpackOp(ARPAppHelper.CurrentAppInfo, workDir + "/notazip.zip", workDir + "/notazip");
-            Run(notAZip);
-            Assert.False(string.IsNullOrEmpty(notAZip.Error), "a file that is not a zip is an error");
-            Assert.NotNull(notAZip.Exception.InnerException, "the unzip's own error is kept as the inner exception");
-
-            Assert.Null(ARPUnpackOp.OpenUnpackedARP(ARPAppHelper.CurrentAppInfo, workDir + "/nomanifest"), "a folder without manifest.xml opens to null");
-            string unpacked = workDir + "/scene";
-            Run(new ARPUnpackOp(ARPAppHelper.CurrentAppInfo, MakeARPZip("scene.zip", true), unpacked));
-            Assert.Null(ARPUnpackOp.OpenUnpackedARP(null, unpacked), "without app info the manifest can't be read");
-        }
-
-        private string MakeARPZip(string name, bool withManifest)
-        {
-            string zip = workDir + "/" + name;
-            using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            {
-                if (withManifest)
-                {
-                    using (StreamWriter writer = new StreamWriter(archive.CreateEntry("manifest.xml").Open()))
-                    {
-                        writer.Write("<Document>"
-                            + "<VersionInfo><ManifestInfo Name=\"TestARP\" /><ManifestVersion VersionNumber=\"0\" /></VersionInfo>"
-                            + "<ContentConfigs><ContentConfig Name=\"Tex\" Path=\"tex.png\" ContentType=\"texture\" /></ContentConfigs>"
-                            + "</Document>");
-                    }
-                }
-                using (BinaryWriter writer = new BinaryWriter(archive.CreateEntry("tex.png").Open()))
-                {
-                    writer.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47 });
-                }
-            }
-            return zip;
         }
 
         private string MakeZip(string name, params string[] entries)

@@ -113,13 +113,14 @@ public class SceneContentLoadableTests
         ARPFileDB fileDB = new ARPFileDB(Path.Combine(arp.Dir, "..", "cachedfiles"));
         fileDB.Save(new ARPFileDBEntry() { ID = "thumb", ItemType = ARPFileDBEntryType.Texture, Path = Path.Combine(arp.Dir, "poster.png") });
         fileDB.Save(new ARPFileDBEntry() { ID = "scene", ItemType = ARPFileDBEntryType.Zip, Path = arp.Dir }, true, true);
+        fileDB.Save(new ARPFileDBEntry() { ID = "bare", ItemType = ARPFileDBEntryType.Zip, Path = new ArpTestFolder("bare").Png("poster.png", 2, 2, Color.white).Dir }, true, true);
 
         IARPManifest manifest = ARPAppHelper.GenerateManifest(
             new ManifestDBEntry() { ID = "m", FileIDs = new[] { "thumb", "scene" } }, fileDB, ARPAppHelper.CurrentAppInfo);
         IContentConfig poster = manifest.GetAllContentConfigs().Single();
         Assert.That(poster.FullFilePath, Is.EqualTo(fileDB.FindEntry("scene").Path + "/poster.png"));
         Assert.True(File.Exists(poster.FullFilePath));
-        Assert.Null(ARPAppHelper.GenerateManifest(new ManifestDBEntry() { ID = "n", FileIDs = new[] { "thumb" } }, fileDB, ARPAppHelper.CurrentAppInfo));
+        Assert.Null(ARPAppHelper.GenerateManifest(new ManifestDBEntry() { ID = "n", FileIDs = new[] { "thumb", "bare" } }, fileDB, ARPAppHelper.CurrentAppInfo), "no unpacked folder with a manifest");
     }
 
     [QnDTest]
