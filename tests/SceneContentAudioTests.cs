@@ -26,10 +26,7 @@ public class SceneContentAudioTests
             IEnumerator load = arp.Load(arp.Manifest(
                 "<AudioContentConfig Name=\"tone\" Path=\"tone.wav\" ContentType=\"audio\" ThreeD=\"1\" MinD=\"2\" MaxD=\"40\"/>" +
                 "<AudioContentConfig Name=\"gone\" Path=\"gone.wav\" ContentType=\"audio\"/>"));
-            while (load.MoveNext())
-            {
-                yield return false;
-            }
+            while (load.MoveNext()) yield return false;
             Assert.Null(arp.LoadError);
             AudioSource source = ArpTestFolder.GameObjectOf(arp.Content("tone")).GetComponent<AudioSource>();
             SceneAudioBehaviour tone = source.GetComponent<SceneAudioBehaviour>();
@@ -60,9 +57,6 @@ public class SceneContentAudioTests
         }
 
         IEnumerator unload = arp.Unload();
-        while (unload.MoveNext())
-        {
-            yield return false;
-        }
+        while (unload.MoveNext()) yield return false;
     }
 }

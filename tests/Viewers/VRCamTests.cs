@@ -22,18 +22,12 @@ namespace Zenvoro.Content
 			manager.ViewerCreatedEvent += (created, independent) => viewer = created;
 			ArpTestFolder arp = new ArpTestFolder("panoviewer").Png("pano.png", 8, 4, Color.blue);
 			IEnumerator load = arp.Load(arp.Manifest("<ContentConfig Name=\"pano\" ContentType=\"pano\" PrimaryTex=\"pano.png\"/>"));
-			while (load.MoveNext())
-			{
-				yield return false;
-			}
+			while (load.MoveNext()) yield return false;
 			Assert.Null(arp.LoadError);
 			ARPScenePlayer player = (ARPScenePlayer)arp.Controller;
 
 			Assert.True(player.InteractionRequest("pano", "Pano", "Show"));
-			for (int frame = 0; frame < 10 && !viewer.ContentLoaded; frame++)
-			{
-				yield return false;
-			}
+			for (int frame = 0; frame < 10 && !viewer.ContentLoaded; frame++) yield return false;
 			Assert.IsTrue(viewer.ContentLoaded, "the pano's viewer didn't load");
 			Assert.AreEqual("pano", viewer.Config.Name);
 			Camera cam = viewer.GetPrimaryCam();
@@ -54,18 +48,12 @@ namespace Zenvoro.Content
 			Assert.AreEqual(CameraControlMode.Gyro, camController.ControlMode);
 
 			Assert.True(player.InteractionRequest("pano", "Pano", "Hide"));
-			for (int frame = 0; frame < 10 && (Object)viewer != null; frame++)
-			{
-				yield return false;
-			}
+			for (int frame = 0; frame < 10 && (Object)viewer != null; frame++) yield return false;
 			Assert.IsTrue((Object)viewer == null, "the pano's viewer stayed");
 			Assert.IsNull(Object.FindObjectOfType<GvrViewer>(), "the Cardboard SDK was left behind");
 
 			IEnumerator unload = arp.Unload();
-			while (unload.MoveNext())
-			{
-				yield return false;
-			}
+			while (unload.MoveNext()) yield return false;
 			Object.Destroy(manager.gameObject);
 		}
 	}
