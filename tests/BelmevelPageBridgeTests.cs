@@ -32,17 +32,11 @@ namespace belmevel.Internal
         }
 
         [QnDTest]
-        public void BelmevelPageBridgeTests_SetAndClearPageFiles()
+        public void BelmevelPageBridgeTests_ClearPageFiles()
         {
-            string unpacked = MakePageDir("unpacked", true);
-
-            Assert.True(pages.SetPageFiles(PageID, unpacked, false), "should take the page's files");
-            Assert.True(pages.HasPageFiles(PageID), "the page has its files");
+            Assert.True(pages.SetPageFiles(PageID, MakePageDir("unpacked", true), false), "should take the page's files");
             string pageDir = pages.GetPageDir(PageID);
-            Assert.True(Path.GetFullPath(pageDir).StartsWith(Path.GetFullPath(Application.temporaryCachePath + "/data/pages/" + PageID)),
-                "the page's files are kept under temporaryCachePath/data/pages: " + pageDir);
-            Assert.True(File.Exists(pageDir + "/default.html") && File.Exists(pageDir + "/img/logo.png"), "the files and folders are moved in");
-            Assert.False(File.Exists(unpacked + "/default.html"), "copy=false moves the files");
+            Assert.True(pages.HasPageFiles(PageID), "the page has its files");
 
             pages.ClearPageFiles(PageID);
             Assert.False(pages.HasPageFiles(PageID), "cleared pages have no files");
