@@ -279,13 +279,15 @@ namespace Zenvoro.Content
 			if (IsFullScreenVideo && fullScreenShownCB != null)
 				fullScreenShownCB();
 			
-			foreach (Material mat in UnityEngine.Object.FindObjectsOfType<Material>())
+			foreach (IMaterialConfig config in materialConfigs)
 			{
-				foreach (IMaterialConfig config in materialConfigs)
+				foreach (Material mat in UnityEngine.Object.FindObjectsOfType<Material>())
 				{
+					if (mat.name != config.Name)
+						continue;
 					foreach (IMaterialProperty prop in config.Properties)
 					{
-						if (mat.name == config.Name && prop.Type == MaterialPropertyType.Texture2D)
+						if (prop.Type == MaterialPropertyType.Texture2D)
 							mat.SetTexture(prop.Name, player.VideoTexture);
 					}
 				}
