@@ -91,5 +91,49 @@ namespace Zenvoro.Content
 			Assert.IsNotEmpty(bearings, "no bearing reached the page");
 			Assert.AreEqual(90f, bearings[bearings.Count - 1], 1e-3f);
 		}
+
+		private IEnumerator Load(ViewConfig_StandardCamera config)
+		{
+			viewer = SceneViewerFactory.ViewerForMap(config);
+			viewer.ActivateModule();
+			viewer.LoadContent();
+			for (int frame = 0; frame < 10 && !viewer.ContentLoaded; frame++) yield return false;
+			Assert.IsTrue(viewer.ContentLoaded, "the viewer didn't load");
+		}
+
+		[QnDTest]
+		public IEnumerator WebCamAndModeMessages()
+		{
+			// A viewer that makes no camera has no control mode or webcam to set.
+			ViewConfig_StandardCamera config = new ViewConfig_StandardCamera();
+			config.Name = "Lens";
+			IEnumerator load = Load(config);
+			while (load.MoveNext()) yield return false;
+			MessageManager.SharedInstance.SendInteractionRequest(null, "Lens", "Viewer", "SetControlMode", "Gyro");
+			MessageManager.SharedInstance.SendInteractionRequest(null, "Lens", "Viewer", "ActivateWebCam", "true");
+			Object.DestroyImmediate(viewer.gameObject);
+
+			// With its webcam off at first: a mode message without parameters changes nothing, a webcam one without a value turns it on.
+			config.Name = "Webcam";
+			config.ShouldGenerateCamera = true;
+			WebCamConfig webCamConfig = new WebCamConfig();
+			webCamConfig.AutoEnable = false;
+			config.AddConfig(webCamConfig);
+			load = Load(config);
+			while (load.MoveNext()) yield return false;
+			CameraController controller = viewer.GetPrimaryCam().GetComponent<CameraController>();
+			MessageManager.SharedInstance.SendInteractionRequest(null, "Webcam", "Viewer", "SetControlMode", (object[])null);
+			Assert.AreEqual(CameraControlMode.None, controller.ControlMode);
+			MessageManager.SharedInstance.SendInteractionRequest(null, "Webcam", "Viewer", "ActivateWebCam", new object[] { null });
+			Assert.IsTrue(viewer.gameObject.GetComponentInChildren<WebCamRenderer>(false).enabled, "the webcam stayed off");
+
+			// A renderer made on an active GameObject turns its camera on.
+			GameObject backdrop = new GameObject("Backdrop", typeof(Camera));
+			backdrop.GetComponent<Camera>().enabled = false;
+			WebCamRenderer.Create(backdrop, 2);
+			bool camOn = backdrop.GetComponent<Camera>().enabled;
+			Object.DestroyImmediate(backdrop);
+			Assert.IsTrue(camOn, "the webcam's camera stayed off");
+		}
 	}
 }

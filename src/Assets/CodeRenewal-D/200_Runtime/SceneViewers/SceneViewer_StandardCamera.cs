@@ -207,20 +207,20 @@ namespace Zenvoro.Content
 				}
 				break;
 			case "ActivateWebCam":
-				IWebCamController webCamController = cam.GetController<IWebCamController>();
+				IWebCamController webCamController = cam == null ? null : cam.GetController<IWebCamController>();
 				if(webCamController != null) {
 					bool state = true;
-					if(parameters != null && parameters.Length > 0) {
+					if(parameters != null && parameters.Length > 0 && parameters[0] != null) {
 						state = StringConverter.GetBool(parameters[0].ToString(), state);
 					}
 					webCamController.Enabled = state;
 				}
 				break;
 			case "SetControlMode":
-				ICameraControlsController controller = cam.GetController<ICameraControlsController>();
+				ICameraControlsController controller = cam == null ? null : cam.GetController<ICameraControlsController>();
 				if(controller != null) {
 					CameraControlMode? mode = null;
-					string modeStr = parameters.Length > 0 && parameters[0] != null ? parameters[0].ToString() : string.Empty;
+					string modeStr = parameters != null && parameters.Length > 0 && parameters[0] != null ? parameters[0].ToString() : string.Empty;
 					CameraControlMode modeEnum;
 					if(StringConverter.TryImportEnum(modeStr, out modeEnum)) {
 						mode = modeEnum;
@@ -245,7 +245,7 @@ namespace Zenvoro.Content
 				IVRCamController controller = cam == null ? null : cam.GetController<IVRCamController>();
 				if(controller != null) {
 					bool allow = true;
-					if(parameters != null && parameters.Length > 0) {
+					if(parameters != null && parameters.Length > 0 && parameters[0] != null) {
 						allow = StringConverter.GetBool(parameters[0].ToString(), allow);
 					}
 					

@@ -36,6 +36,11 @@ namespace belmevel.Internal {
             return webCamRenderer;
         }
 
+        void Awake()
+        {
+            bgCam = GetComponent<Camera>();
+        }
+
         void OnEnable()
         {
             if (webCamTex == null)
