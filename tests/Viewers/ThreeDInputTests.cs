@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using eldalio.ProcessedInput;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
@@ -81,9 +82,12 @@ namespace belmevel.Internal
 			StringAssert.Contains("\"State\":1,\"InitialTouchGO\":\"Box\",\"CurrentTouchGO\":\"Box\"", tapped);
 			StringAssert.Contains("\"State\":3,\"InitialTouchGO\":\"Box\",\"CurrentTouchGO\":\"Box\"", tapped);
 
+			ITouch downTouch = null;
+			Object.FindObjectOfType<ThreeDInputWatcher>().TouchDownEvent += (watcher, args) => downTouch = args.Touch;
 			wait = Tap(10f, 10f);
 			while (wait.MoveNext()) yield return false;
 			StringAssert.Contains("\"State\":3,\"InitialTouchGO\":\"\",\"CurrentTouchGO\":\"\"", tapped, "a tap on empty space names none");
+			Assert.IsNotNull(downTouch, "the touch down on empty space came without its touch");
 		}
 	}
 }

@@ -173,6 +173,11 @@ namespace belmevel.Internal
                     }
                     else {
                         this.touchGO_Initial = null;
+
+                        this.eventArgs_TouchDown.Reset();
+                        this.eventArgs_TouchDown.SetTouch(touch);
+
+                        this.eventArgs_Touch.SetInitialObj(null);
                     }
                 }
 
