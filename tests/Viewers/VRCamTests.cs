@@ -56,5 +56,22 @@ namespace Zenvoro.Content
 			while (unload.MoveNext()) yield return false;
 			Object.Destroy(manager.gameObject);
 		}
+
+		[QnDTest]
+		public void CardboardHeadSitsAtItsParent()
+		{
+			Transform parent = new GameObject("Rig").transform;
+			parent.position = new Vector3(1f, 2f, 3f);
+			parent.rotation = Quaternion.Euler(0f, 90f, 0f);
+			GameObject head;
+			Camera cam;
+			Assert.IsTrue(Zenvoro.VR.VRHelper.SharedInstance.CreateSDKGameObject("cardboard", out head, out cam, parent));
+			Vector3 position = head.transform.position;
+			Quaternion rotation = head.transform.rotation;
+			Zenvoro.VR.VRHelper.SharedInstance.ResetVRState();
+			Object.DestroyImmediate(parent.gameObject);
+			Assert.AreEqual(0f, Vector3.Distance(new Vector3(1f, 2f, 3f), position), 1e-4f, "the head is away from its parent");
+			Assert.AreEqual(0f, Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), rotation), 1e-3f, "the head is turned from its parent");
+		}
 	}
 }

@@ -165,8 +165,8 @@ namespace Zenvoro.VR
       {
         cPrefab.transform.parent = attachToTransform;
 
-        cPrefab.transform.position = Vector3.zero;
-        cPrefab.transform.rotation = Quaternion.identity;
+        cPrefab.transform.localPosition = Vector3.zero;
+        cPrefab.transform.localRotation = Quaternion.identity;
       }
 
       vrGO = cPrefab;
