@@ -78,6 +78,11 @@ namespace Zenvoro.Content
 		protected override IEnumerator UnloadOperation (LoaderModuleProgressCB progressCB)
 		{
 			UnregisterListeners();
+
+			if(cam != null) {
+				cam.Destroy();
+				cam = null;
+			}
 			return null;
 		}
 		
