@@ -92,13 +92,13 @@ namespace Zenvoro.Content
 
                     cameras.RemoveAt(0);
                 }
+            }
 
-                // we don't know how many cameras were parented to this, but destroying contentAnchor
-                // should destroy everything appropriately
-                if (contentAnchor != null)
-                {
-                    UnityEngine.Object.Destroy(contentAnchor.gameObject);
-                }
+            // we don't know how many cameras were parented to this, but destroying contentAnchor
+            // should destroy everything appropriately
+            if (contentAnchor != null)
+            {
+                UnityEngine.Object.Destroy(contentAnchor.gameObject);
             }
         }
 

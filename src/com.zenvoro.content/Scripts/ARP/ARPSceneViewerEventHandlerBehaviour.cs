@@ -54,6 +54,8 @@ namespace Zenvoro.Content.ARP
                 ViewerManager.ViewerWillDestroyEvent -= OnViewerWillDestroyEvent;
                 ViewerManager.ViewerDestroyedEvent -= OnViewerDestroyedEvent;
                 ViewerManager.ViewerSwitchedEvent -= OnViewerSwitchedEvent;
+
+                SetCurrentViewer(null);
             }
 
             if (ChannelManager != null)

@@ -153,7 +153,8 @@ namespace Zenvoro.Content
 				}
 				
 			} else if(mode == CameraControlMode.ManualRotation) {
-				FinishPan(true);
+				isPanning = false;
+				panDelta = Vector2.zero;
 				
 			} else if(mode == CameraControlMode.MatchTransform) {
 				

@@ -25,7 +25,7 @@ namespace belmevel.Internal
             }
 
             RegisterListeners();
-            if (ViewerManager.CurrentViewer != null)
+            if (ViewerManager != null && ViewerManager.CurrentViewer != null)
             {
                 HandleViewerSwitchedEvent(ViewerManager.CurrentViewer, true);
             }
