@@ -158,7 +158,11 @@ namespace Zenvoro.Content
 					yield return false;
 				}
 				if (!String.IsNullOrEmpty(loadOp.Error))
+				{
+					foreach (DataSet loadedDataSet in loadedDatasets)
+						DataSetHelper.SharedInstance.DestroyDataSet(loadedDataSet, true);
 					throw new ViewerException("Failed to load dataset: " + datasetConfigs[i].DataSetName, ViewerErrorCode.Load_ContentInvalid, loadOp.Exception);
+				}
 				DataSet curDataSet = loadOp.LoadedDataSet;
 				loadedDatasets.Add(curDataSet);
 			}

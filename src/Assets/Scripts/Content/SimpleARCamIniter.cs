@@ -58,6 +58,14 @@ namespace Zenvoro.Content
 			SetDrawVideoBackground(true);
 			Texture2D toRestoreTex = (prevTex != null ? prevTex : FindOriginalBGTex());
 			VuforiaRenderer.Instance.SetVideoBackgroundTexture(toRestoreTex, GetNativeTextureID(toRestoreTex));
+			if (planeGO != null)
+				Object.Destroy(planeGO);
+			if (planeMesh != null)
+				Object.Destroy(planeMesh);
+			if (planeMat != null)
+				Object.Destroy(planeMat);
+			if (planeTex != null)
+				Object.Destroy(planeTex);
 		}
 
 		private bool Init()
@@ -81,7 +89,9 @@ namespace Zenvoro.Content
 				planeTex.filterMode = FilterMode.Bilinear;
 				planeTex.wrapMode = TextureWrapMode.Clamp;
 			}
-			prevTex = FindCurrentVideoBackgroundTexture();
+			Texture2D curTex = FindCurrentVideoBackgroundTexture();
+			if (prevTex == null && curTex != planeTex)
+				prevTex = curTex;
 			if (!VuforiaRenderer.Instance.SetVideoBackgroundTexture(planeTex, GetNativeTextureID(planeTex)))
 				return false;
 			if (RenderCam == null)
