@@ -116,5 +116,37 @@ namespace Zenvoro.Content.ARP
 			Assert.That(text.IndexOf("NotifyChannelListRequestStarted\n"), Is.GreaterThan(text.IndexOf("NotifyUnlockCodeChanged")), text);
 			StringAssert.Contains("\\\"name\\\":\\\"SAMPLE\\\"", text);
 		}
+
+		[QnDTest]
+		public IEnumerator LegacySyncTakesOneListAndEndsWhenItsDownloadIsCancelled()
+		{
+			IEnumerator wait = Until(() => landingLoaded, "The landing page was never loaded");
+			while (wait.MoveNext())
+			{
+				yield return false;
+			}
+
+			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync SetUnlockCode SAMPLE");
+			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync RequestChannelList true");
+			wait = Until(() => Page.Contains("NotifyChannelDownloadStarted \"channel.one\"\n"), "The sync never started its download");
+			while (wait.MoveNext())
+			{
+				yield return false;
+			}
+
+			// Another list while the sync runs is ignored; the sync's download, cancelled before its channel is unpacked, ends it.
+			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync RequestChannelList true");
+			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync CancelChannelDownload channel.one");
+			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync DownloadChannel channel.two");
+			PageHost.CallFromPage("ContentInstructionRequest \"\" Sync CancelChannelDownload \"\"");
+			for (int frame = 0; frame < 5; frame++)
+			{
+				yield return false;
+			}
+
+			string text = Page;
+			Assert.That(text.Split("NotifyChannelListRequestStarted\n").Length, Is.EqualTo(2), text);
+			StringAssert.Contains("NotifyChannelDownloadStarted \"channel.two\"\n", text);
+		}
 	}
 }

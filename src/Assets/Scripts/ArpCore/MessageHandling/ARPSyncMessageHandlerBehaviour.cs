@@ -197,10 +197,10 @@ namespace Zenvoro.Content.ARP
 		void OnChannelListRequestedEvent(bool asLegacyRequest)
 		{
 			// Fail silently.
-			if(!(AppSequenceMgr.StartChannelListRequest())) {
+			if(legacySyncRequest) {
 				return;
 			}
-			else if(legacySyncRequest) {
+			else if(!(AppSequenceMgr.StartChannelListRequest())) {
 				return;
 			}
 			
@@ -445,6 +445,7 @@ namespace Zenvoro.Content.ARP
 				legacySyncRequest = false;
 				AppSequenceMgr.LoadChannel(channel.ID);
 			}
+			legacySyncRequest = false;
 		}
 		
 		#endregion
