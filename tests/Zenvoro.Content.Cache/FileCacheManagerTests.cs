@@ -57,7 +57,13 @@ public class FileCacheManagerTests {
         Assert.That(other.GetEntryCacheTime("moved"), Is.EqualTo(time.AddTicks(3)), "The later cache replaces the earlier, its time to the tick");
         Assert.That(File.ReadAllBytes(other.GetElementFilePath("moved")), Is.EqualTo(new byte[] { 4 }));
         Assert.That(completed, Is.EqualTo(4), "One complete event for each cached file");
-        yield break;
+
+        IFileCacheEntry pending = manager.CacheAsync("moved", time, new byte[] { 5 });
+        manager.Cache("moved", time.AddTicks(6), new byte[] { 6 });
+        while (!pending.IsDone) { yield return false; }
+        Assert.True(pending.Cancelled, "A later cache of the key cancels its pending one");
+        Assert.That(File.ReadAllBytes(manager.GetElementFilePath("moved")), Is.EqualTo(new byte[] { 6 }));
+        Assert.That(manager.GetEntry("moved").CacheTime, Is.EqualTo(time.AddTicks(6)));
     }
 
     [QnDTest]

@@ -128,6 +128,7 @@ namespace Zenvoro.Content.Cache
 		private FileCacheEntry Store(string key, DateTime cacheTime, Action<string> writeFile)
 		{
 			FileCacheEntry entry;
+			CancelCaching(key);
 			try
 			{
 				Write(key, cacheTime, writeFile);
