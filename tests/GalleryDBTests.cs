@@ -105,6 +105,9 @@ namespace belmevel.Internal
         {
             Assert.False(db.Save(null), "a null item is not saved");
             Assert.False(db.Save(NewItem(null, "A")), "an item without an id is not saved");
+            GalleryItem noPath = NewItem("nopath", "A");
+            noPath.Path = null;
+            Assert.False(db.Save(noPath), "an item without a file is not saved");
             Assert.That(db.All().Length, Is.EqualTo(0), "nothing is stored");
         }
 

@@ -97,7 +97,7 @@ namespace belmevel.Internal
                 toSave.CacheTime = DateTime.UtcNow;
             }
 
-            string copy = Path.Combine(this.DB.GetDataDirectory(toSave.ID), Path.GetFileName(toSave.Path));
+            string copy = Path.Combine(this.DB.GetDataDirectory(toSave.ID), Path.GetFileName(toSave.Path) ?? string.Empty);
             if (toSave.Path != copy && !this.DB.SetFiles(toSave.ID, string.Empty, true, toSave.Path))
             {
                 return false;
