@@ -52,6 +52,16 @@ namespace belmevel.Internal
         }
 
         [QnDTest]
+        public void BelmevelPageBridgeTests_PageFilesFromTheirOwnSubfolder()
+        {
+            MakePageDir("wrapped/site", true);
+            Assert.True(pages.SetPageFiles(PageID, workDir + "/wrapped", false), "should take the files");
+            Assert.True(pages.SetPageFiles(PageID, pages.GetPageDir(PageID) + "/site", false), "should take the files of its own subfolder");
+            Assert.True(pages.HasPageFiles(PageID), "the subfolder's files are the page's");
+            Assert.True(File.Exists(pages.GetPageDir(PageID) + "/img/logo.png"), "with their own subfolders");
+        }
+
+        [QnDTest]
         public void BelmevelPageBridgeTests_CacheTimeIsUpToDate()
         {
             DateTime serverTime = new DateTime(2010, 3, 4, 5, 6, 7, DateTimeKind.Utc);

@@ -191,8 +191,19 @@ namespace Brilarex.Data
 			if (Path.GetFullPath(directory).TrimEnd('/', '\\') == target.TrimEnd('/', '\\'))
 				return true;
 
+			// A folder within the id's files would be dropped with them, so it is moved out of them first.
+			string movedOut = null;
+			if ((Path.GetFullPath(directory).TrimEnd('/', '\\') + Path.DirectorySeparatorChar).StartsWith(GetDataDirectory(id) + Path.DirectorySeparatorChar))
+			{
+				movedOut = IDDirectory(id) + "/" + FilesDirName + ".moving";
+				Directory.Move(directory, movedOut);
+				directory = movedOut;
+			}
+
 			DropFiles(id);
 			TransferDirectory(directory, target, copy);
+			if (movedOut != null)
+				Directory.Delete(movedOut, true);
 			return true;
 		}
 
