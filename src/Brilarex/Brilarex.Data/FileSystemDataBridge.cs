@@ -128,7 +128,7 @@ namespace Brilarex.Data
 
 		public long GetFileSize(string id, bool filesOnly)
 		{
-			string dir = filesOnly ? FilesDirectory(id) : IDDirectory(id);
+			string dir = string.IsNullOrEmpty(id) ? null : filesOnly ? FilesDirectory(id) : IDDirectory(id);
 			if (string.IsNullOrEmpty(id) || !Directory.Exists(dir))
 				return 0;
 
