@@ -254,7 +254,7 @@ namespace belmevel.Internal
 			if (channelInfo.Manifest == null)
 			{
 				// No manifest: add our own using legacy field to do so.
-				if (legacy)
+				if (legacy && json.GetField("url") != null)
 				{
 					var ManifestProxy = new ManifestCacheInfo();
 					ManifestProxy.ID = "override.g." + channelInfo.ID;
@@ -325,7 +325,7 @@ namespace belmevel.Internal
 			if (sceneInfo.Manifest == null)
 			{
 				// No manifest: add our own using legacy field to do so.
-				if (legacy)
+				if (legacy && json.GetField("url") != null)
 				{
 					var ManifestProxy = new ManifestCacheInfo();
 					ManifestProxy.ID = "override.s." + sceneInfo.ID;
