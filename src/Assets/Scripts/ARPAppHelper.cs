@@ -49,6 +49,7 @@ namespace Zenvoro.Content
 			string errStr;
 			if(!DownloadIsValid(www, out errStr))
 			{
+				www.Dispose();
 				throw new Exception("Failed to download asset at: " + url + "\nError: " + errStr);
 			}
 
@@ -64,6 +65,7 @@ namespace Zenvoro.Content
 
 			curProgress = 1f;
 			downloadedObj = GetDownloadedObject(www);
+			www.Dispose();
 		}
 
 		protected virtual WWW CreateWWW()
