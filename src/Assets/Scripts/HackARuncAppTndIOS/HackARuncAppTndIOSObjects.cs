@@ -905,7 +905,7 @@ namespace Zenvoro.Content.ARP
                 ARPAlertBridgeManager.SharedInstance.OpenDialog(123, "Error", message, buttonTitle, new ARPAlertDismissedDelegate(
                     (int cb_tag, String cb_msg) =>
                     {
-                        StartUnloadingChannel();
+                        StartUnloadingChannelRequest();
                     }
                 ));
             }
