@@ -128,7 +128,7 @@ namespace Brilarex.Data
 
 		public long GetFileSize(string id, bool filesOnly)
 		{
-			string dir = filesOnly ? FilesDirectory(id) : IDDirectory(id);
+			string dir = string.IsNullOrEmpty(id) ? null : filesOnly ? FilesDirectory(id) : IDDirectory(id);
 			if (string.IsNullOrEmpty(id) || !Directory.Exists(dir))
 				return 0;
 
@@ -191,8 +191,19 @@ namespace Brilarex.Data
 			if (Path.GetFullPath(directory).TrimEnd('/', '\\') == target.TrimEnd('/', '\\'))
 				return true;
 
+			// A folder within the id's files would be dropped with them, so it is moved out of them first.
+			string movedOut = null;
+			if ((Path.GetFullPath(directory).TrimEnd('/', '\\') + Path.DirectorySeparatorChar).StartsWith(GetDataDirectory(id) + Path.DirectorySeparatorChar))
+			{
+				movedOut = IDDirectory(id) + "/" + FilesDirName + ".moving";
+				Directory.Move(directory, movedOut);
+				directory = movedOut;
+			}
+
 			DropFiles(id);
 			TransferDirectory(directory, target, copy);
+			if (movedOut != null)
+				Directory.Delete(movedOut, true);
 			return true;
 		}
 
