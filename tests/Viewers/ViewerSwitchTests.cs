@@ -10,7 +10,8 @@ namespace Zenvoro.Content.ARP
 	/// <summary>
 	/// The viewer manager switches to the viewer each view config asks for: a new viewer replaces the current
 	/// one, which is destroyed with its camera; a config that allows it reuses the current viewer; a reset
-	/// goes back to the empty viewer. The page hears of each step as a Viewer message.
+	/// goes back to the empty viewer. The page hears of each step as a Viewer message, and of the viewers' states
+	/// as a list whose JSON is made again when a state is added.
 	/// </summary>
 	[QnDTestFixture]
 	public class ViewerSwitchTests
@@ -113,6 +114,20 @@ namespace Zenvoro.Content.ARP
 				"Unloaded Room", "Loaded Hall",
 				"Created Empty", "Loaded Empty", "Unloaded Hall", "WillDestroy Hall", "Destroyed Hall"
 			}, pageMessages, "the page didn't hear of the viewers' steps");
+		}
+
+		[QnDTest]
+		public void ViewerStatesListAnAddedState()
+		{
+			// A state whose JSON is made, added after the list's JSON was made, is in the list's next JSON.
+			JSONStringGeneratorCollection<ViewerState> states = new JSONStringGeneratorCollection<ViewerState>();
+			ViewerState hall = new ViewerState();
+			hall.Name = "Hall";
+			hall.GetJSONString();
+			Assert.AreEqual("[]", states.GetJSONString());
+			states.Add(hall);
+			Assert.IsTrue(states.JSONStringUpdated);
+			Assert.AreEqual("[{\"Name\":\"Hall\"}]", states.GetJSONString());
 		}
 	}
 }

@@ -35,6 +35,7 @@ namespace Zenvoro.Content.ARP
 		public void Add ( T_JSONStringGenerator item )
 		{
 			generators.Add( item );
+			SetDirty();
 		}
 
 		public bool Remove ( T_JSONStringGenerator item )
@@ -79,6 +80,7 @@ namespace Zenvoro.Content.ARP
 			{
 				generators.Add( createLogic() );
 				findIdx = generators.Count - 1;
+				SetDirty();
 			}
 			return generators[findIdx];
 		}
