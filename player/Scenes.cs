@@ -71,7 +71,7 @@ namespace Zenvoro.Player
             GameObject app = NewObject("AppSequence");
             AppSequenceBehaviour appSequence = app.AddComponent<AppSequenceBehaviour>();
             appSequence.ContentController = channelSequence;
-            app.AddComponent<CoherentChannelDownloadBridgeBehaviour>();
+            app.AddComponent<CoherentChannelListBridgeBehaviour>();
 
             GameObject handlers = NewObject("MessageHandlers");
             handlers.AddComponent<SyncMessageHandlerBehaviour>().AppSequenceMgr = appSequence;

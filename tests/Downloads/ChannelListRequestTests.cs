@@ -46,7 +46,7 @@ public class ChannelListRequestTests {
         page = new PageStandIn();
         syncObject = new GameObject("ChannelListRequestTests-Sync");
         SyncManager syncManager = new SyncManager();
-        syncManager.ChannelListReceiver = syncObject.AddComponent<CoherentChannelDownloadBridgeBehaviour>();
+        syncManager.ChannelListReceiver = syncObject.AddComponent<CoherentChannelListBridgeBehaviour>();
         string requestedCode = null;
         IChannelListResponse response = null;
         syncManager.ChannelListRequestStartedEvent += (unlockCode) => { requestedCode = unlockCode; };

@@ -6,7 +6,7 @@ using IChannelListResponse = belmevel.Internal.IChannelListResponse;
 
 namespace Zenvoro.Content.ARP {
 	
-	public class CoherentChannelDownloadBridgeBehaviour : MonoBehaviour, IChannelListBridge {
+	public class CoherentChannelListBridgeBehaviour : MonoBehaviour, IChannelListBridge {
 #region IChannelListBridgeStatus
 		public event ChannelListRequestStartedDelegate ChannelListRequestStartedEvent;	// triggered before starting to process the channel list request
 		private void RaiseChannelListRequestStartedEvent(string unlockCode) {
