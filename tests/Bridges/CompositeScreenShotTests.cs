@@ -7,7 +7,8 @@ namespace Zenvoro.Content.ARP
 {
 	/// <summary>
 	/// The page has a frame PNG laid over a photo PNG: composite.png comes back in the frame's shape at the
-	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent.
+	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent. Without a
+	/// frame, the photo alone is drawn at the width asked.
 	/// </summary>
 	[QnDTestFixture]
 	public class CompositeScreenShotTests : ScreenShotFixture
@@ -53,6 +54,21 @@ namespace Zenvoro.Content.ARP
 					Color32 expected = y < 2 ? Green : y < 4 ? (x < 4 ? Red : Blue) : (x < 4 ? Yellow : Cyan);
 					Assert.AreEqual(expected.ToString(), got[(7 - y) * 8 + x].ToString(), "pixel " + x + "," + y + " from the top");
 				}
+			}
+		}
+
+		[QnDTest]
+		public void PhotoAloneAtTheWidthAsked()
+		{
+			// No frame: the 8x4 photo (red left, blue right) drawn whole at the width asked, 4x2.
+			Texture2D photo = ScreenShotRig.ReadPNG(ScreenShotRig.WritePNG("photo.png", 8, 4, (x, y) => x < 4 ? Red : Blue));
+			Texture2D result = Brilarex.Utils.TextureCompositor.ApplyFrame(photo, null, 4);
+			Assert.AreEqual(4, result.width);
+			Assert.AreEqual(2, result.height);
+			Color32[] got = result.GetPixels32();
+			for (int i = 0; i < got.Length; i++)
+			{
+				Assert.AreEqual((i % 4 < 2 ? Red : Blue).ToString(), got[i].ToString(), "pixel " + i);
 			}
 		}
 	}

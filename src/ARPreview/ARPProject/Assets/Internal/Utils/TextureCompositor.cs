@@ -100,7 +100,9 @@ namespace Brilarex.Utils
 			// RenderTexture with background image only
 			if (fr == null)
 			{
-				return Composite(imageWidth, newImageHeight, new TextureSpec[]{new TextureSpec(bg)});
+				TextureSpec backgroundOnly = new TextureSpec(bg);
+				backgroundOnly.DrawRect = new Rect(0, 0, imageWidth, newImageHeight);
+				return Composite(imageWidth, newImageHeight, new TextureSpec[]{backgroundOnly});
 			}
 
 			TextureSpec background = new TextureSpec(bg);
