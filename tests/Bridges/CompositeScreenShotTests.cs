@@ -1,14 +1,17 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Zenvoro.Content.ARP
 {
 	/// <summary>
 	/// The page has a frame PNG laid over a photo PNG: composite.png comes back in the frame's shape at the
-	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent. Without a
-	/// frame, the photo alone is drawn at the width asked.
+	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent; the textures
+	/// read from the two files go once it is made. Without a frame, the photo alone is drawn at the width asked.
 	/// </summary>
 	[QnDTestFixture]
 	public class CompositeScreenShotTests : ScreenShotFixture
@@ -35,7 +38,14 @@ namespace Zenvoro.Content.ARP
 			rig.Page.Call("CompositeScreenShotRequestEvent file://" + photo + " file://" + frame + " false");
 			string done = null;
 			wait = rig.Page.UntilCalled("NotifyTextureComposite", line => done = line);
-			while (wait.MoveNext()) yield return false;
+			List<Texture> loaded = new List<Texture>();
+			while (wait.MoveNext())
+			{
+				loaded.AddRange(Array.FindAll(Object.FindObjectsOfType<Texture>(), t => t.name == "file://" + photo || t.name == "file://" + frame));
+				yield return false;
+			}
+			Assert.IsNotEmpty(loaded);
+			Assert.IsTrue(loaded.TrueForAll(t => t == null), "the textures loaded from the files are left");
 
 			StringAssert.StartsWith("NotifyTextureCompositeSuccess ", done);
 			Assert.AreEqual("file://" + photo, ScreenShotRig.Arguments(done)[0]);

@@ -223,8 +223,10 @@ namespace Zenvoro.Content.ARP
 		{
 			Texture bgTex = null;
 			Texture frameTex = null;
+			bool bgLoaded = false;
+			bool frameLoaded = false;
 
-			IEnumerator lookupEnum = FindTex(bgPath, delegate(Texture t) { bgTex = t; });
+			IEnumerator lookupEnum = FindTex(bgPath, delegate(Texture t, bool loaded) { bgTex = t; bgLoaded = loaded; });
 			while(lookupEnum.MoveNext())
 			{
 				yield return false;
@@ -235,7 +237,7 @@ namespace Zenvoro.Content.ARP
 				throw new Exception("Failed to find original texture");
 			}
 
-			lookupEnum = FindTex(framePath, delegate(Texture t) { frameTex = t; });
+			lookupEnum = FindTex(framePath, delegate(Texture t, bool loaded) { frameTex = t; frameLoaded = loaded; });
 			while (lookupEnum.MoveNext())
 			{
 				yield return false;
@@ -243,6 +245,7 @@ namespace Zenvoro.Content.ARP
 
 			if (frameTex == null)
 			{
+				if (bgLoaded) DestroyImmediate(bgTex);
 				throw new Exception("Failed to find frame texture");
 			}
 
@@ -256,6 +259,10 @@ namespace Zenvoro.Content.ARP
 			{
 				composited = TextureCompositor.ApplyFrame(bgTex, frameTex);
 			}
+
+			// the textures loaded from files are this request's own; those found in the scene stay
+			if (bgLoaded) DestroyImmediate(bgTex);
+			if (frameLoaded) DestroyImmediate(frameTex);
 
 			if(composited == null)
 			{
@@ -296,7 +303,7 @@ namespace Zenvoro.Content.ARP
 			return url;
 		}
 
-		private IEnumerator FindTex(string texNameOrPath, Action<Texture> cb)
+		private IEnumerator FindTex(string texNameOrPath, Action<Texture, bool> cb)
 		{
 			if (string.IsNullOrEmpty(texNameOrPath)) { yield break; }
 			if (cb == null) { yield break; }
@@ -305,7 +312,7 @@ namespace Zenvoro.Content.ARP
 			for (int i = 0; i < textures.Length; i++)
 			{
 				if (textures[i].name == texNameOrPath)
-					cb(textures[i]);
+					cb(textures[i], false);
 			}
 
 			string tmpPath = FileURLToPath(texNameOrPath);
@@ -332,7 +339,7 @@ namespace Zenvoro.Content.ARP
 				{
 					Texture2D ret = texDlOp.DownloadedObject;
 					ret.name = texNameOrPath;
-					cb(ret);
+					cb(ret, true);
 				}
 			}
 		}
