@@ -17,7 +17,7 @@ namespace Zenvoro.Content.ARP
 		public int UnityVersionMinor;
 		public string SupportedVRSDKs;
 
-		public BuildInfo (IARPAppInfo appInfo)
+		public BuildInfo (IARPAppInfo appInfo) : this()
 		{
 			if( appInfo != null)
 			{
