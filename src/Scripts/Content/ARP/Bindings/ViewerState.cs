@@ -97,6 +97,7 @@ namespace Zenvoro.Content.ARP
 			else if (createIfNotFound)
 			{
 				viewerControllers[key] = new SimpleJSONObject();
+				generatedJSONStr = null;
 				return viewerControllers[key];
 			}
 			return null;
