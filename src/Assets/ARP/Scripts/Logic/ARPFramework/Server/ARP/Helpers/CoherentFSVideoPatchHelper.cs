@@ -42,7 +42,7 @@ namespace belmevel.Internal
 				var idObj = (parameters == null || parameters.Length <= 1) ? null : parameters[1];
 				if (idObj != null && StopTrackingID(idObj.ToString()))
 				{
-					ShowCoherent(true);
+					ShowCoherent(currentFSVideoIDs.Count == 0);
 				}	
 			}
 		}
@@ -84,7 +84,7 @@ namespace belmevel.Internal
 				{
 					StopTrackingID(fromContent.InstanceID);
 				}
-				ShowCoherent(toState.Value);
+				ShowCoherent(toState.Value && currentFSVideoIDs.Count == 0);
 			}
 		}
 
