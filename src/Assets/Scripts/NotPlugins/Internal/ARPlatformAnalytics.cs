@@ -217,7 +217,10 @@ namespace belmevel.Internal {
             JSONObject configsField = new JSONObject(JSONObject.Type.ARRAY);
             foreach (AnalyticsConfig config in configs ?? new AnalyticsConfig[0])
             {
-                configsField.Add(config.ToJson());
+                if (config != null)
+                {
+                    configsField.Add(config.ToJson());
+                }
             }
             PlayerPrefs.SetString(prefsKey, configsField.Print());
             PlayerPrefs.Save();
