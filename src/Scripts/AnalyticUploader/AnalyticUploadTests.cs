@@ -54,6 +54,8 @@ public class AnalyticUploadTests {
 
     private string UploaderBridgeName { get { return "mock"; } }
 
+    private GameObject bridgeGO;
+
     private string UploaderCacheDirectory {
         get { return string.Format("{0}/a/{1}", Application.temporaryCachePath, UploaderBridgeName); }
     }
@@ -75,6 +77,7 @@ public class AnalyticUploadTests {
     [QnDTearDown]
     public void WindUpTester() {
         UnregisterListeners();
+        if (bridgeGO != null) Object.DestroyImmediate(bridgeGO);
         RemoveData();
     }
 
@@ -251,7 +254,7 @@ public class AnalyticUploadTests {
     }
 
     private AnalyticUploadBehaviour CreateMockBridge(int maxLogCount, int concurrentUploadCap, bool uploadingEnabled, UploadOpFactoryDelegate uploadFactoryCB) {
-        var go = new GameObject(UploaderBridgeName);
+        var go = bridgeGO = new GameObject(UploaderBridgeName);
         var uploadBridge = (AnalyticUploadBehaviour)go.AddComponent<AnalyticUploadBehaviour>();
 
         uploadBridge.MaxLoggerLogCount   = maxLogCount;
