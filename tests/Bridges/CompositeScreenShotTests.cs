@@ -1,13 +1,17 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Zenvoro.Content.ARP
 {
 	/// <summary>
 	/// The page has a frame PNG laid over a photo PNG: composite.png comes back in the frame's shape at the
-	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent.
+	/// photo's width, the photo filling it (centred and cropped) wherever the frame is transparent; the textures
+	/// read from the two files go once it is made. Without a frame, the photo alone is drawn at the width asked.
 	/// </summary>
 	[QnDTestFixture]
 	public class CompositeScreenShotTests : ScreenShotFixture
@@ -34,7 +38,14 @@ namespace Zenvoro.Content.ARP
 			rig.Page.Call("CompositeScreenShotRequestEvent file://" + photo + " file://" + frame + " false");
 			string done = null;
 			wait = rig.Page.UntilCalled("NotifyTextureComposite", line => done = line);
-			while (wait.MoveNext()) yield return false;
+			List<Texture> loaded = new List<Texture>();
+			while (wait.MoveNext())
+			{
+				loaded.AddRange(Array.FindAll(Object.FindObjectsOfType<Texture>(), t => t.name == "file://" + photo || t.name == "file://" + frame));
+				yield return false;
+			}
+			Assert.IsNotEmpty(loaded);
+			Assert.IsTrue(loaded.TrueForAll(t => t == null), "the textures loaded from the files are left");
 
 			StringAssert.StartsWith("NotifyTextureCompositeSuccess ", done);
 			Assert.AreEqual("file://" + photo, ScreenShotRig.Arguments(done)[0]);
@@ -53,6 +64,21 @@ namespace Zenvoro.Content.ARP
 					Color32 expected = y < 2 ? Green : y < 4 ? (x < 4 ? Red : Blue) : (x < 4 ? Yellow : Cyan);
 					Assert.AreEqual(expected.ToString(), got[(7 - y) * 8 + x].ToString(), "pixel " + x + "," + y + " from the top");
 				}
+			}
+		}
+
+		[QnDTest]
+		public void PhotoAloneAtTheWidthAsked()
+		{
+			// No frame: the 8x4 photo (red left, blue right) drawn whole at the width asked, 4x2.
+			Texture2D photo = ScreenShotRig.ReadPNG(ScreenShotRig.WritePNG("photo.png", 8, 4, (x, y) => x < 4 ? Red : Blue));
+			Texture2D result = Brilarex.Utils.TextureCompositor.ApplyFrame(photo, null, 4);
+			Assert.AreEqual(4, result.width);
+			Assert.AreEqual(2, result.height);
+			Color32[] got = result.GetPixels32();
+			for (int i = 0; i < got.Length; i++)
+			{
+				Assert.AreEqual((i % 4 < 2 ? Red : Blue).ToString(), got[i].ToString(), "pixel " + i);
 			}
 		}
 	}
