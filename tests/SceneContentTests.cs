@@ -157,6 +157,46 @@ public class SceneContentTests
         Assert.IsEmpty(loaded.FindAll(o => o != null));
     }
 
+    // A content whose unload fails, as one whose resources the device won't release.
+    private class UnloadFailingContent : SceneContent_GameObject
+    {
+        public UnloadFailingContent() : base(null, true)
+        {
+            SetName("stuck");
+        }
+
+        protected override IEnumerator UnloadLogic()
+        {
+            throw new IOException("still in use");
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator SceneLoadsAgainAfterAFailedUnload()
+    {
+        ArpTestFolder arp = new ArpTestFolder("failedunload").Png("poster.png", 2, 2, Color.white);
+        IContentManifest manifest = arp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        SceneContentLoaderBehaviour loader = new GameObject("SceneContentLoader").AddComponent<SceneContentLoaderBehaviour>();
+        IEnumerator step = arp.Load(manifest, loader);
+        while (step.MoveNext()) yield return false;
+        ((ARPScenePlayer)arp.Controller).AddContent(new UnloadFailingContent());
+        string error = null;
+        loader.ARPUnloadFailedEvent += (id, e) => error = e;
+        Assert.True(loader.StartUnloadingARPContentsRequest());
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (error == null && Time.realtimeSinceStartup < limit) yield return false;
+        Assert.That(error, Does.Contain("still in use"));
+
+        // the unload still destroyed the scene: nothing is left loaded, and it loads again
+        Assert.Null(loader.LoadedController);
+        step = arp.Load(manifest, loader);
+        while (step.MoveNext()) yield return false;
+        Assert.Null(arp.LoadError);
+        step = arp.Unload();
+        while (step.MoveNext()) yield return false;
+        Assert.Null(arp.UnloadError);
+    }
+
     private class AnimEventReceiver : MonoBehaviour
     {
         public List<string> Received = new List<string>();

@@ -262,9 +262,12 @@ namespace Zenvoro.Content.ARP
                     }
                     else
                     {
-                        //Failed to unload
+                        //Failed to unload: the unloader has still unloaded and destroyed the controller
                         Debug.LogError("SceneContentLoaderBehaviour.PumpARPUnloader: Finished: Failed" + currentManifest.ContentName + "\n" + arpUnloader.Error);
-                        RaiseARPUnloadFailedEvent(currentManifest.ContentName, arpUnloader.Error);
+                        string cid = currentManifest.ContentName;
+                        loadedARPController = null;
+                        currentManifest = null;
+                        RaiseARPUnloadFailedEvent(cid, arpUnloader.Error);
                     }
                     arpUnloader = null;
                 }
