@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using belmevel.Internal;
+using eldalio.Modules;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
@@ -10,7 +11,7 @@ namespace Zenvoro.Content
 {
 	/// <summary>
 	/// The standard camera viewer builds its camera from the view config's camera and transform configs
-	/// (CameraPanTests drives the controls config's controller).
+	/// (CameraPanTests drives the controls config's controller); deactivated while it initialises or loads, it ends uninitialised.
 	/// </summary>
 	[QnDTestFixture]
 	public class StandardCameraViewerTests
@@ -90,6 +91,65 @@ namespace Zenvoro.Content
 			// The page is told the camera's bearing each frame.
 			Assert.IsNotEmpty(bearings, "no bearing reached the page");
 			Assert.AreEqual(90f, bearings[bearings.Count - 1], 1e-3f);
+		}
+
+		// A standard camera viewer whose init, uninit, load and unload take some frames, as a device's may.
+		private class SlowViewer : SceneViewer_StandardCamera
+		{
+			public int InitFrames = 10, UninitFrames = 1;
+
+			protected override IEnumerator InitOperation(LoaderModuleProgressCB progressCB) { return Frames(base.InitOperation(progressCB), InitFrames); }
+			protected override IEnumerator UninitOperation(LoaderModuleProgressCB progressCB) { return Frames(base.UninitOperation(progressCB), UninitFrames); }
+			protected override IEnumerator LoadOperation(LoaderModuleProgressCB progressCB) { return Frames(base.LoadOperation(progressCB), 10); }
+			protected override IEnumerator UnloadOperation(LoaderModuleProgressCB progressCB) { return Frames(base.UnloadOperation(progressCB), 5); }
+
+			private static IEnumerator Frames(IEnumerator op, int count)
+			{
+				for (int frame = 0; frame < count; frame++) yield return false;
+			}
+		}
+
+		[QnDTest]
+		public IEnumerator DeactivatedDuringInitOrLoadEndsUninitialised()
+		{
+			SlowViewer slow = new GameObject("SlowViewer").AddComponent<SlowViewer>();
+			viewer = slow;
+			slow.SetViewConfig(new ViewConfig_StandardCamera());
+
+			// deactivated while it initialises, the init stops; activated while it uninitialises, the uninit stops
+			slow.ActivateModule();
+			yield return false;
+			slow.DeactivateModule();
+			for (int frame = 0; frame < 40 && (slow.IsInitialising || slow.IsUninitialising); frame++) yield return false;
+			Assert.IsTrue(slow.IsUninitialised, "the init ended after the uninit");
+			slow.InitFrames = 1;
+			slow.UninitFrames = 10;
+			slow.ActivateModule();
+			for (int frame = 0; frame < 40 && slow.IsInitialising; frame++) yield return false;
+			slow.DeactivateModule();
+			yield return false;
+			slow.ActivateModule();
+			for (int frame = 0; frame < 40 && (slow.IsInitialising || slow.IsUninitialising); frame++) yield return false;
+			Assert.IsTrue(slow.IsInitialised, "the uninit ended after the init");
+
+			// deactivated while its content loads, the content is unloaded once loaded
+			slow.LoadContent();
+			yield return false;
+			slow.DeactivateModule();
+			for (int frame = 0; frame < 40 && (slow.IsLoadingContent || slow.IsUninitialising); frame++) yield return false;
+			Assert.IsTrue(slow.ContentUnloaded && slow.IsUninitialised, "the load ended after the unload");
+
+			// deactivated while its content unloads, that unload is the one waited for
+			int unloads = 0;
+			slow.ModuleWillUnloadContentEvent += module => unloads++;
+			slow.ActivateModule();
+			slow.LoadContent();
+			for (int frame = 0; frame < 40 && (slow.IsInitialising || slow.IsLoadingContent); frame++) yield return false;
+			slow.UnloadContent();
+			yield return false;
+			slow.DeactivateModule();
+			for (int frame = 0; frame < 40 && slow.IsUninitialising; frame++) yield return false;
+			Assert.AreEqual(1, unloads, "the unload under way was dropped and another made");
 		}
 	}
 }

@@ -460,9 +460,11 @@ namespace eldalio.Modules
 		{
 			if (isActive != toState) {
 				if (toState) {
+					uninitOp = null;
 					initOp = InitEnumerator ();
 					initOp.MoveNext();
 				} else {
+					initOp = null;
 					uninitOp = UninitEnumerator();
 					uninitOp.MoveNext();
 				}
@@ -555,9 +557,14 @@ namespace eldalio.Modules
 
 			RaiseModuleWillUninitEvent (this);
 
-			//Unload any loaded content
+			//Unload any loaded content, once a load under way has finished; an unload under way is waited for
 			if (ShouldUnloadContentOnDeactivation) {
-				unloadOp = UnloadEnumerator ();
+				while (loadOp != null) {
+					yield return false;
+				}
+				if (unloadOp == null) {
+					unloadOp = UnloadEnumerator ();
+				}
 				while (unloadOp != null) {
 					yield return false;
 				}
