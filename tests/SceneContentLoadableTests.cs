@@ -47,10 +47,13 @@ public class SceneContentLoadableTests
         Mesh quad = model.transform.Find("Quad").GetComponent<MeshFilter>().sharedMesh;
         Assert.That(new[] { quad.vertices.Length, quad.triangles.Length }, Is.EqualTo(new[] { 4, 6 }));
         Assert.That(new[] { quad.vertices.Min(v => v.x), quad.vertices.Max(v => v.x) }, Is.EqualTo(new[] { -2f, 0f }));
+        Assert.That(quad.normals.Select(n => n.z).ToArray(), Is.EqualTo(new[] { 1f, 1f, 1f, 1f }), "faces without normals get their triangles'");
         Material red = model.transform.Find("Quad").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.That(red.shader.name, Is.EqualTo("mtl_1_diffuse"));
         Assert.That(red.GetTexture("map_Kd").width, Is.EqualTo(4), "the MTL's texture, in the property its shader declares");
         Assert.NotNull(model.transform.Find("Tri"));
+        Material unlit = BelmevelResources.SharedInstance.MaterialHelper.GenerateMaterial(null, eldalio.Misc.Obj.IlluminationModel.ColorOn_AmbientOff, null);
+        Assert.That(unlit.shader.name, Is.EqualTo("mtl_0_unlit"), "no MTL: the forced model's material");
 
         // pano: hidden until shown, a sphere showing its texture, the hotspot inside it
         ISceneContent pano = arp.Content("pano");

@@ -208,7 +208,30 @@ namespace UnityEngine
 
         public Vector3[] normals
         {
+            get { return (Vector3[])meshNormals.Clone(); }
             set { meshNormals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
+        }
+
+        // Like Unity: each vertex's normal is the sum of its triangles' normals (clockwise is the front), normalized.
+        public void RecalculateNormals()
+        {
+            Vector3[] sums = new Vector3[meshVertices.Length];
+            foreach (int[] part in subMeshTriangles)
+            {
+                for (int i = 0; i + 2 < part.Length; i += 3)
+                {
+                    Vector3 face = Vector3.Cross(meshVertices[part[i + 1]] - meshVertices[part[i]], meshVertices[part[i + 2]] - meshVertices[part[i]]);
+                    for (int corner = 0; corner < 3; corner++)
+                    {
+                        sums[part[i + corner]] += face;
+                    }
+                }
+            }
+            for (int i = 0; i < sums.Length; i++)
+            {
+                sums[i] = sums[i].normalized;
+            }
+            meshNormals = sums;
         }
 
         // The box around the vertices, in the mesh's own space.

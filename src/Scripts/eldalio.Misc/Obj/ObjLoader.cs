@@ -203,6 +203,7 @@ namespace eldalio.Misc.Obj {
       List<Vector2> meshUvs = new List<Vector2>();
       List<Vector3> meshNormals = new List<Vector3>();
       List<int[]> subMeshes = new List<int[]>();
+      bool recalculateNormals = false;
       foreach (List<int[]> faces in part.Faces) {
         int[] tris = new int[faces.Count];
         for (int i = 0; i < faces.Count; i++) {
@@ -215,6 +216,7 @@ namespace eldalio.Misc.Obj {
             meshVerts.Add(positions[corner[0]]);
             meshUvs.Add(corner[1] < 0 ? Vector2.zero : uvs[corner[1]]);
             meshNormals.Add(corner[2] < 0 ? Vector3.zero : normals[corner[2]]);
+            recalculateNormals |= corner[2] < 0;
           }
           tris[i] = index;
         }
@@ -228,6 +230,10 @@ namespace eldalio.Misc.Obj {
       mesh.subMeshCount = subMeshes.Count;
       for (int i = 0; i < subMeshes.Count; i++) {
         mesh.SetTriangles(subMeshes[i], i);
+      }
+      // faces without normals get them from their triangles
+      if (recalculateNormals) {
+        mesh.RecalculateNormals();
       }
       return mesh;
     }

@@ -148,7 +148,10 @@ namespace belmevel.Internal {
             }
 
             Material resultMat = new Material(matShader);
-            MaterialHelper.ApplyInfoToMaterial(forMtl, resultMat);
+            if (forMtl != null)
+            {
+                MaterialHelper.ApplyInfoToMaterial(forMtl, resultMat);
+            }
             return resultMat;
         }
 
