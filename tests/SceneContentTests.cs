@@ -126,6 +126,12 @@ public class SceneContentTests
         Assert.True(content.InteractionRequest("Transform", "SetActive", false));
         Assert.False(board.activeSelf);
         Assert.False(new SceneContent_GameObject(null, true).InteractionRequest("Transform", "SetActive", true), "no object to move or show");
+        // a category the content can't take, a child can
+        SceneContent_GameObject link = new SceneContent_GameObject(null, true);
+        link.SetName("link");
+        link.AddSceneContentInteraction(new SceneContentInteraction_Web("http://example.org/"));
+        content.AddChild(link);
+        Assert.True(content.CanHandleInteraction(true, "*", "Web"));
         Object.Destroy(stage.gameObject);
     }
 

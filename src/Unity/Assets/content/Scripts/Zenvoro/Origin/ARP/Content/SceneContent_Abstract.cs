@@ -472,24 +472,36 @@ namespace Zenvoro.Content
 				switch (categoryName)
 				{
 				case "Transform":
-					return this.GetComponentOutOfInteractions<ISceneContentInteraction_Transform>() != null;
+					if (this.GetComponentOutOfInteractions<ISceneContentInteraction_Transform>() != null)
+						return true;
+					break;
 					
 				case "Anim":
-					return this.GetComponentOutOfInteractions<ISceneContentInteraction_Anim>() != null;
+					if (this.GetComponentOutOfInteractions<ISceneContentInteraction_Anim>() != null)
+						return true;
+					break;
 					
 				case "Video":
-					return this.GetComponentOutOfInteractions<ISceneContentInteraction_Video>() != null;
+					if (this.GetComponentOutOfInteractions<ISceneContentInteraction_Video>() != null)
+						return true;
+					break;
 						
 				case "Audio":
-					return this.GetComponentOutOfInteractions<ISceneContentInteraction_Audio>() != null;
+					if (this.GetComponentOutOfInteractions<ISceneContentInteraction_Audio>() != null)
+						return true;
+					break;
 					
 				case "Web":
-					return
+					if (
 						(this.GetComponentOutOfInteractions<Zenvoro.Content.ARP.ISceneContentInteraction_SceneUI>() != null) ||
-						(this.GetComponentOutOfInteractions<Zenvoro.Content.ARP.ISceneContentInteraction_Web>() != null);
+						(this.GetComponentOutOfInteractions<Zenvoro.Content.ARP.ISceneContentInteraction_Web>() != null))
+						return true;
+					break;
 					
 				case "Pano":
-					return this.GetComponentOutOfInteractions<Zenvoro.Content.ARP.ISceneContentInteraction_Pano>() != null;
+					if (this.GetComponentOutOfInteractions<Zenvoro.Content.ARP.ISceneContentInteraction_Pano>() != null)
+						return true;
+					break;
 				}
 			}
 						
