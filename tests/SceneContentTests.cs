@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -228,6 +229,19 @@ public class SceneContentTests
         content.AddSceneContentInteraction(new SceneContentInteraction_AnimPlayer(door));
         List<string> events = new List<string>();
         content.ContentInteractionEvent += (c, category, eventName, parameters) => events.Add(category + "/" + eventName + "/" + parameters[0]);
+
+        // a line of spaces is passed over; a float parameter is read whatever the culture
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            IAnimEventData halfOpen = AnimManifest.ManifestFromText(sequence.AnimManifestText + "   \ne 16 OnHalfOpen fp=0.5\n").AnimEventInfos.Last();
+            Assert.AreEqual(0.5f, halfOpen.FloatParam);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.True(content.InteractionRequest("Anim", "Play", "open"));
         Assert.True(content.InteractionRequest("Anim", "Play", "close", false));

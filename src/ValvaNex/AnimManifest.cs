@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +85,11 @@ namespace Zenvoro.Content
                 }
 
                 var removed = RemoveExcessWhiteSpace(readLine);
+
+                if (removed.Length < 2)
+                {
+                    continue;
+                }
 
                 var prefix = removed.Substring(0, 2);
                 var dirty = removed.Substring(2);
@@ -194,7 +200,7 @@ namespace Zenvoro.Content
                             {
                                 newEventInfo.SetIntParam(intParam);
                             }
-                            if (!string.IsNullOrEmpty(fStr) && float.TryParse(fStr, out floatParam))
+                            if (!string.IsNullOrEmpty(fStr) && float.TryParse(fStr, NumberStyles.Float, CultureInfo.InvariantCulture, out floatParam))
                             {
                                 newEventInfo.SetFloatParam(floatParam);
                             }
