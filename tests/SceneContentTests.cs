@@ -12,8 +12,9 @@ using eldalio.Tests;
 
 /// <summary>
 /// The page drives loaded content by path and hears its events (a video plays for its length), content made from an
-/// object is moved and shown, animation sequences play through their interaction, a video shows on the materials it
-/// names, and unloading a scene leaves nothing of it behind.
+/// object is moved and shown, animation sequences play through their interaction (a loop or ping-pong raising each event
+/// once a pass), a video shows on the materials it names, unloading a scene leaves nothing of it behind, and a scene
+/// whose unload failed loads again.
 /// </summary>
 [QnDTestFixture]
 public class SceneContentTests
@@ -270,6 +271,29 @@ public class SceneContentTests
         }
         yield return false;
         Assert.True(door == null);
+    }
+
+    [QnDTest]
+    public IEnumerator LoopAndPingPongRaiseEachEventOncePerPass()
+    {
+        AnimSequenceBehaviour sequence = new GameObject("spinner").AddComponent<AnimSequenceBehaviour>();
+        sequence.FrameRate = 60f;
+        sequence.AnimManifestText = "a 0 10 spin loop\na 20 30 bounce pingpong\ne 0 Key sp=first\ne 5 Key sp=mid\ne 25 Key sp=mid\ne 30 Key sp=last\n";
+        List<string> keys = new List<string>();
+        sequence.AnimationEventReceivedEvent += (s, anim, e) => keys.Add(e.stringParameter);
+
+        // a loop passes its first frame again on each pass
+        sequence.PlayAnim("spin", QueueMode.PlayNow);
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (keys.Count(k => k == "mid") < 3 && Time.realtimeSinceStartup < limit) yield return false;
+        Assert.That(keys.Count(k => k == "first"), Is.AtLeast(3));
+
+        // a ping-pong turns at its last frame once: up to it, back down and up again passes the middle three times
+        keys.Clear();
+        sequence.PlayAnim("bounce", QueueMode.PlayNow);
+        while (keys.Count(k => k == "last") < 2 && Time.realtimeSinceStartup < limit) yield return false;
+        Assert.That(keys, Is.EqualTo(new[] { "mid", "last", "mid", "mid", "last" }));
+        Object.Destroy(sequence.gameObject);
     }
 
     // An MP4 header: a movie of the given length (mvhd) with a video track of the given size (tkhd).

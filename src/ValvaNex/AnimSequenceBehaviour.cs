@@ -83,6 +83,7 @@ namespace Zenvoro.Content
             {
                 case WrapMode.Loop:
                     frame = direction > 0 ? start + (frame - end) : end - (start - frame);
+                    RaiseEventsBetween(direction > 0 ? start - 0.001f : end + 0.001f, frame);
                     break;
                 case WrapMode.PingPong:
                     direction = -direction;
@@ -118,7 +119,8 @@ namespace Zenvoro.Content
             IAnimInfo anim = playing;
             foreach (IAnimEventData data in Manifest.AnimEventInfos.Where(e => e.AnimName == anim.AnimName).ToArray())
             {
-                if (data.KeyFrame > Mathf.Min(from, to) && data.KeyFrame <= Mathf.Max(from, to))
+                // the frame moved from is left out, the frame moved to taken in, whichever way the anim plays
+                if (from < to ? data.KeyFrame > from && data.KeyFrame <= to : data.KeyFrame >= to && data.KeyFrame < from)
                 {
                     AnimationEvent animEvent = new AnimationEvent();
                     animEvent.functionName = data.FunctionName;
