@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using eldalio.Tests;
 using UnityEngine;
 using NUnit.Framework;
@@ -90,6 +91,21 @@ public class ARPManifestParserTests {
         Assert.AreEqual(CameraControlMode.Gyro, (cam.ComponentConfigs[1] as ICameraControlsConfig).DefaultControlMode);
         IViewConfig_Vuforia ar = views[1] as IViewConfig_Vuforia;
         Assert.AreEqual("stones", ar.DataSetConfigs[0].DataSetName);
+    }
+
+    [QnDTest]
+    public void TestReadsPanoNumbersWhateverTheCulture() {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            IContentConfig_Pano pano = ARPManifestParser.ManifestFromText("<Document><ContentConfigs><ContentConfig Name=\"Room\" ContentType=\"pano\""
+                + " Radius=\"2.5\" HorizontalDegrees=\"180.5\" ImageNorthBearing=\"12.5\" VerticalRatio=\"0.5\" ImagePivot=\"0.25\"/></ContentConfigs></Document>", App)
+                .GetAllContentConfigs()[0] as IContentConfig_Pano;
+            Assert.That(new[] { pano.Radius, pano.HorizontalDegrees, pano.ImageNorthBearing, pano.VerticalRatio, pano.ImagePivot },
+                Is.EqualTo(new[] { 2.5f, 180.5f, 12.5f, 0.5f, 0.25f }));
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [QnDTest]

@@ -3,6 +3,7 @@ using System.Xml;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Zenvoro.Misc;
 
@@ -756,23 +757,23 @@ namespace Zenvoro.Content.ARP
 
                         string valueStr = GetNamedAttributeValue(panoAttribs, "Radius");
                         float valFloat;
-                        if (!string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, out valFloat))
+                        if (!string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valFloat))
                         { cfg.Radius = valFloat; }
 
                         valueStr = GetNamedAttributeValue(panoAttribs, "HorizontalDegrees");
-                        if (!string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, out valFloat))
+                        if (!string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valFloat))
                         {
                             cfg.HorizontalDegrees = valFloat;
                         }
                         
                         valueStr = GetNamedAttributeValue(panoAttribs, "ImageNorthBearing");
-                        if ( !string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, out valFloat))
+                        if ( !string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valFloat))
                         {
                             cfg.ImageNorthBearing = valFloat;
                         }
 
                         valueStr = GetNamedAttributeValue(panoAttribs, "VerticalRatio");
-                        if ( !string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, out valFloat))
+                        if ( !string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valFloat))
                         {
                             cfg.VerticalRatio = valFloat;
                         }
@@ -808,7 +809,7 @@ namespace Zenvoro.Content.ARP
                         }
                         
                         valueStr = GetNamedAttributeValue(panoAttribs, "ImagePivot");
-                        if (!string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, out valFloat))
+                        if (!string.IsNullOrEmpty(valueStr) && float.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valFloat))
                         {
                             cfg.ImagePivot = valFloat;
                         }
