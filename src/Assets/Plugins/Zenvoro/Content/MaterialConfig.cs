@@ -19,6 +19,7 @@ namespace Zenvoro.Content {
 		private MaterialProperty(string name, System.Object data) {
 			this.Name = name;
 			this.data = data;
+			this.fallbackType = MaterialPropertyType.Unknown;
 		}
 		
 		string IMaterialProperty.Name {
