@@ -419,8 +419,8 @@ public class ContentConfigTests {
 		Assert.That(a.ContentLevel, Is.EqualTo(b.ContentLevel), msgPrefix + "a.ContentLevel.");
 		Assert.That(a.FullFilePath, Is.EqualTo(b.FullFilePath), msgPrefix + "a.FullFilePath.");
 		Assert.That(a.Platform, Is.EqualTo(b.Platform), msgPrefix + "a.Platform.");
-		Assert.That(a.Parent, Is.EqualTo(a.Parent), msgPrefix + "a.Parent.");
-		Assert.That(b.Parent, Is.EqualTo(b.Parent), msgPrefix + "a.Parent.");
+		Assert.That(a.Parent, Is.EqualTo(aParent), msgPrefix + "a.Parent.");
+		Assert.That(b.Parent, Is.EqualTo(bParent), msgPrefix + "b.Parent.");
 
 		this.AssertLoadInstructionClonesMatch(msgPrefix + "loadInstructions: ", a.Instructions, b.Instructions);
 
