@@ -122,6 +122,7 @@ namespace Zenvoro.Content.ARP {
                     yield return false;
                 }
                 this.Cancelled = this.shouldCancel;
+                tmpController = null;
             }
             this.Controller = tmpController;
         }
