@@ -123,7 +123,7 @@ namespace Zenvoro.Content
             }
             else if (fndContent == null)
             {
-                loadEx = new Exception("Failed to get scene content, was wrong type: " + loadOp.LoadedContent.GetType()
+                loadEx = new Exception("Failed to get scene content, was wrong type: " + (loadOp.LoadedContent == null ? "null" : loadOp.LoadedContent.GetType().ToString())
                     + "\nDid manage to load " + numChildren + " children");
             }
             if (loadEx != null)
