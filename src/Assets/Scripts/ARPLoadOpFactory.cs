@@ -51,7 +51,8 @@ namespace Zenvoro.Content.ARP
 						object obj;
 						if(associatedContent != null && tcMap.CanHandleAssociatedContent)
 						{
-							obj = Activator.CreateInstance(mapLoaderType, new object[]{ map, associatedContent });
+							obj = Activator.CreateInstance(mapLoaderType, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+								null, new object[]{ map, associatedContent }, null);
 						}
 						else
 						{
