@@ -150,7 +150,12 @@ namespace Zenvoro.Content
                                 relShaderName = relShaderName.Replace("eldalio", "belmevel");
                             }
 
-                            mat.shader = Shader.Find(relShaderName);
+                            // keep the bundle's own shader where the build has none of that name
+                            Shader found = Shader.Find(relShaderName);
+                            if (found != null)
+                            {
+                                mat.shader = found;
+                            }
                         }
                     }
                 }
