@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -11,8 +12,9 @@ using eldalio.Tests;
 
 /// <summary>
 /// The page drives loaded content by path and hears its events (a video plays for its length), content made from an
-/// object is moved and shown, animation sequences play through their interaction, a video shows on the materials it
-/// names, and unloading a scene leaves nothing of it behind.
+/// object is moved and shown, animation sequences play through their interaction (a loop or ping-pong raising each event
+/// once a pass), a video shows on the materials it names, unloading a scene leaves nothing of it behind, and a scene
+/// whose unload failed loads again.
 /// </summary>
 [QnDTestFixture]
 public class SceneContentTests
@@ -126,6 +128,12 @@ public class SceneContentTests
         Assert.True(content.InteractionRequest("Transform", "SetActive", false));
         Assert.False(board.activeSelf);
         Assert.False(new SceneContent_GameObject(null, true).InteractionRequest("Transform", "SetActive", true), "no object to move or show");
+        // a category the content can't take, a child can
+        SceneContent_GameObject link = new SceneContent_GameObject(null, true);
+        link.SetName("link");
+        link.AddSceneContentInteraction(new SceneContentInteraction_Web("http://example.org/"));
+        content.AddChild(link);
+        Assert.True(content.CanHandleInteraction(true, "*", "Web"));
         Object.Destroy(stage.gameObject);
     }
 
@@ -157,6 +165,46 @@ public class SceneContentTests
         Assert.IsEmpty(loaded.FindAll(o => o != null));
     }
 
+    // A content whose unload fails, as one whose resources the device won't release.
+    private class UnloadFailingContent : SceneContent_GameObject
+    {
+        public UnloadFailingContent() : base(null, true)
+        {
+            SetName("stuck");
+        }
+
+        protected override IEnumerator UnloadLogic()
+        {
+            throw new IOException("still in use");
+        }
+    }
+
+    [QnDTest]
+    public IEnumerator SceneLoadsAgainAfterAFailedUnload()
+    {
+        ArpTestFolder arp = new ArpTestFolder("failedunload").Png("poster.png", 2, 2, Color.white);
+        IContentManifest manifest = arp.Manifest("<ContentConfig Name=\"poster\" Path=\"poster.png\" ContentType=\"texture\"/>");
+        SceneContentLoaderBehaviour loader = new GameObject("SceneContentLoader").AddComponent<SceneContentLoaderBehaviour>();
+        IEnumerator step = arp.Load(manifest, loader);
+        while (step.MoveNext()) yield return false;
+        ((ARPScenePlayer)arp.Controller).AddContent(new UnloadFailingContent());
+        string error = null;
+        loader.ARPUnloadFailedEvent += (id, e) => error = e;
+        Assert.True(loader.StartUnloadingARPContentsRequest());
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (error == null && Time.realtimeSinceStartup < limit) yield return false;
+        Assert.That(error, Does.Contain("still in use"));
+
+        // the unload still destroyed the scene: nothing is left loaded, and it loads again
+        Assert.Null(loader.LoadedController);
+        step = arp.Load(manifest, loader);
+        while (step.MoveNext()) yield return false;
+        Assert.Null(arp.LoadError);
+        step = arp.Unload();
+        while (step.MoveNext()) yield return false;
+        Assert.Null(arp.UnloadError);
+    }
+
     private class AnimEventReceiver : MonoBehaviour
     {
         public List<string> Received = new List<string>();
@@ -182,6 +230,19 @@ public class SceneContentTests
         content.AddSceneContentInteraction(new SceneContentInteraction_AnimPlayer(door));
         List<string> events = new List<string>();
         content.ContentInteractionEvent += (c, category, eventName, parameters) => events.Add(category + "/" + eventName + "/" + parameters[0]);
+
+        // a line of spaces is passed over; a float parameter is read whatever the culture
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            IAnimEventData halfOpen = AnimManifest.ManifestFromText(sequence.AnimManifestText + "   \ne 16 OnHalfOpen fp=0.5\n").AnimEventInfos.Last();
+            Assert.AreEqual(0.5f, halfOpen.FloatParam);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.True(content.InteractionRequest("Anim", "Play", "open"));
         Assert.True(content.InteractionRequest("Anim", "Play", "close", false));
@@ -210,6 +271,29 @@ public class SceneContentTests
         }
         yield return false;
         Assert.True(door == null);
+    }
+
+    [QnDTest]
+    public IEnumerator LoopAndPingPongRaiseEachEventOncePerPass()
+    {
+        AnimSequenceBehaviour sequence = new GameObject("spinner").AddComponent<AnimSequenceBehaviour>();
+        sequence.FrameRate = 60f;
+        sequence.AnimManifestText = "a 0 10 spin loop\na 20 30 bounce pingpong\ne 0 Key sp=first\ne 5 Key sp=mid\ne 25 Key sp=mid\ne 30 Key sp=last\n";
+        List<string> keys = new List<string>();
+        sequence.AnimationEventReceivedEvent += (s, anim, e) => keys.Add(e.stringParameter);
+
+        // a loop passes its first frame again on each pass
+        sequence.PlayAnim("spin", QueueMode.PlayNow);
+        float limit = Time.realtimeSinceStartup + ArpTestFolder.TimeLimit;
+        while (keys.Count(k => k == "mid") < 3 && Time.realtimeSinceStartup < limit) yield return false;
+        Assert.That(keys.Count(k => k == "first"), Is.AtLeast(3));
+
+        // a ping-pong turns at its last frame once: up to it, back down and up again passes the middle three times
+        keys.Clear();
+        sequence.PlayAnim("bounce", QueueMode.PlayNow);
+        while (keys.Count(k => k == "last") < 2 && Time.realtimeSinceStartup < limit) yield return false;
+        Assert.That(keys, Is.EqualTo(new[] { "mid", "last", "mid", "mid", "last" }));
+        Object.Destroy(sequence.gameObject);
     }
 
     // An MP4 header: a movie of the given length (mvhd) with a video track of the given size (tkhd).
