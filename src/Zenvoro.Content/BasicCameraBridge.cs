@@ -169,7 +169,7 @@ namespace Zenvoro.Content
                     camControllers = new Dictionary<Type, ICameraController>();
                 }
 
-                camControllers[controllerType] = controller as ICameraController;
+                camControllers[controllerType] = controller;
             }
 
             if (camControllers != null && camControllers.Count == 0)

@@ -74,9 +74,9 @@ namespace Zenvoro.Content
       {
         if(SDK != null)
         {
-          var wasVrEnabled = (this as IVRCamController).StereoEnabled;
+          var wasVrEnabled = StereoEnabled;
           SDK.VRModeEnabled = value;
-          var isVrEnabled = (this as IVRCamController).StereoEnabled;
+          var isVrEnabled = StereoEnabled;
 
           if(wasVrEnabled != isVrEnabled
              && StereoModeChangedEvent != null)
@@ -98,7 +98,7 @@ namespace Zenvoro.Content
       {
         if(cHead != null)
         {
-          var wasHeadTrackingEnabled = (this as IVRCamController).HeadTrackingEnabled;
+          var wasHeadTrackingEnabled = HeadTrackingEnabled;
 
           if(value != wasHeadTrackingEnabled)
           {
@@ -130,7 +130,7 @@ namespace Zenvoro.Content
           cHead.trackPosition = value;
           cHead.trackRotation = value;
 
-          var isHeadTrackingEnabled = (this as IVRCamController).HeadTrackingEnabled;
+          var isHeadTrackingEnabled = HeadTrackingEnabled;
           if(wasHeadTrackingEnabled != isHeadTrackingEnabled
              && HeadTrackingModeChangedEvent != null)
             HeadTrackingModeChangedEvent(this, isHeadTrackingEnabled);
@@ -162,7 +162,7 @@ namespace Zenvoro.Content
 
     void OnCardboardDeviceClick()
     {
-      if(!(this as IVRCamController).HeadTrackingEnabled)
+      if(!HeadTrackingEnabled)
         return;
 
       if(VRDeviceClickTriggeredEvent != null)

@@ -251,7 +251,7 @@ namespace Zenvoro.Content
 			{
 				if (copy)
 				{
-					toVal = new ContentConfigLoadInstructions((IContentConfigLoadInstructions)toVal);
+					toVal = new ContentConfigLoadInstructions(toVal);
 				}
 			}
 			

@@ -114,7 +114,7 @@ namespace Zenvoro.Content
                     texLoadOp.MoveNext();
                     yield return false;
                 }
-                keyFrameTex = texLoadOp.DownloadedObject as Texture2D;
+                keyFrameTex = texLoadOp.DownloadedObject;
             }
 
 

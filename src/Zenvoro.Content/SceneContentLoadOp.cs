@@ -89,7 +89,7 @@ namespace Zenvoro.Content
                         curProgress = (i + curLoadOp.Progress) * progressStep;
                     }
 
-                    loadedChildren[i] = curLoadOp.LoadedContent as SceneContent;
+                    loadedChildren[i] = curLoadOp.LoadedContent;
                 }
                 curProgress = numChildren * progressStep;
             }
