@@ -83,8 +83,7 @@ namespace Zenvoro.Content
                 // Check if we are trying to overridden the illum model
                 if (config.ForceIllum.HasValue)
                 {
-                    int conIllum = config.ForceIllum.Value;
-                    overriddenIllum = (IlluminationModel)conIllum;
+                    overriddenIllum = (IlluminationModel)config.ForceIllum.Value;
                 }
 
                 // Check if we have a fallback illum model

@@ -73,8 +73,7 @@ namespace Zenvoro.Content {
 		public void Apply(Material toMat) {
 			//only applicable if the material has the property!
 			if (toMat.HasProperty(this.Name)) {
-				MaterialPropertyType type = this.Type;
-				switch (type) {
+				switch (this.Type) {
 				case MaterialPropertyType.Float:
 					toMat.SetFloat(this.Name, this.ValF);
 					break;

@@ -48,9 +48,7 @@ namespace Zenvoro.Content
         {
             var filepathsToZip = GetFilepathsOutOfDirectory(directoryToZip, true);
 
-            var op = new ZipPackOp(filepathsToZip, destFilepath);
-
-            return op;
+            return new ZipPackOp(filepathsToZip, destFilepath);
         }
 
         private static string[] GetFilepathsOutOfDirectory(string dir, bool recursive)
