@@ -48,8 +48,8 @@ namespace Zenvoro.Content
 
 				if (!string.IsNullOrEmpty( uiResDir ))
 				{
-					string fullCDNPath = Path.GetFullPath( uiResDir );
-					newPage = "file://" + fullCDNPath + page.Substring( "coui://uiresources".Length );
+					string fullUIResDir = Path.GetFullPath( uiResDir );
+					newPage = "file://" + fullUIResDir + page.Substring( "coui://uiresources".Length );
 				}
 			}
 

@@ -72,10 +72,10 @@ namespace Zenvoro.Content
             {
                 foreach (KeyValuePair<Type, ICameraController> kvp in camControllers)
                 {
-                    IUnloadableCameraController unloadableVRCamController = kvp.Value as IUnloadableCameraController;
-                    if (unloadableVRCamController != null)
+                    IUnloadableCameraController unloadableController = kvp.Value as IUnloadableCameraController;
+                    if (unloadableController != null)
                     {
-                        unloadableVRCamController.Unload();
+                        unloadableController.Unload();
                     }
                 }
             }

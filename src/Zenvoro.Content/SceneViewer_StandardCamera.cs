@@ -363,14 +363,14 @@ namespace Zenvoro.Content
 			}
 		}
 		
-		private void OnIVRCamControllerStereoModeChangedEvent (IVRCamController arg1, bool arg2)
+		private void OnIVRCamControllerStereoModeChangedEvent (IVRCamController controller, bool stereoEnabled)
 		{
-			RaiseOnControllerEvent(this, "VRController", "StereoModeChanged", arg2);
+			RaiseOnControllerEvent(this, "VRController", "StereoModeChanged", stereoEnabled);
 		}
 
-		private void OnIVRCamControllerHeadTrackingModeChangedEvent (IVRCamController arg1, bool arg2)
+		private void OnIVRCamControllerHeadTrackingModeChangedEvent (IVRCamController controller, bool headTrackingEnabled)
 		{
-			RaiseOnControllerEvent(this, "VRController", "HeadTrackingModeChanged", arg2);
+			RaiseOnControllerEvent(this, "VRController", "HeadTrackingModeChanged", headTrackingEnabled);
 		}
 		
 		private void OnIVRCamControllerVRDeviceClickTriggeredEvent ()
