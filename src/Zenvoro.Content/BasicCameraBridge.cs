@@ -72,10 +72,10 @@ namespace Zenvoro.Content
             {
                 foreach (KeyValuePair<Type, ICameraController> kvp in camControllers)
                 {
-                    IUnloadableCameraController unloadableVRCamController = kvp.Value as IUnloadableCameraController;
-                    if (unloadableVRCamController != null)
+                    IUnloadableCameraController unloadableController = kvp.Value as IUnloadableCameraController;
+                    if (unloadableController != null)
                     {
-                        unloadableVRCamController.Unload();
+                        unloadableController.Unload();
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace Zenvoro.Content
                     camControllers = new Dictionary<Type, ICameraController>();
                 }
 
-                camControllers[controllerType] = controller as ICameraController;
+                camControllers[controllerType] = controller;
             }
 
             if (camControllers != null && camControllers.Count == 0)
