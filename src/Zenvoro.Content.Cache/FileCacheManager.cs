@@ -22,11 +22,11 @@ namespace Zenvoro.Content.Cache
 			RootDirectory = rootDirectory;
 		}
 
-		public event IFileCacheManagerEntryDelegate CacheCompleteEvent;
+		public event FileCacheManagerEntryDelegate CacheCompleteEvent;
 
-		public event IFileCacheManagerEntryDelegate CacheFailedEvent;
+		public event FileCacheManagerEntryDelegate CacheFailedEvent;
 
-		public event IFileCacheManagerEntryDelegate CacheCancelledEvent;
+		public event FileCacheManagerEntryDelegate CacheCancelledEvent;
 
 		public string RootDirectory { get; private set; }
 
@@ -229,7 +229,7 @@ namespace Zenvoro.Content.Cache
 			}
 		}
 
-		private void Raise(IFileCacheManagerEntryDelegate handler, IFileCacheEntry entry)
+		private void Raise(FileCacheManagerEntryDelegate handler, IFileCacheEntry entry)
 		{
 			if (handler != null)
 			{

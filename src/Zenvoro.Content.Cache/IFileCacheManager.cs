@@ -4,14 +4,14 @@ using eldalio.Misc;
 using eldalio.Operations;
 
 namespace Zenvoro.Content.Cache {
-	public delegate void IFileCacheManagerEntryDelegate(IFileCacheEntry entry, IFileCacheManager manager);
+	public delegate void FileCacheManagerEntryDelegate(IFileCacheEntry entry, IFileCacheManager manager);
 
 	public interface IFileCacheManager {
-		event IFileCacheManagerEntryDelegate CacheCompleteEvent;
+		event FileCacheManagerEntryDelegate CacheCompleteEvent;
 
-		event IFileCacheManagerEntryDelegate CacheFailedEvent;
+		event FileCacheManagerEntryDelegate CacheFailedEvent;
 
-		event IFileCacheManagerEntryDelegate CacheCancelledEvent;
+		event FileCacheManagerEntryDelegate CacheCancelledEvent;
 
 		string[] GetAllKeys();
 	
