@@ -15,7 +15,7 @@ namespace Zenvoro.Content.ARP
 		//
 		// Statics
 		//
-        private static int ManifestGenVersionNumer
+        private static int ManifestGenVersionNumber
         {
             get
             {
@@ -28,7 +28,7 @@ namespace Zenvoro.Content.ARP
             get
             {
                 ARPManifestInfo info = new ARPManifestInfo();
-                info.Version = ManifestGenVersionNumer;
+                info.Version = ManifestGenVersionNumber;
                 return info;
             }
         }

@@ -27,7 +27,7 @@ namespace Zenvoro.Content.ARP
 				
 		private bool bNeedScreenShot;
 		private bool bReady = true;
-		private Rect capturerect;
+		private Rect captureRect;
 		
 		private void Fire_OnDidSaveScreenShotEvent(Texture2D texture, string filePath, string error)
 		{
@@ -110,7 +110,7 @@ namespace Zenvoro.Content.ARP
 	
 			bReady = false;
 
-			capturerect = screenCaptureRect;
+			captureRect = screenCaptureRect;
 
 			ShutterCamGO.SetActive(true);
 			AttemptToPlayClip(Audio_ShutterStart);
@@ -144,10 +144,10 @@ namespace Zenvoro.Content.ARP
 
 		private Texture2D ScreenShotToTexture()
 		{
-			int width = (int)capturerect.width;
-			int height = (int)capturerect.height;
+			int width = (int)captureRect.width;
+			int height = (int)captureRect.height;
 			Texture2D texture = new Texture2D(width, height, TextureFormat.RGB24, false);
-			texture.ReadPixels(capturerect, 0, 0);
+			texture.ReadPixels(captureRect, 0, 0);
 			texture.Apply(updateMipmaps: false);
 
 			return texture;
