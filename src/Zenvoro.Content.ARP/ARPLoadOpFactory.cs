@@ -48,18 +48,18 @@ namespace Zenvoro.Content.ARP
 				{
 					try
 					{
-						object obj;
+						object loader;
 						if(associatedContent != null && tcMap.CanHandleAssociatedContent)
 						{
-							obj = Activator.CreateInstance(mapLoaderType, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+							loader = Activator.CreateInstance(mapLoaderType, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
 								null, new object[]{ map, associatedContent }, null);
 						}
 						else
 						{
-							obj = Activator.CreateInstance(mapLoaderType, new object[]{ map });
+							loader = Activator.CreateInstance(mapLoaderType, new object[]{ map });
 						}
 						
-						return obj as IContentLoadOp;
+						return loader as IContentLoadOp;
 					}
 					catch(Exception ex) { throw new System.Exception("Failed to create instance of " + mapLoaderType.ToString(), ex); }
 				}
@@ -71,8 +71,8 @@ namespace Zenvoro.Content.ARP
 		private static Dictionary<ContentType, TypeConstructorMap> GenerateTypeMap()
 		{
 			var retMap = new Dictionary<ContentType, TypeConstructorMap>();
-			var copySceneLoaders = ARPLoadOpFactoryAttribute.GetMappedTypes();
-			foreach(var kvp in copySceneLoaders)
+			var loaderTypes = ARPLoadOpFactoryAttribute.GetMappedTypes();
+			foreach(var kvp in loaderTypes)
 			{
 				foreach(var attr in kvp.Value)
 				{

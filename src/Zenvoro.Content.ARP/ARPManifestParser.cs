@@ -1921,8 +1921,8 @@ namespace Zenvoro.Content.ARP
 
         private static bool FindAndConvertNamedAttributeValue<T>(XmlAttributeCollection inAttributeCollection, string keyName, out T fndVal, bool ignoreCase = false)
         {
-            string retVal = GetNamedAttributeValue(inAttributeCollection, keyName, ignoreCase);
-            if(string.IsNullOrEmpty(retVal))
+            string valStr = GetNamedAttributeValue(inAttributeCollection, keyName, ignoreCase);
+            if(string.IsNullOrEmpty(valStr))
             {
                 fndVal = default(T);
                 return false;
@@ -1930,11 +1930,11 @@ namespace Zenvoro.Content.ARP
 
             if(typeof(T) == typeof(string))
             {
-                fndVal = (T)(object)retVal;
+                fndVal = (T)(object)valStr;
                 return true;
             }
 
-            return StringConverter.TryImportObject<T>(retVal, out fndVal);
+            return StringConverter.TryImportObject<T>(valStr, out fndVal);
         }
 
         private static bool FindAndApplyAttributeForVariable<T>(XmlAttributeCollection inAttributeCollection, string keyName, System.Action<T> applyCB, bool applyLogicIfFail = false, bool ignoreCase = false)

@@ -5,18 +5,18 @@ using UnityEngine;
 namespace Zenvoro.Content.ARP {
     public class SceneContentLoadable<T> where T : class, ISceneContentLoadable, ISceneContent, new() {
 	    private class Loader : eldalio.Operations.SimpleOperation<IContentLoadOp>, IContentLoadOp {
-            private T t;
+            private T content;
             private IContentConfig config;
             private bool loaded;
 
-            public Loader(T t, IContentConfig config) {
-                this.t = t;
+            public Loader(T content, IContentConfig config) {
+                this.content = content;
                 this.config = config;
                 this.curOp = LoadOp();
             }
 
             private IEnumerator LoadOp() {
-                this.t.Load(this.config); //this doesn't support any async loading.
+                this.content.Load(this.config); //this doesn't support any async loading.
                 this.loaded = true;
                 yield return false;
             }
@@ -30,21 +30,21 @@ namespace Zenvoro.Content.ARP {
             }
 
             public ISceneContent LoadedContent {
-                get { return this.loaded ? this.t : null; }
+                get { return this.loaded ? this.content : null; }
             }
         }
 
         private class Unloader : eldalio.Operations.SimpleOperation<IContentUnloadOp>, IContentUnloadOp {
-            private T t;
+            private T content;
             
-            public Unloader(T t) {
-                this.t = t;
+            public Unloader(T content) {
+                this.content = content;
                 this.curOp = UnloadOp();
             }
 
             private IEnumerator UnloadOp() {
-                if (this.t != null) {
-                    this.t.Unload();
+                if (this.content != null) {
+                    this.content.Unload();
                     yield return false;
                 }
             }

@@ -145,14 +145,14 @@ namespace Zenvoro.Content.ARP
 
 		private void OnSaveScreenShotToCameraRollRequestEvent(string atPath, string albumName)
 		{
-			string sceneName = string.Empty;
+			string gameObjectName = string.Empty;
 			Transform tr = transform;
-			sceneName = tr.name;
+			gameObjectName = tr.name;
 			while ((tr = tr.parent) != null)
-				sceneName = tr.name + "/" + sceneName;
+				gameObjectName = tr.name + "/" + gameObjectName;
 			atPath = FileURLToPath(atPath);
 			currentlySavingPath = atPath;
-			ZenvoroSaveToCameraRoll.SaveToCameraRoll(atPath, sceneName, "OnScreenshotSavedToGalleryRoll");
+			ZenvoroSaveToCameraRoll.SaveToCameraRoll(atPath, gameObjectName, "OnScreenshotSavedToGalleryRoll");
 		}
 
 		private void OnScreenshotSavedToGalleryRoll(string error)

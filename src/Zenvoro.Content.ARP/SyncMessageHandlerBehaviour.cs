@@ -124,7 +124,7 @@ namespace Zenvoro.Content.ARP
 				string unlockCode;
 				string requestAsLegacy;
 				string channelID;
-				string mName;    
+				string sceneName;    
 				switch(methodName) {
 				case "SetUnlockCode":
 					unlockCode = (parameters != null && parameters.Length >= 1 && parameters[0] != null ? parameters[0].ToString() : "");
@@ -157,8 +157,8 @@ namespace Zenvoro.Content.ARP
 					OnUnloadChannelRequestEvent(channelID);
 					break;	
 				case "LoadScene":
-					mName = (parameters != null && parameters.Length >= 1 && parameters[0] != null ? parameters[0].ToString() : "");
-					OnLoadSceneRequestEvent(mName);
+					sceneName = (parameters != null && parameters.Length >= 1 && parameters[0] != null ? parameters[0].ToString() : "");
+					OnLoadSceneRequestEvent(sceneName);
 					break;
 				case "UnloadScene":
 					OnUnloadSceneRequestEvent();
