@@ -255,7 +255,7 @@ public class AnalyticUploadTests {
 
     private AnalyticUploadBehaviour CreateMockBridge(int maxLogCount, int concurrentUploadCap, bool uploadingEnabled, UploadOpFactoryDelegate uploadFactoryCB) {
         var go = bridgeGO = new GameObject(UploaderBridgeName);
-        var uploadBridge = (AnalyticUploadBehaviour)go.AddComponent<AnalyticUploadBehaviour>();
+        var uploadBridge = go.AddComponent<AnalyticUploadBehaviour>();
 
         uploadBridge.MaxLoggerLogCount   = maxLogCount;
         uploadBridge.ConcurrentUploadCap = concurrentUploadCap;

@@ -79,7 +79,7 @@ namespace Zenvoro.Content.ARP
 					ContentType type = attr.Type;
 					if(!retMap.ContainsKey(type))
 					{
-						TypeConstructorMap tcMap = new TypeConstructorMap();;
+						TypeConstructorMap tcMap = new TypeConstructorMap();
 						tcMap.Type = kvp.Key;
 
 						var ctors = tcMap.Type.GetConstructors(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);

@@ -149,7 +149,7 @@ namespace Zenvoro.Content.ARP
 				float baseSceneProgress = curProgress;
 				float totalSceneProgStep = 0.5f;
 
-				float sceneProgStep = totalSceneProgStep / (float)scenesToDl.Length;
+				float sceneProgStep = totalSceneProgStep / scenesToDl.Length;
 				
 				for(int i = 0; i < scenesToDl.Length; i++)
 				{
