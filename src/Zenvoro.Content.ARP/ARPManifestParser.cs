@@ -1649,8 +1649,7 @@ namespace Zenvoro.Content.ARP
                             if(!MajMinBuildInfo.TryParse(val, out unityVersionInfo))
                             { return false; }
 
-                            int? minorVersion = unityVersionInfo.MinorNumber;
-                            if(minorVersion.HasValue)
+                            if(unityVersionInfo.MinorNumber.HasValue)
                             {
                                 if(!MajMinBuildInfo.Compare(appInfo.GetUnityVersion(), unityVersionInfo, op))
                                 { return false; }

@@ -91,8 +91,7 @@ namespace Zenvoro.Content.ARP
 			ISceneCacheInfo[] scenesToDl = channelInfo.Scenes;
 
 			float baseProgress = curProgress;
-			float totalStep = 0.5f;
-			float progStep = totalStep;
+			float progStep = 0.5f;
 			// Download the manifest for the channel
 			{
 				ManifestDownloadOp dlOp = new ManifestDownloadOp(channelInfo.Manifest, syncUtil);

@@ -66,9 +66,7 @@ namespace Zenvoro.Content.ARP
 				
 				for (int i = 0; i < touchData.Count && i < intoArray.Length; ++i)
 				{
-					ref JSTouch jst = ref intoArray[i];
-
-					jst = TouchFromJSON( touchData[i] );
+					intoArray[i] = TouchFromJSON( touchData[i] );
 				}
 			}
 			else
@@ -78,9 +76,7 @@ namespace Zenvoro.Content.ARP
 
 				if (intoArray.Length > 0)
 				{
-					ref JSTouch jst = ref intoArray[0];
-				
-					jst = TouchFromJSON( touchData );
+					intoArray[0] = TouchFromJSON( touchData );
 				}
 			}
 			

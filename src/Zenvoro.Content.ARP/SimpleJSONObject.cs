@@ -182,8 +182,7 @@ namespace Zenvoro.Content.ARP
 			if (!t.IsValueType)
 				return false;
 
-			Type cachedUnderlyingNullable = Nullable.GetUnderlyingType( t );
-			t = cachedUnderlyingNullable ?? t;
+			t = Nullable.GetUnderlyingType( t ) ?? t;
 
 			return numericTypes.Contains( t );
 		}
