@@ -91,8 +91,7 @@ namespace Zenvoro.Content.ARP
 			ISceneCacheInfo[] scenesToDl = channelInfo.Scenes;
 
 			float baseProgress = curProgress;
-			float totalStep = 0.5f;
-			float progStep = totalStep;
+			float progStep = 0.5f;
 			// Download the manifest for the channel
 			{
 				ManifestDownloadOp dlOp = new ManifestDownloadOp(channelInfo.Manifest, syncUtil);
@@ -149,7 +148,7 @@ namespace Zenvoro.Content.ARP
 				float baseSceneProgress = curProgress;
 				float totalSceneProgStep = 0.5f;
 
-				float sceneProgStep = totalSceneProgStep / (float)scenesToDl.Length;
+				float sceneProgStep = totalSceneProgStep / scenesToDl.Length;
 				
 				for(int i = 0; i < scenesToDl.Length; i++)
 				{

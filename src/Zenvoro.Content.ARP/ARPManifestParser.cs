@@ -15,7 +15,7 @@ namespace Zenvoro.Content.ARP
 		//
 		// Statics
 		//
-        private static int ManifestGenVersionNumer
+        private static int ManifestGenVersionNumber
         {
             get
             {
@@ -28,7 +28,7 @@ namespace Zenvoro.Content.ARP
             get
             {
                 ARPManifestInfo info = new ARPManifestInfo();
-                info.Version = ManifestGenVersionNumer;
+                info.Version = ManifestGenVersionNumber;
                 return info;
             }
         }
@@ -1649,8 +1649,7 @@ namespace Zenvoro.Content.ARP
                             if(!MajMinBuildInfo.TryParse(val, out unityVersionInfo))
                             { return false; }
 
-                            int? minorVersion = unityVersionInfo.MinorNumber;
-                            if(minorVersion.HasValue)
+                            if(unityVersionInfo.MinorNumber.HasValue)
                             {
                                 if(!MajMinBuildInfo.Compare(appInfo.GetUnityVersion(), unityVersionInfo, op))
                                 { return false; }
@@ -1921,8 +1920,8 @@ namespace Zenvoro.Content.ARP
 
         private static bool FindAndConvertNamedAttributeValue<T>(XmlAttributeCollection inAttributeCollection, string keyName, out T fndVal, bool ignoreCase = false)
         {
-            string retVal = GetNamedAttributeValue(inAttributeCollection, keyName, ignoreCase);
-            if(string.IsNullOrEmpty(retVal))
+            string valStr = GetNamedAttributeValue(inAttributeCollection, keyName, ignoreCase);
+            if(string.IsNullOrEmpty(valStr))
             {
                 fndVal = default(T);
                 return false;
@@ -1930,11 +1929,11 @@ namespace Zenvoro.Content.ARP
 
             if(typeof(T) == typeof(string))
             {
-                fndVal = (T)(object)retVal;
+                fndVal = (T)(object)valStr;
                 return true;
             }
 
-            return StringConverter.TryImportObject<T>(retVal, out fndVal);
+            return StringConverter.TryImportObject<T>(valStr, out fndVal);
         }
 
         private static bool FindAndApplyAttributeForVariable<T>(XmlAttributeCollection inAttributeCollection, string keyName, System.Action<T> applyCB, bool applyLogicIfFail = false, bool ignoreCase = false)
