@@ -16,15 +16,15 @@ namespace belmevel.Internal
 
         }
 
-        public ARPFileDLOp(string pageID, IARPFileCacheInfo cacheInfo, IARPFileDB fileBridge)
-            : this(pageID, cacheInfo, fileBridge, null)
+        public ARPFileDLOp(string fileID, IARPFileCacheInfo cacheInfo, IARPFileDB fileBridge)
+            : this(fileID, cacheInfo, fileBridge, null)
         {
 
         }
 
-        public ARPFileDLOp(string pageID, IARPFileCacheInfo cacheInfo, IARPFileDB fileBridge, Func<string, Zenvoro.Content.Cache.IDownloadCacheEntry, bool> dlValidityCB)
+        public ARPFileDLOp(string fileID, IARPFileCacheInfo cacheInfo, IARPFileDB fileBridge, Func<string, Zenvoro.Content.Cache.IDownloadCacheEntry, bool> dlValidityCB)
         {
-            this.FileID = pageID;
+            this.FileID = fileID;
             this.FileBridge = fileBridge;
             this.CacheInfo = cacheInfo;
             this.dlValidityCB = dlValidityCB;

@@ -56,12 +56,12 @@ namespace belmevel.Internal {
                       if (String.IsNullOrEmpty(split)) {
                         continue;
                       }
-                      Int32 passAt = split.IndexOf(':');
+                      Int32 colonAt = split.IndexOf(':');
                       String name;
                       String val;
-                      if (passAt != -1) {
-                        name = Uri.UnescapeDataString(split.Substring(0, passAt));
-                        val = Uri.UnescapeDataString(split.Substring(passAt + 1));
+                      if (colonAt != -1) {
+                        name = Uri.UnescapeDataString(split.Substring(0, colonAt));
+                        val = Uri.UnescapeDataString(split.Substring(colonAt + 1));
                       } else {
                         // no split - just add the name with an empty value
                         name = Uri.UnescapeDataString(split);

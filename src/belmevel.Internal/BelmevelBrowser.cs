@@ -43,14 +43,14 @@ namespace belmevel.Internal
             else
             {
                 this.RaiseBrowserWillLaunchUrlEvent(url, false);
-                IInAppBrowser browsrInst = this.browser;
-                if (browsrInst.IsActive)
+                IInAppBrowser browserInst = this.browser;
+                if (browserInst.IsActive)
                 {
-                    browsrInst.Navigate(url);
+                    browserInst.Navigate(url);
                 }
                 else
                 {
-                    browsrInst.Create(url, true, true);
+                    browserInst.Create(url, true, true);
                 }
             }
         }

@@ -95,10 +95,10 @@ namespace belmevel.Internal
 			{
 				var ratio = (float)BGTex.width / BGTex.height;
 
-				float minDim = Screen.width <= Screen.height ? Screen.height : Screen.width;
+				float maxDim = Screen.width <= Screen.height ? Screen.height : Screen.width;
 
-				Rect r = new Rect(0, 0, minDim, minDim);
-				r.center = new Vector2(Screen.width * 0.5f, (Screen.height + (Screen.height - minDim)) * 0.5f);
+				Rect r = new Rect(0, 0, maxDim, maxDim);
+				r.center = new Vector2(Screen.width * 0.5f, (Screen.height + (Screen.height - maxDim)) * 0.5f);
 
 				Rect uv = new Rect(0, 0, 1, ratio);
 
@@ -108,15 +108,15 @@ namespace belmevel.Internal
 			{
 				var ratio = (float)BGTex.width / BGTex.height;
 
-				float h = Screen.width <= Screen.height ? Screen.height : Screen.width;
-				float h2 = Screen.height / strips;
+				float stripWidth = Screen.width <= Screen.height ? Screen.height : Screen.width;
+				float stripHeight = Screen.height / strips;
 
-				Rect r = new Rect(0, 0, h, h2);
-				Rect uv = new Rect(0, 0, h / h2 / ratio, 1);
+				Rect r = new Rect(0, 0, stripWidth, stripHeight);
+				Rect uv = new Rect(0, 0, stripWidth / stripHeight / ratio, 1);
 
 				for (float i = -1; i < strips; i++)
 				{
-					r.y = h2 * (i + animVals.y);
+					r.y = stripHeight * (i + animVals.y);
 					uv.x = i + animVals.x;
 					Graphics.DrawTexture(r, BGTex, uv, 0, 0, 0, 0, BGMat);
 				}

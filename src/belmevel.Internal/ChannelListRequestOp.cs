@@ -33,11 +33,11 @@ namespace belmevel.Internal
 				UnlockCode = this.authDetails.UnlockCode;
 			else
 				UnlockCode = string.Empty;
-			curOp = RequestPageDataLogic();
+			curOp = RequestChannelListLogic();
 		}
 
 
-		private IEnumerator RequestPageDataLogic()
+		private IEnumerator RequestChannelListLogic()
 		{
 			bool LEGACY_PARSE_FALLBACK_ENABLED = true;
 
@@ -256,17 +256,17 @@ namespace belmevel.Internal
 				// No manifest: add our own using legacy field to do so.
 				if (legacy && json.GetField("url") != null)
 				{
-					var ManifestProxy = new ManifestCacheInfo();
-					ManifestProxy.ID = "override.g." + channelInfo.ID;
-					ManifestProxy.IsOverride = true;
-					ManifestProxy.LastModifiedTime = channelInfo.LastModifiedTime;
+					var manifestProxy = new ManifestCacheInfo();
+					manifestProxy.ID = "override.g." + channelInfo.ID;
+					manifestProxy.IsOverride = true;
+					manifestProxy.LastModifiedTime = channelInfo.LastModifiedTime;
 					var fileInfo = new ARPFileCacheInfo();
-					fileInfo.ID = ManifestProxy.ID;
+					fileInfo.ID = manifestProxy.ID;
 					fileInfo.ItemType = ARPFileDBEntryType.Zip;
 					fileInfo.Url = json.GetField("url").str;
 					fileInfo.LastModifiedTime = channelInfo.LastModifiedTime;
-					ManifestProxy.Files = new IARPFileCacheInfo[] { fileInfo };
-					channelInfo.Manifest = ManifestProxy;
+					manifestProxy.Files = new IARPFileCacheInfo[] { fileInfo };
+					channelInfo.Manifest = manifestProxy;
 				}
 			}
 			if (string.IsNullOrEmpty(channelInfo.ID))
@@ -327,17 +327,17 @@ namespace belmevel.Internal
 				// No manifest: add our own using legacy field to do so.
 				if (legacy && json.GetField("url") != null)
 				{
-					var ManifestProxy = new ManifestCacheInfo();
-					ManifestProxy.ID = "override.s." + sceneInfo.ID;
-					ManifestProxy.IsOverride = true;
-					ManifestProxy.LastModifiedTime = sceneInfo.LastModifiedTime;
+					var manifestProxy = new ManifestCacheInfo();
+					manifestProxy.ID = "override.s." + sceneInfo.ID;
+					manifestProxy.IsOverride = true;
+					manifestProxy.LastModifiedTime = sceneInfo.LastModifiedTime;
 					var fileInfo = new ARPFileCacheInfo();
-					fileInfo.ID = ManifestProxy.ID;
+					fileInfo.ID = manifestProxy.ID;
 					fileInfo.ItemType = ARPFileDBEntryType.Zip;
 					fileInfo.Url = json.GetField("url").str;
 					fileInfo.LastModifiedTime = sceneInfo.LastModifiedTime;
-					ManifestProxy.Files = new IARPFileCacheInfo[] { fileInfo };
-					sceneInfo.Manifest = ManifestProxy;
+					manifestProxy.Files = new IARPFileCacheInfo[] { fileInfo };
+					sceneInfo.Manifest = manifestProxy;
 				}
 			}
 			if (string.IsNullOrEmpty(sceneInfo.ID))

@@ -3,9 +3,9 @@ using Zenvoro.Content;
 
 namespace belmevel.Internal
 {
-  public delegate void BrowserWillLaunchUrlDelegate(IBelmevelBrowser BelmevelBrowser, string url, bool external);
+  public delegate void BrowserWillLaunchUrlDelegate(IBelmevelBrowser browser, string url, bool external);
 
-  public delegate bool BrowserCanOpenUrlRequestDelegate(IBelmevelBrowser BelmevelBrowser, ref string url);
+  public delegate bool BrowserCanOpenUrlRequestDelegate(IBelmevelBrowser browser, ref string url);
 
   public interface IBelmevelBrowser {
     event BrowserWillLaunchUrlDelegate BrowserWillLaunchUrlEvent;

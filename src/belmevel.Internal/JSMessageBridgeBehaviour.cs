@@ -138,11 +138,11 @@ namespace belmevel.Internal
 		int UpdateGameStateObject(object callingObject, string contentName, string categoryName, string methodName, object[] parameters)
 		{
 			int updateResult = 0;
-			bool isPrimary;
+			bool independent;
 			ViewerState viewerState;
 			ViewerState foundViewerState;
 
-			string jsonStr;
+			string sdkName;
 			bool? stereoModeEnabled;
 			bool? headTrackingEnabled;
 
@@ -159,11 +159,11 @@ namespace belmevel.Internal
 								{
 									if (!viewerStates.Contains(v => v.Name == viewer.Config.Name))
 									{
-										isPrimary = (bool) parameters[1];
+										independent = (bool) parameters[1];
 										viewerState = new ViewerState();
 										viewerState.Name = viewer.Config.Name;
 										viewerState.Type = viewer.Config.Type.ToString();
-										viewerState.IsPrimary = !isPrimary;
+										viewerState.IsPrimary = !independent;
 										viewerStates.Add(viewerState);
 									}
 								}
@@ -179,19 +179,19 @@ namespace belmevel.Internal
 								{
 									if (viewer.HasController("VRController"))
 									{
-										jsonStr = null;
+										sdkName = null;
 										stereoModeEnabled = null;
 										headTrackingEnabled = null;
 										try {
-											jsonStr = viewer.GetControllerValue<string>("VRController", "SDKName");
+											sdkName = viewer.GetControllerValue<string>("VRController", "SDKName");
 											stereoModeEnabled = viewer.GetControllerValue<bool>("VRController", "StereoEnabled");
 											headTrackingEnabled = viewer.GetControllerValue<bool>("VRController", "HeadTrackingEnabled");
 										}
 										catch{}
 
-										if (!string.IsNullOrEmpty(jsonStr))
+										if (!string.IsNullOrEmpty(sdkName))
 										{
-											foundViewerState.ControllerJSON("VRController", true)["SDKName"] = jsonStr;
+											foundViewerState.ControllerJSON("VRController", true)["SDKName"] = sdkName;
 										}
 										if (stereoModeEnabled != null)
 										{

@@ -58,10 +58,10 @@ namespace belmevel.Internal
 
                     var dlOp = new ARPFileDLOp(curFile.ID, curFile, fDB,
                         (this.manInfo.IsOverride.HasValue && this.manInfo.IsOverride.Value) ?
-                        new Func<string, Zenvoro.Content.Cache.IDownloadCacheEntry, bool>((arg1, arg2) =>
+                        new Func<string, Zenvoro.Content.Cache.IDownloadCacheEntry, bool>((path, entry) =>
                         {
                             //Wants manifest to be present
-                            return System.IO.File.Exists(arg1 + "/manifest.xml");
+                            return System.IO.File.Exists(path + "/manifest.xml");
                         }) :
                         this.GetDefaultValidityCBForFileInfo(curFile));
 

@@ -272,21 +272,21 @@ namespace belmevel.Internal
 
                     if (isLastPress && currentPressingObj != null)
                     {
-                        var cancelledHoverState = HoverState.Finished;
+                        var releasedHoverState = HoverState.Finished;
                         if (hoverState == HoverState.Idling)
                         {
                             if (!isHoverMode)
                             {
-                                newHoverState = cancelledHoverState;
+                                newHoverState = releasedHoverState;
                             }
                         }
                         else if (hoverState == HoverState.Hovering)
                         {
-                            newHoverState = cancelledHoverState;
+                            newHoverState = releasedHoverState;
                         }
                         else if (hoverState == HoverState.FinishedIdling)
                         {
-                            newHoverState = cancelledHoverState;
+                            newHoverState = releasedHoverState;
                         }
                         currentPressingObj = null;
                     }
@@ -346,11 +346,11 @@ namespace belmevel.Internal
                     case HoverState.Finished:
                         if (hoverState == HoverState.FinishedIdling)
                         {
-                            PointerEventData m;
-                            if (!GetPointerData(pendingLookDirTouch.TouchID, out m, false))
+                            PointerEventData lookTouchData;
+                            if (!GetPointerData(pendingLookDirTouch.TouchID, out lookTouchData, false))
                             {
-                                RemovePointerData(m);
-                                m = null;
+                                RemovePointerData(lookTouchData);
+                                lookTouchData = null;
                             }
 
                             pendingLookDirTouch.SetCurrentState(TouchState.Down);

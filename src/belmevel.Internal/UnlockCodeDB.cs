@@ -137,13 +137,13 @@ namespace belmevel.Internal
 
         private string UnlockCodeDBEntryToString(IUnlockCodeDBEntry entry)
         {
-            UnlockCodeDBEntry UnlockCodeEntry = entry as UnlockCodeDBEntry;
-            if (UnlockCodeEntry == null && entry != null)
+            UnlockCodeDBEntry unlockCodeEntry = entry as UnlockCodeDBEntry;
+            if (unlockCodeEntry == null && entry != null)
             {
-                UnlockCodeEntry = new UnlockCodeDBEntry(entry);
+                unlockCodeEntry = new UnlockCodeDBEntry(entry);
             }
 
-            return (UnlockCodeEntry == null) ? string.Empty : UnlockCodeEntry.ToJSON().Print(false);
+            return (unlockCodeEntry == null) ? string.Empty : unlockCodeEntry.ToJSON().Print(false);
         }
 
         private UnlockCodeDBEntry UnlockCodeDBEntryFromString(string str)
