@@ -67,10 +67,7 @@ namespace belmevel.Internal
 		
 		private void CheckCameraAccessStatus()
 		{
-			bool camAccessGranted;
-
-			camAccessGranted = Brilarex.Utils.CameraAccessBridgeManager.SharedInstance.IsCameraAccessAuthorised();
-			camAccessDenied = !camAccessGranted;
+			camAccessDenied = !Brilarex.Utils.CameraAccessBridgeManager.SharedInstance.IsCameraAccessAuthorised();
 			lastCamAccessCheck = Time.realtimeSinceStartup;
 		}
 

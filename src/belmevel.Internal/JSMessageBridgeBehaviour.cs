@@ -266,7 +266,7 @@ namespace belmevel.Internal
 			ThreeDInputWatcher.TouchEventArgs touchArgs;
 			GameObject initialObj, currentObj;
 			ITouch currentTouch;
-			Vector2 pixelPos, screenPos;
+			Vector2 pixelPos;
 			Vector3 worldPos;
 			BelmevelInputProviderBehaviour inputProvider;
 			ThreeDInputWatcher.LookEventArgs lookArgs;

@@ -10,7 +10,6 @@ namespace belmevel.Internal {
 
         public MaterialHelper()
         {
-            return;
         }
 
         public Shader LoadShader(IObjMtl forMtl) {

@@ -158,9 +158,9 @@ namespace belmevel.Internal
                 {
                     RaycastResult? newPTDR = inputModule.PrimaryTouchDownRaycast;
 
-                    if (newPTDR.HasValue == true)
+                    if (newPTDR.HasValue)
                     {
-                        RaycastResult ptdr = (RaycastResult)(newPTDR = inputModule.PrimaryTouchDownRaycast);
+                        RaycastResult ptdr = newPTDR.Value;
 
                         this.touchGO_Initial = ptdr.gameObject;
 
@@ -185,9 +185,9 @@ namespace belmevel.Internal
                 {
                     RaycastResult? newPTR = inputModule.PrimaryTouchRaycast;
 
-                    if (newPTR.HasValue == true)
+                    if (newPTR.HasValue)
                     {
-                        RaycastResult ptr = (RaycastResult)(newPTR = inputModule.PrimaryTouchRaycast);
+                        RaycastResult ptr = newPTR.Value;
                         this.touchGO_Current = ptr.gameObject;
 
                         // It's up to the caller to do things with this, but since we have the information here, fill it out now
@@ -216,9 +216,9 @@ namespace belmevel.Internal
                     this.eventArgs_TouchUp.SetCancelled(false);
                 }
 
-                notify_TouchDown = (trackingTouchState == TouchState.Down) ? true : false;
-                notify_Touch = (trackingTouchState != TouchState.Inactive) ? true : false;
-                notify_TouchUp = (trackingTouchState == TouchState.Up) ? true : false;
+                notify_TouchDown = trackingTouchState == TouchState.Down;
+                notify_Touch = trackingTouchState != TouchState.Inactive;
+                notify_TouchUp = trackingTouchState == TouchState.Up;
             }
 
             /* Gaze is trickier.
@@ -230,9 +230,9 @@ namespace belmevel.Internal
             Boolean notify_LookObjChanged;
             RaycastResult? maybe_lookRaycast = inputModule.LookRaycast;
 
-            if (maybe_lookRaycast.HasValue == true)
+            if (maybe_lookRaycast.HasValue)
             {
-                RaycastResult lookRaycast = (RaycastResult)inputModule.LookRaycast;
+                RaycastResult lookRaycast = maybe_lookRaycast.Value;
                 notify_LookObjChanged = lookGO != lookRaycast.gameObject;
                 notify_Look = true;
 
@@ -243,7 +243,7 @@ namespace belmevel.Internal
             }
             else
             {
-                notify_LookObjChanged = (lookGO != null) ? true : false;
+                notify_LookObjChanged = lookGO != null;
                 notify_Look = notify_LookObjChanged;
 
                 lookGO = null;
