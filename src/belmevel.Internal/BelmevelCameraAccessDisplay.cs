@@ -82,11 +82,11 @@ namespace belmevel.Internal
 			GL.PushMatrix();
 			GL.LoadPixelMatrix(0, Screen.width, Screen.height, 0);
 
-			float sizeScaleBash = 1;
+			float sizeScale = 1;
 			if (Screen.dpi != 0 && DefaultDPI > 0)
-				sizeScaleBash = DefaultDPI / Screen.dpi;
+				sizeScale = DefaultDPI / Screen.dpi;
 
-			var strips = Strips * sizeScaleBash;
+			var strips = Strips * sizeScale;
 
 			if (strips <= 0)
 			{
