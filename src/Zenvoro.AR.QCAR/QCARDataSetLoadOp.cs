@@ -8,7 +8,7 @@ namespace Zenvoro.AR.QCAR
 	/// <summary>
 	/// Loads a Vuforia data set from its XML file (its DAT file lies beside it).
 	/// </summary>
-	public class QCARDataSetLoadOp : SimpleOperation<QCARDataSetLoadOp>, IQCARDataSelLoadOp
+	public class QCARDataSetLoadOp : SimpleOperation<QCARDataSetLoadOp>, IQCARDataSetLoadOp
 	{
 		public QCARDataSetLoadOp(string xmlFilepath)
 		{

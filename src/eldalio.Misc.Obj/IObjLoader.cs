@@ -2,7 +2,7 @@ using UnityEngine;
 using eldalio.Operations;
 
 namespace eldalio.Misc.Obj {
-  public interface iLoadedObjContainer {
+  public interface ILoadedObjContainer {
     GameObject GameObject { get;}
 
     IObj ObjInfo { get;}
@@ -12,6 +12,6 @@ namespace eldalio.Misc.Obj {
 
 
   public interface IObjLoader : ISimpleOp<IObjLoader> {
-    iLoadedObjContainer[] LoadedObjs { get; }
+    ILoadedObjContainer[] LoadedObjs { get; }
   }
 }

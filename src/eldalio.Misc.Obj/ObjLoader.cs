@@ -21,7 +21,7 @@ namespace eldalio.Misc.Obj {
     }
 
     private readonly string filepath;
-    private iLoadedObjContainer[] loadedObjs;
+    private ILoadedObjContainer[] loadedObjs;
 
     private readonly List<Vector3> positions = new List<Vector3>();
     private readonly List<Vector2> uvs = new List<Vector2>();
@@ -51,7 +51,7 @@ namespace eldalio.Misc.Obj {
 
     public int LinesPerFrame { get; set; }
 
-    public iLoadedObjContainer[] LoadedObjs {
+    public ILoadedObjContainer[] LoadedObjs {
       get { return loadedObjs; }
     }
 
@@ -81,7 +81,7 @@ namespace eldalio.Misc.Obj {
       }
 
       Dictionary<string, Material> materials = new Dictionary<string, Material>();
-      List<iLoadedObjContainer> result = new List<iLoadedObjContainer>();
+      List<ILoadedObjContainer> result = new List<ILoadedObjContainer>();
       foreach (ObjPart part in parts) {
         if (part.Faces.Count == 0) {
           continue;
@@ -289,7 +289,7 @@ namespace eldalio.Misc.Obj {
     public string[] MtlLibFilenames { get; set; }
   }
 
-  public class LoadedObjContainer : iLoadedObjContainer {
+  public class LoadedObjContainer : ILoadedObjContainer {
     public LoadedObjContainer(GameObject gameObject, IObj objInfo, IObjMtl[] mtlInfos) {
       GameObject = gameObject;
       ObjInfo = objInfo;

@@ -2,7 +2,7 @@ using Vuforia;
 
 namespace Zenvoro.AR.QCAR
 {
-	public interface IQCARDataSelLoadOp
+	public interface IQCARDataSetLoadOp
 	{
 		DataSet LoadedDataSet {get;}
 	}
