@@ -4,7 +4,7 @@ namespace Brilarex.Utils {
 	public interface INotificationBridge {
 	  bool NotificationsSupported { get; }
 	
-	  bool RemoteNoticationsEnabled { get; }
+	  bool RemoteNotificationsEnabled { get; }
 	
 	  void RegisterForNotifications();
 	

@@ -29,7 +29,7 @@ namespace Brilarex.Utils
 			}
 		}
 
-		public bool RemoteNoticationsEnabled
+		public bool RemoteNotificationsEnabled
 		{
 			get
 			{

@@ -70,7 +70,7 @@ namespace Brilarex.Utils
 
 
 			public bool NotificationsSupported{get;set;}
-			public bool RemoteNoticationsEnabled{get;set;}
+			public bool RemoteNotificationsEnabled{get;set;}
 
 
 
@@ -78,7 +78,7 @@ namespace Brilarex.Utils
 			{
 				if( this.NotificationsSupported )
 				{
-					RemoteNoticationsEnabled = true;
+					RemoteNotificationsEnabled = true;
 				}
 			}
 

@@ -181,15 +181,15 @@ namespace Zenvoro.Motion
 
     Quaternion CalculateUnityRotation()
     {
-      Quaternion unityCoods;
+      Quaternion unityCoords;
       if(applyCalibration == false)
-        unityCoods = Attitude;
+        unityCoords = Attitude;
       else
-        unityCoods = Attitude * GetCalibration();
+        unityCoords = Attitude * GetCalibration();
 
-      unityCoods = unitySpaceOffset * unityCoods;
+      unityCoords = unitySpaceOffset * unityCoords;
 
-      return unityCoods;
+      return unityCoords;
     }
 
     Quaternion GetCalibration()

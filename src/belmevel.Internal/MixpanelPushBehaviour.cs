@@ -52,7 +52,7 @@ namespace belmevel.Internal
 				return;
 			}
 
-			if (notificationBridge.RemoteNoticationsEnabled)
+			if (notificationBridge.RemoteNotificationsEnabled)
 			{
 				return;
 			}
@@ -67,7 +67,7 @@ namespace belmevel.Internal
 				return;
 			}
 
-			if (!notificationBridge.RemoteNoticationsEnabled)
+			if (!notificationBridge.RemoteNotificationsEnabled)
 			{
 				return;
 			}

@@ -518,7 +518,7 @@ namespace belmevel.Internal
 
         string GetGODebugStr(GameObject go)
         {
-            return go == null ? "<NULL>" : go.transform.GetFullHierachyName();
+            return go == null ? "<NULL>" : go.transform.GetFullHierarchyName();
         }
     }
 }

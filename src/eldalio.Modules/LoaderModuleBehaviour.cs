@@ -546,7 +546,7 @@ namespace eldalio.Modules
 			} else {
 				isInitialised = null;
 				initProgress = 0.0f;
-				RaiseModuleModuleInitFailedEvent (this, moduleOp.Exception);
+				RaiseModuleInitFailedEvent (this, moduleOp.Exception);
 			}
 		}
 
@@ -675,7 +675,7 @@ namespace eldalio.Modules
 			}
 		}
 
-		void RaiseModuleModuleInitFailedEvent (ILoaderModule module, Exception ex)
+		void RaiseModuleInitFailedEvent (ILoaderModule module, Exception ex)
 		{
 			if (ModuleInitFailedEvent != null) {
 				ModuleInitFailedEvent (module, ex);
