@@ -5,7 +5,7 @@ using eldalio.Misc;
 
 namespace belmevel.Internal
 {
-    public class ThreeDInputModule : ITouchInputModule
+    public class ThreeDInputModule : ProcessedTouchInputModule
     {
         public enum HoverState
         {

@@ -9,7 +9,7 @@ namespace eldalio.ProcessedInput
 	/// raycasts every touch into the scene, selects what a touch goes down on, and keeps the current touches
 	/// and what the primary touch hits (now, and when it went down) for others to read.
 	/// </summary>
-	public abstract class ITouchInputModule : PointerInputModule
+	public abstract class ProcessedTouchInputModule : PointerInputModule
 	{
 		private ITouch[] touchContainer;
 
