@@ -45,7 +45,7 @@ namespace Zenvoro.VR
     {
       get
       {
-        if((this as IVRHelper).IsSupported == false)
+        if(IsSupported == false)
           return null;
 
         return supportedSDKs[0];
@@ -56,7 +56,7 @@ namespace Zenvoro.VR
     {
       get
       {
-        if((this as IVRHelper).IsSupported == false)
+        if(IsSupported == false)
           return new String[0];
 
         return supportedSDKs.ToArray();
@@ -67,11 +67,11 @@ namespace Zenvoro.VR
     {
       get
       {
-        if((this as IVRHelper).IsSupported == false)
+        if(IsSupported == false)
           return new String[0];
 
         var sdks = new List<String>(supportedSDKs);
-        sdks.RemoveAll(sdk=>!(this as IVRHelper).SDKIsAvailable(sdk));
+        sdks.RemoveAll(sdk=>!SDKIsAvailable(sdk));
         return sdks.ToArray();
       }
     }
@@ -81,7 +81,7 @@ namespace Zenvoro.VR
       if(string.IsNullOrEmpty(sdk))
         return false;
 
-      if((this as IVRHelper).IsSupported == false)
+      if(IsSupported == false)
         return false;
 
       if(supportedSDKs.Contains(sdk.ToLower()) == false)
@@ -92,7 +92,7 @@ namespace Zenvoro.VR
 
     public bool SDKIsAvailable(string sdk)
     {
-      if((this as IVRHelper).SDKIsSupported(sdk) == false)
+      if(SDKIsSupported(sdk) == false)
         return false;
 
       switch(sdk.ToLower())
@@ -111,7 +111,7 @@ namespace Zenvoro.VR
 
     public void ResetVRState()
     {
-      if((this as IVRHelper).IsSupported == false)
+      if(IsSupported == false)
         return;
 
       for(int i = 0; i < supportedSDKs.Count; i++)
@@ -135,7 +135,7 @@ namespace Zenvoro.VR
       vrGO = null;
       primaryCam = null;
 
-      if((this as IVRHelper).SDKIsAvailable(sdk) == false)
+      if(SDKIsAvailable(sdk) == false)
         return false;
 
       switch(sdk.ToLower())
