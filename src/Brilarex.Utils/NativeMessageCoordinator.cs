@@ -17,9 +17,7 @@ namespace Brilarex.Utils
 			{
 				if( sharedInstance == null )
 				{
-					var impl = new NativeMessageCoordinatorImpl();
-
-					sharedInstance = impl;
+					sharedInstance = new NativeMessageCoordinatorImpl();
 				}
 
 				return sharedInstance;

@@ -152,8 +152,7 @@ namespace Zenvoro.Motion
         if(Running
            && brngOffset == null)
         {
-          var unityRotation = unitySpaceSensors;
-          this.brngOffset = Quaternion.Euler(0, -unityRotation.eulerAngles.y, 0);
+          this.brngOffset = Quaternion.Euler(0, -unitySpaceSensors.eulerAngles.y, 0);
         }
 
         if(brngOffset != null)
