@@ -152,8 +152,7 @@ namespace Zenvoro.Motion
         if(Running
            && brngOffset == null)
         {
-          var unityRotation = unitySpaceSensors;
-          this.brngOffset = Quaternion.Euler(0, -unityRotation.eulerAngles.y, 0);
+          this.brngOffset = Quaternion.Euler(0, -unitySpaceSensors.eulerAngles.y, 0);
         }
 
         if(brngOffset != null)
@@ -181,15 +180,15 @@ namespace Zenvoro.Motion
 
     Quaternion CalculateUnityRotation()
     {
-      Quaternion unityCoods;
+      Quaternion unityCoords;
       if(applyCalibration == false)
-        unityCoods = Attitude;
+        unityCoords = Attitude;
       else
-        unityCoods = Attitude * GetCalibration();
+        unityCoords = Attitude * GetCalibration();
 
-      unityCoods = unitySpaceOffset * unityCoods;
+      unityCoords = unitySpaceOffset * unityCoords;
 
-      return unityCoods;
+      return unityCoords;
     }
 
     Quaternion GetCalibration()

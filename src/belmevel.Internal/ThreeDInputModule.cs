@@ -5,7 +5,7 @@ using eldalio.Misc;
 
 namespace belmevel.Internal
 {
-    public class ThreeDInputModule : ITouchInputModule
+    public class ThreeDInputModule : ProcessedTouchInputModule
     {
         public enum HoverState
         {
@@ -518,7 +518,7 @@ namespace belmevel.Internal
 
         string GetGODebugStr(GameObject go)
         {
-            return go == null ? "<NULL>" : go.transform.GetFullHierachyName();
+            return go == null ? "<NULL>" : go.transform.GetFullHierarchyName();
         }
     }
 }
