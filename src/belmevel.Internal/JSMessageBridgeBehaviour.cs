@@ -301,16 +301,16 @@ namespace belmevel.Internal
 							switch (currentTouch.CurrentState)
 							{
 								case TouchState.Down:
-									inputState.State = 1;
+									inputState.State = (int)InputState.TouchState.TouchDown;
 									break;
 								case TouchState.Active:
-									inputState.State = 2;
+									inputState.State = (int)InputState.TouchState.Touching;
 									break;
 								case TouchState.Up:
-									inputState.State = 3;
+									inputState.State = (int)InputState.TouchState.TouchUp;
 									break;
 								default:
-									inputState.State = 0;
+									inputState.State = (int)InputState.TouchState.Inactive;
 									break;
 							}
 
